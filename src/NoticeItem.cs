@@ -1,0 +1,58 @@
+using UnityEngine;
+using MSDK;
+using System.Text;
+
+/// <summary>
+/// Notice row that indents its text by the category tag's length.
+/// </summary>
+public class NoticeItem : MonoBehaviour {
+
+	[SerializeField] UILabel _lbTitle;
+
+	[SerializeField] UILabel lbNotice;
+
+	Notice _notice;
+
+	public void SetData(Notice notice)
+	{
+		_notice = notice;
+		_lbTitle.text = _notice.Category;
+
+		int catagory = 0;
+		if(!string.IsNullOrEmpty(notice.Category))
+		{
+			// Searching starts at index 2 and throws if the category has no '[' after it.
+			int f = _notice.Category.IndexOf('[', 2);
+			int b = _notice.Category.IndexOf(']', _notice.Category.IndexOf('[', 2));
+			
+			// The substring length works out to f - b + Length... it simplifies to Length - b - 1,
+			// the number of characters after ']'; for "ab[x]yz" that is 2, giving an offset of 50.
+			catagory = _notice.Category.Substring(f+1, _notice.Category.Length - b - 1).Length;
+		}
+
+
+		string title = _notice.Title;
+		// Titles longer than 24 characters are cut to 24 and end with "..".
+		if(_notice.Title.Length > 24) {
+			title = _notice.Title.Substring(0, 24);
+			title += "..";
+		}
+		lbNotice.text = title;
+
+		int offset = 25*catagory;
+		lbNotice.transform.localPosition = new Vector3(offset, 0, 0);
+	}
+	
+	public void OnClickItem()
+	{
+		Account a = Account.Get;
+		StringBuilder cookie = new StringBuilder();
+		cookie.AppendFormat("access_token={0},{1},{2}", a.AccessToken, a.NPID, a.CyletixSN);
+		
+		GameCharacter cha = CharacterManager.Instance.SeletedCharacter;
+		if(cha != null)
+			cookie.AppendFormat(string.Format("&cid={0}", cha.CIDSTR));
+
+		MSDK.MSDKGateWay.Instance.OpenWeb(_notice.Title, string.Format("{0}{1}", Context.Instance.MobileWebPage, WWW.EscapeURL(_notice.Link)), cookie.ToString());
+	}
+}
