@@ -41,7 +41,7 @@ public class APIInterface
     /// </summary>
     public void DoFavoriteItmes(RequestTag tag, string itemclass = "")
     {
-        HTTPRequest req = new HTTPRequest(new System.Uri(_Context.URL_CHECKSERVER), HTTPMethods.Post, OnResponse_FavoriteItems);
+        HTTPRequest req = new HTTPRequest(new System.Uri(_Context.URL_FAVORITES_ITEM), HTTPMethods.Post, OnResponse_FavoriteItems);
         // With caching off, every call reaches the server instead of returning a stored reply.
         req.DisableCache = true;
         req.Tag = tag;
@@ -88,7 +88,7 @@ public class APIInterface
     /// </summary>
     public void DoGetTradeCategory()
     {
-        HTTPRequest req = new HTTPRequest(new System.Uri(_Context.URL_CHECKSERVER), HTTPMethods.Post, OnResponse_TradeCategory);
+        HTTPRequest req = new HTTPRequest(new System.Uri(_Context.URL_TRADE_CATEGORY), HTTPMethods.Post, OnResponse_TradeCategory);
         req.DisableCache = true;
         req.Tag = RequestTag.TRADE_CATEGORY;
         req.AddHeader(HTTPHelper.HEADER_USER_AGENT, HTTPHelper.UserAgent);
@@ -243,7 +243,7 @@ public class APIInterface
     /// </summary>
     public void DoGetItemRecommend()
     {
-        HTTPRequest req = new HTTPRequest(new System.Uri(_Context.URL_ITEMCLASS_BY_CURRENT_PRICE), HTTPMethods.Post, OnResponse_ItemRecommend);
+        HTTPRequest req = new HTTPRequest(new System.Uri(_Context.URL_ITEM_RECOMMEND), HTTPMethods.Post, OnResponse_ItemRecommend);
         req.DisableCache = true;
         req.Tag = RequestTag.ITEM_RECOMMEND;
         req.AddHeader(HTTPHelper.HEADER_USER_AGENT, HTTPHelper.UserAgent);
@@ -358,8 +358,14 @@ public class APIInterface
 
         HTTPRequest req = new HTTPRequest(new System.Uri(_Context.URL_TRADE_ITEM), HTTPMethods.Post, OnResponse_DoGetTradeItem);
         req.DisableCache = true;
-        req.Tag = RequestTag.BUY_TRADE_ITEM;
+        req.Tag = RequestTag.TRADE_ITEM;
         req.AddHeader(HTTPHelper.HEADER_USER_AGENT, HTTPHelper.UserAgent);
+        req.AddField("tradeCategory", category.Name);
+        if (!string.IsNullOrEmpty(word))
+            req.AddField("search", word);
+        req.AddField("pageNo", page.ToString());
+        req.AddField("minLevel", minlevel.ToString());
+        req.AddField("maxlevel", maxlevel.ToString());
 
         req.Send();
     }
@@ -546,7 +552,7 @@ public class APIInterface
                             ret.AddItemPrice(new ItemPrice(
                                                     itm["LowestPrice"].AsDouble,
                                                     itm["HighestPrice"].AsDouble,
-                                                    itm["ItemClass"].Value));
+                                                    itm["ItemClass"].Value, itm["ItemAttributeEx"].Value));
 						}
 					}
 					break;

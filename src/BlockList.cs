@@ -68,10 +68,6 @@ public class BlockList : MonoBehaviour {
 		CloseRequest();
 	}
 
-	private void OnDestory() {
-		CloseRequest();
-	}
-
 	private void SetLabelForNotingBlockList() {
 		_lbNoting.text = Localization.Get("not_blocklist");
 	}
@@ -269,7 +265,6 @@ public class BlockList : MonoBehaviour {
 					// After an add, the whole list is reloaded from the server rather than having
 					// a row inserted locally.
 					StartCoroutine ( DoGetWhisperBlocks() );
-					NGUITools.DestroyImmediate(_CurrentAlret.gameObject);
 					_CurrentAlret = null;
 				}
 				break;
@@ -316,6 +311,7 @@ public class BlockList : MonoBehaviour {
 
 	void OnDestroy()
 	{
+		CloseRequest();
 		if ( _CurrentAlret != null ) {
 			NGUITools.DestroyImmediate(_CurrentAlret.gameObject);
 		}

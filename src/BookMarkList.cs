@@ -56,7 +56,7 @@ public class BookMarkList : MonoBehaviour {
 		CloseRequest();
 	}
 
-	private void OnDestory()
+	private void OnDestroy()
 	{
 		CloseRequest();
 	}
@@ -190,6 +190,7 @@ public class BookMarkList : MonoBehaviour {
 					{
 						_CurrentItems.Add( new Itemcontainer( now["ItemClass"].Value , now["ItemName"].Value , now["IconUrl"].Value ) );
 					}
+					DataStructs.Add<List<Itemcontainer>>( _CurrentItems , RequestTag.FAVORITE_GET_ITEM );
 				}
 				break;
 			case RequestTag.ITEMCLASS_BY_CURRENT_PRICE:

@@ -115,6 +115,7 @@ public class Context : MonoBehaviour
 	public string AWSAccessKey { get { return OriginalData[ "AWSAccessKey" ].Value; } }
 	public int DealyEventAlramTime { get { return OriginalData[ "EventAlramDealyTimer" ].AsInt; } }
 	public string AWSSecretKey { get { return OriginalData[ "AWSecretKey" ].Value; } }
+	public string AWSS3ServiceURL { get { return OriginalData[ "AWSS3ServiceURL" ].Value; } }
 	/// <summary>
 	/// Debug builds use the test bucket key instead of the live one.
 	/// </summary>

@@ -472,7 +472,7 @@ public class EventAlram : MonoBehaviour
 			var realItem2 = item2.GetComponent<HotSpringTitle>();
 			
 			realItem2.ItemClass = s.ItemClass;
-			realItem2.ItemName = s.Name;
+			realItem2.ItemName = s.ItemName;
 			realItem2.Time = s.RemainingTime;
 			// 샘이 없어졌다.
 		
@@ -679,6 +679,9 @@ public class EventAlram : MonoBehaviour
 				DataStructs.Add<SimpleJSON.JSONNode>( t , RequestTag.HOT_SPRING );
 				StartCoroutine( DoSetHotSpringList(t,true) );
 				
+				break;
+			case RequestTag.DAILY_COMBATS :
+				DataStructs.Add<DailyCombats>( SInitialization.ParseDailyCombats(node["Result"]) , RequestTag.DAILY_COMBATS );
 				break;
 			
 			default:

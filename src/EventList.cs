@@ -60,7 +60,7 @@ public class EventList : DefaultList {
 		CloseRequest();
 	}
 	
-	private void OnDestory()
+	private void OnDestroy()
 	{
 		CloseRequest();
 	}

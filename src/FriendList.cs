@@ -67,7 +67,7 @@ public class FriendList : DefaultList {
 		CloseRequest();
 	}
 
-	private void OnDestory() {
+	private void OnDestroy() {
 		CloseRequest();
 	}
 	

@@ -476,6 +476,7 @@ public class Guild : MonoBehaviour
 					}
 				}
 				break;
+			case SChat.ReceiveCode.MESSAGE_UNCONNECTION:
 			case SChat.ReceiveCode.MESSAGE_DISCONNECTED:
 				message = new SMessage(chat.Tick, SMessage.Types.ERROR, Localization.Get("chat_connection_closed"));
 				AddOnUI(message, _pfSysMessage);

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using BestHTTP.WebSocket;
 using BestHTTP;
-using BestHTTP.Extensions;
 using BestHTTP.Caching;
 using System;
 using SimpleJSON;

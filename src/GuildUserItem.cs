@@ -31,13 +31,13 @@ public class GuildUserItem : BaseListItem
 		if (_CurrentItem != null)
 		{
 
-			if (_CurrentItem.Type == GuildUser.Types.Header)
+			if (_CurrentItem.Type == GuildUser.Types.Title)
 			{
 				_TypeGroup.SetActive(false);
 				_spOnOff.gameObject.SetActive(true);
 				// For a header row, Name is shown inside the parentheses after the online or
 				// offline caption.
-				if (_CurrentItem.State == ChatMember.States.Login)
+				if (_CurrentItem.State == GuildUser.States.Online)
 				{
 					_spOnOff.spriteName = "07_talk_online";
 					_lbNamelv.text = string.Format("{0}{1} ({2})", "[F91E01FF]", Localization.Get("online"), _CurrentItem.Name);
@@ -54,7 +54,7 @@ public class GuildUserItem : BaseListItem
 				_TypeGroup.SetActive(true);
 				_spOnOff.gameObject.SetActive(false);
 				string offStr = string.Empty;
-				if (_CurrentItem.State == ChatMember.States.Login)
+				if (_CurrentItem.State == GuildUser.States.Online)
 				{
 					// Logged-in members use the darker grey; offline members use the lighter one.
 					offStr = "[444444]";
@@ -63,7 +63,7 @@ public class GuildUserItem : BaseListItem
 				{
 					offStr = "[999999]";
 				}
-				if (_CurrentItem.State == ChatMember.States.Login)
+				if (_CurrentItem.State == GuildUser.States.Online)
 				{
 					_lbType.text = _CurrentItem.Kind.ToString();
 					_lbNamelv.transform.localPosition = new Vector3(-270f, _lbNamelv.transform.localPosition.y, 0f);

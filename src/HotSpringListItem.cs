@@ -38,4 +38,30 @@ public class HotSpringListItem : MonoBehaviour {
 		return false;
 	}
 
+	// Group header caption (EventAlram).
+	public string Summit {
+		get { return TownName; }
+		set { _lbPlace.text = TownName = value; }
+	}
+
+	// The group's item names.
+	public string Titles {
+		get { return _lbitemnames.text; }
+		set { _lbitemnames.text = value; }
+	}
+
+	public void Show() {
+		gameObject.SetActive(true);
+	}
+
+	// Shows when the group was last refreshed.
+	public void ReflashTime() {
+		_lbDate.text = System.DateTime.Now.ToString("HH:mm");
+	}
+
+	// Called by name through DelayExe: lays out the news table once the labels have their size.
+	public void Reposition() {
+		GetComponentInParent<UITable>().Reposition();
+	}
+
 }

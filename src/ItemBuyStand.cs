@@ -62,7 +62,7 @@ public class ItemBuyStand : MonoBehaviour {
 		CloseRequest();
 	}
 	
-	private void OnDestory()
+	private void OnDestroy()
 	{
 		CloseRequest();
 	}
@@ -435,8 +435,7 @@ public class ItemBuyStand : MonoBehaviour {
 	{
 		GameCharacter c = CharacterManager.Instance.SeletedCharacter;
 		
-		// Only one unit's price is compared with gold, not the total for the chosen quantity.
-		if( c.Gold < _Currentitem.ItemPrice )
+		if( c.Gold < _Currentitem.ItemPrice * _nBuyItemCount )
 		{		
 			
 			CAlret.CreateAlretSystemError( "error_gold_not_enough", null );

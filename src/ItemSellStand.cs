@@ -206,7 +206,7 @@ public class ItemSellStand: MonoBehaviour
         CloseRequest();
     }
 
-    void OnDestory()
+    void OnDestroy()
     {
         CloseRequest();
     }

@@ -52,7 +52,7 @@ public class LateSearchList: MonoBehaviour
         CloseRequest();
     }
 
-    void OnDestory()
+    void OnDestroy()
     {
         CloseRequest();
     }

@@ -9,12 +9,12 @@ public class LetterDetail
 	public class LetterItem
 	{
 		public int ItemCount { get; private set; }
-		public ItemContainer ItemContainer { get; private set; }
+		public Itemcontainer ItemContainer { get; private set; }
 
 		public LetterItem( string name , int count  ,string iconFileName , string contentsKey  ) 
 		{
 			this.ItemCount = count;
-			this.ItemContainer = new ItemContainer( name , 0 , 0 , 0 , 0 , "0" , contentsKey , false , iconFileName );
+			this.ItemContainer = new Itemcontainer( contentsKey , name , iconFileName );
 		}
 	}
 

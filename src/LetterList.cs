@@ -56,7 +56,7 @@ public class LetterList : DefaultList
 		CloseRequest();
 	}
 	
-	void OnDestory()
+	void OnDestroy()
 	{
 		CloseRequest();
 	}
@@ -143,10 +143,10 @@ public class LetterList : DefaultList
 					foreach( var node in lettersNodes.Childs )
 					{
 						letterList.Add( 
-							new Letter( node[ "ExpireTime" ].Value , 
+							new Letter( node[ "ArriveTime" ].Value , 
 							            node[ "MailID" ].Value , 
 							            (byte)node[ "MailType" ].AsInt , 
-							            node[ "ExpireTime" ].Value , 
+							            node[ "PostedTime" ].Value , 
 							            node[ "Title" ].Value , 
 							            node [ "ToName" ].Value , 
 							            node [ "FromName" ].Value , 

@@ -141,9 +141,7 @@ public class LoginAlret : MonoBehaviour
             return;
         }
 
-        // The ID is read from the label text while the password is read from the input value, and
-        // the same label text is stored in the account later.
-        string id = _iptID.label.text;
+        string id = _iptID.value;
         if (string.IsNullOrEmpty(id))
         {
             CAlret.CreateAlret(PrefabTypes.Alret_OneButton)
@@ -258,7 +256,7 @@ public class LoginAlret : MonoBehaviour
                     npToken,
                         npsn,
                         cyletixSN,
-                _iptID.label.text == null ? string.Empty : _iptID.label.text));
+                _iptID.value == null ? string.Empty : _iptID.value));
 
                 // The block check must finish before the login API or character request, which
                 // both read the account saved just above.

@@ -105,7 +105,7 @@ public class MyTradeList : MonoBehaviour
 		CloseRequest();
 	}
 
-	private void OnDestory()
+	private void OnDestroy()
 	{
 		CloseRequest ();
 	}

@@ -117,7 +117,7 @@ public class MyTradeListItem : MonoBehaviour {
 		CloseRequest();
 	}
 	
-	private void OnDestory()
+	private void OnDestroy()
 	{
 		CloseRequest ();
 	}
@@ -191,7 +191,7 @@ public class MyTradeListItem : MonoBehaviour {
 		}
 		window = CWindow.CreateWindow (CWindow.Get (UIDS.MyTrade).transform.parent.gameObject, UIDS.ItemInfo);
 		ItemInfomation info = window.GetComponentInParent<ItemInfomation> ();
-		info.StartCoroutine(info.OnSetItemInfomation (_CurrentItem));
+		info.StartCoroutine(info.OnSetItemInfomation (_CurrentItem, null, true));
 		window.OnShowAnimateMove (true, new Vector3(0,-197,0),10f);
 	}
 }

@@ -69,7 +69,7 @@ public class NoticeList : DefaultList {
 		CloseRequest();
 	}
 	
-	void OnDestory()
+	void OnDestroy()
 	{
 		CloseRequest();
 	}
@@ -134,7 +134,7 @@ public class NoticeList : DefaultList {
 					                    item["Category"].Value, 
 					                    item["OpenDate"].Value,
 					                    item["CName"].Value, 
-					                    (byte)item["OpenDate"].AsInt));
+					                    (byte)item["CType"].AsInt));
 				}
 				
 				if(list.Count > 0)

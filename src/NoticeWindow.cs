@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using BestHTTP;
 
 /// <summary>
 /// Rotating notice banner; pages are fixed-width slots moved by a spring.

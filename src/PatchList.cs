@@ -59,7 +59,7 @@ public class PatchList : DefaultList {
 		CloseRequest();
 	}
 	
-	private void OnDestory()
+	private void OnDestroy()
 	{
 		CloseRequest();
 	}
@@ -90,7 +90,7 @@ public class PatchList : DefaultList {
 					                    item["Category"].Value, 
 					                    item["OpenDate"].Value,                 
 					                    item["CName"].Value, 
-					                    (byte)item["OpenDate"].AsInt));
+					                    (byte)item["CType"].AsInt));
 				}
 				
 				if(list.Count > 0)

@@ -115,9 +115,7 @@ public class PrefsUserData : CPrefs
 			foreach (SimpleJSON.JSONNode jnode in jarray)
 			{
 				string itemName = jnode["ItemName"].Value;
-				// Stored entries hold OriginalItemName but are compared with ItemName, so
-				// duplicate detection depends on those two matching.
-				if(!string.IsNullOrEmpty(itemName) && (itemName.CompareTo(container.ItemName) == 0))
+				if(!string.IsNullOrEmpty(itemName) && (itemName.CompareTo(container.OriginalItemName) == 0))
 					return;
 			}
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using MSDK;
-using MSDK.Cyletix;
 using BestHTTP;
 using SimpleJSON;
 

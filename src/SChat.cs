@@ -77,6 +77,7 @@ public struct SChat {
 		MESSAGE_LEAVE = 4,
 		MESSAGE_DISCONNECTED = 5,
 		MESSAGE_JOINFAIL = 6,
+		MESSAGE_UNCONNECTION = 7,
 		/// <summary>
 		/// Values are not contiguous; connection states sit below 21, chat at 21, errors at 31 and
 		/// debug at 41.

@@ -903,46 +903,7 @@ public class SInitialization : MonoBehaviour
 					break;
 				case BestHTTP.RequestTag.DAILY_COMBATS:
 					dataNode = node["Result"];
-				{
-					List<TodayCombats> today = new List<TodayCombats>();
-					// Each of these fields holds JSON as a string. Every backslash is removed
-					// before parsing, so any escaped character inside the text loses its escape.
-					string tString = dataNode["TodayCombats"].Value.Replace("\\", string.Empty);
-					JSONNode todayNode = JSON.Parse(tString);
-
-					foreach (JSONNode t in todayNode.Childs)
-					{
-						today.Add(new TodayCombats(t["Title"].Value, t["Stage"].Value));
-					}
-
-					List<EqualQuest> equals = new List<EqualQuest>();
-					tString = dataNode["EqualQuest"].Value.Replace("\\", string.Empty);
-					JSONNode equalsNode = JSON.Parse(tString);
-
-					foreach (JSONNode t in equalsNode.Childs)
-					{
-						equals.Add(new EqualQuest(t["Title"].Value, t["isRaid"].AsBool));
-					}
-
-					List<DailyMission> daily = new List<DailyMission>();
-					tString = dataNode["DailyMission"].Value.Replace("\\", string.Empty);
-					JSONNode dailyNode = JSON.Parse(tString);
-
-					foreach (JSONNode t in dailyNode.Childs)
-					{
-						daily.Add(new DailyMission(t["Title"].Value, t["RewardItemClass"].Value, t["RewardItemName"].Value, t["Count"].AsInt, t["GoalCount"].AsInt));
-					}
-
-					List<GiantRaid> giants = new List<GiantRaid>();
-					tString = dataNode["GiantRaid"].Value.Replace("\\", string.Empty);
-					JSONNode giantNode = JSON.Parse(tString);
-					// Giant raid is a single object, not an array, so the list always holds
-					// exactly one entry.
-					giants.Add(new GiantRaid(giantNode["Title"].Value, giantNode["Stage"].Value));
-
-					DailyCombats combat = new DailyCombats(today, equals, daily, giants);
-					DataStructs.Add<DailyCombats>(combat, BestHTTP.RequestTag.DAILY_COMBATS);
-				}
+					DataStructs.Add<DailyCombats>(ParseDailyCombats(dataNode), BestHTTP.RequestTag.DAILY_COMBATS);
 				break;
 			}
 		}
@@ -959,6 +920,49 @@ public class SInitialization : MonoBehaviour
 			else
 				CAlret.CreateAlretSystemError(req.Uri + req.Exception.Message, OnQuitAlret);
 		}
+	}
+
+	// Parses the DAILY_COMBATS result; EventAlram refreshes the cache with it too.
+	public static DailyCombats ParseDailyCombats(JSONNode dataNode)
+	{
+		List<TodayCombats> today = new List<TodayCombats>();
+		// Each of these fields holds JSON as a string. Every backslash is removed
+		// before parsing, so any escaped character inside the text loses its escape.
+		string tString = dataNode["TodayCombats"].Value.Replace("\\", string.Empty);
+		JSONNode todayNode = JSON.Parse(tString);
+
+		foreach (JSONNode t in todayNode.Childs)
+		{
+			today.Add(new TodayCombats(t["Title"].Value, t["Stage"].Value));
+		}
+
+		List<EqualQuest> equals = new List<EqualQuest>();
+		tString = dataNode["EqualQuest"].Value.Replace("\\", string.Empty);
+		JSONNode equalsNode = JSON.Parse(tString);
+
+		foreach (JSONNode t in equalsNode.Childs)
+		{
+			equals.Add(new EqualQuest(t["Title"].Value, t["isRaid"].AsBool));
+		}
+
+		List<DailyMission> daily = new List<DailyMission>();
+		tString = dataNode["DailyMission"].Value.Replace("\\", string.Empty);
+		JSONNode dailyNode = JSON.Parse(tString);
+
+		foreach (JSONNode t in dailyNode.Childs)
+		{
+			daily.Add(new DailyMission(t["Title"].Value, t["RewardItemClass"].Value, t["RewardItemName"].Value, t["Count"].AsInt, t["GoalCount"].AsInt));
+		}
+
+		List<GiantRaid> giants = new List<GiantRaid>();
+		tString = dataNode["GiantRaid"].Value.Replace("\\", string.Empty);
+		JSONNode giantNode = JSON.Parse(tString);
+		// Giant raid is a single object, not an array, so the list always holds
+		// exactly one entry.
+		giants.Add(new GiantRaid(giantNode["Title"].Value, giantNode["Stage"].Value));
+
+		DailyCombats combat = new DailyCombats(today, equals, daily, giants);
+		return combat;
 	}
 
 	/// <summary>

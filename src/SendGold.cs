@@ -125,7 +125,7 @@ public class SendGold : MonoBehaviour
 		CloseRequest();
 	}
 
-	private void OnDestory()
+	private void OnDestroy()
 	{
 		CloseRequest();
 	}

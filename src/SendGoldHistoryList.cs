@@ -70,7 +70,7 @@ public class SendGoldHistoryList : DefaultList
 		CloseRequest();
 	}
 
-	private void OnDestory()
+	private void OnDestroy()
 	{
 		CloseRequest();
 	}

@@ -473,7 +473,7 @@ public class Setting : MonoBehaviour {
         request.DisableCache = true;
         // Reads the token before Send. OnLogout runs in the same click and goes on to clear the
         // account.
-        request.AddField("access_token", account.AccessToken);
+        request.AddField("access_token", string.Format("{0},{1},{2}", account.AccessToken, account.NPID, account.CyletixSN));
 
         request.Send();
 

@@ -135,7 +135,7 @@ public class SideMenu : MonoBehaviour
         // The back key closes the menu only when the menu owns the back event and is visible, and
         // no loading toast or alert is on top. Otherwise the back press belongs to that overlay or
         // to the current screen.
-        if (MainTitle.IsStealGobackEvent() && _Window.IsShowing && !LoadingToast.IsShowing && !CAlret.IsShow && Input.GetKeyUp(MainTitle.BACK_KEY))
+        if (MainTitle.IsStealGobackEvent() && _Window.IsShowing && !LoadingToast.IsShowing && !CAlret.Current && Input.GetKeyUp(MainTitle.BACK_KEY))
         {
             OnClickHide();
         }

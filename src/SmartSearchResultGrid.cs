@@ -52,7 +52,7 @@ public class SmartSearchResultGrid : DefaultList
         CloseRequest();
     }
 
-    void OnDestory()
+    void OnDestroy()
     {
         CloseRequest();
     }
@@ -96,6 +96,7 @@ public class SmartSearchResultGrid : DefaultList
 		_CurrentRequest.Tag = RequestTag.SMART_SEARCH_RESULT;
 		_CurrentRequest.AddHeader(HTTPHelper.HEADER_USER_AGENT, HTTPHelper.UserAgent);        
 		WWWForm form = CharacterManager.Instance.GetSelectedCharatectParams();
+		form.AddField("pageNo", page.ToString());
 
         JSONClass rootNode = new JSONClass();
 

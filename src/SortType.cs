@@ -79,6 +79,7 @@ public class SortType : MonoBehaviour {
 
     public void OnDestroy()
     {
+        CloseRequest();
         MainTitle.SetStealGobackEvent(false);
     }
 
@@ -134,7 +135,6 @@ public class SortType : MonoBehaviour {
     /// Runs when the loading toast is dismissed, so a cancelled load also drops its request.
     /// </summary>
     void OnLoadingToastHide() { CloseRequest(); }
-    void OnDestory() { CloseRequest();  }
 
     public List<DetailOption> _CurrentDetailOpt { get; private set; }
     public ItemAutoComplete _CurrentItem { get; private set; }

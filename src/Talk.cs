@@ -45,7 +45,7 @@ public class Talk : MonoBehaviour
 
 		// Chatting with yourself or with a blocked name fails. The fields above are still assigned
 		// even when this returns false.
-		if (0 == fromCharacter.Name.CompareTo(_CurrentToName) || b.IsBlock( fromCharacter.CID, _CurrentToName))
+		if (0 == fromCharacter.Name.CompareTo(_CurrentToName) || (b != null && b.IsBlock( fromCharacter.CID, _CurrentToName)))
 		{
 			return false;
 		}

@@ -169,9 +169,8 @@ public class TalkHistory : MonoBehaviour {
 		request.Send ();
 		yield return StartCoroutine (request);
 		
-		// The Talk window is opened only after the request coroutine ends, and whatever the
-		// response said, since _IsCheck is never read here.
-		CWindow window = CWindow.CreateWindow (SceneManager.Instance._UIContainer, UIDS.Talk);
+		// The Talk window is opened only after the request coroutine ends, and only for a checked name.
+		CWindow window = _IsCheck ? CWindow.CreateWindow (SceneManager.Instance._UIContainer, UIDS.Talk) : null;
 		if (window != null) {
 			GameCharacter character = CharacterManager.Instance.SeletedCharacter;
 			Talk talk = window.transform.parent.GetComponent<Talk>();

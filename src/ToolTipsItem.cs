@@ -28,7 +28,7 @@ public class ToolTipsItem : MonoBehaviour
     public void OnClickItem()
     {
         // Item details are fetched once. Later clicks reuse the cached item.
-        if (_CurrentItem == null)
+        if (_CurrentItem == default(TradeItem))
         {
             StartCoroutine(DoGetItemToolTip());
         }
@@ -40,7 +40,7 @@ public class ToolTipsItem : MonoBehaviour
 
     private void DoOnItemInfomation()
     {
-        if (_CurrentItem != null)
+        if (_CurrentItem != default(TradeItem))
         {
             CWindow window = CWindow.Get(UIDS.ItemInfo);
             // Any open item-info window is destroyed first, so only one is ever shown.

@@ -27,7 +27,7 @@ public class TradeBoardList : DefaultList{
     }
 
     void OnLoadingToastHide() { CloseRequest(); }
-    void OnDestory() { CloseRequest();  }
+    void OnDestroy() { CloseRequest();  }
 
     public void SetOption(TradeBoardSearch searchOpt)
     {

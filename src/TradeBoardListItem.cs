@@ -267,7 +267,7 @@ public class TradeBoardListItem : BaseListItem
 
 		foreach(string tag in ARR_TAGS)
 		{
-			if(title.Contains(tag))
+			if(title.Contains(tag) && !(tag == "/귓" && title.Contains("/귓속말")))
 			{
 				// For "/w abc" the index moves past "/w" and the space, giving 3; for "@abc" it
 				// stops right after "@", giving 1.

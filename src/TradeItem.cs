@@ -430,8 +430,7 @@ public struct TradeItem
                                       );
             ti.RequiredLevel = optionalDetailNode["RequiredLevel"].AsInt;
             ti.QUALITY = optionalDetailNode["QUALITY"].AsInt;
-            // Here the price is read through AsInt and then widened to long.
-            ti.ItemPrice = optionalDetailNode["ItemPrice"].AsInt;
+            ti.ItemPrice = long.Parse(optionalDetailNode["ItemPrice"].Value);
             ti.CharacterName = optionalDetailNode["CharacterName"].Value;
             ti.ItemCount = optionalDetailNode["ItemCount"].AsInt;
             // CloseDate still uses long.Parse, so an empty or non-numeric value throws in this

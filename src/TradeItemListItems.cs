@@ -280,7 +280,7 @@ public class TradeItemListItems : DefaultList
 		CloseRequest();
 	}
 
-	private void OnDestory()
+	private void OnDestroy()
 	{
 		CloseRequest();
 	}

@@ -596,6 +596,7 @@ public class HotSpring
     public string ItemName { get; private set; }
     public string ItemClass { get; private set; }
     public string RemainingTime { get; private set; }
+    public bool IsRemoved { get; set; }
 }
 
 public class ItemAutoComplete
@@ -657,6 +658,10 @@ public struct Itemcontainer
     public Itemcontainer(string itemclass, string itemname, string url, string orginName) : this(itemclass, itemname, url)
     {
         OriginalItemName = orginName;
+    }
+
+    public Itemcontainer(string itemclass, string itemname) : this(itemclass, itemname, string.Empty)
+    {
     }
      
     public string ItemClass { get; set; }

@@ -1,0 +1,76 @@
+using System;
+using System.Reflection;
+using UnityEngine;
+
+namespace MarketPlayer
+{
+	/// <summary>
+	/// Builds scene 0 ("SInitialization"): the objects that scene holds and the code looks up.
+	/// Serialized references that are not set here are wired by the engine stand-in by field name.
+	/// </summary>
+	public static class Scene0
+	{
+		static readonly string[] SideToggles = { "tgHome", "tgNotice", "tgMyChar", "tgShop", "tgSendGold", "tgLatter",
+			"tgFriend", "tgGuild", "tgSetting", "tgCommunity", "tgUcc", "tgTradeBoard", "tgMegaphone" };
+
+		public static void Register()
+		{
+			UnityEngine.Player.RegisterScene(0, "SInitialization", Build);
+		}
+
+		public static void Build()
+		{
+			// Built inactive, so every Awake runs once the values below are set, as when a scene loads.
+			GameObject ui = New("StaticUI", null, typeof(UIPanel));
+			ui.SetActive(false);
+			New("Window", New("MainTitle", ui, typeof(UIPanel), typeof(MainTitle)), typeof(CWindow)).Set("UID", UIDS.MainTitle);
+
+			GameObject side = New("SideMenu", ui, typeof(UIPanel), typeof(SideMenu));
+			New("Window", side, typeof(CWindow)).Set("UID", UIDS.SideMenu).Set("IsStartVisible", false);
+			SideMenu menu = side.GetComponent<SideMenu>();
+			UIToggle[] toggles = new UIToggle[SideToggles.Length];
+			for (int i = 0; i < toggles.Length; i++)
+			{
+				toggles[i] = New(SideToggles[i], side, typeof(UIToggle)).GetComponent<UIToggle>();
+				toggles[i].group = 1;
+				toggles[i].startsActive = i == 0;
+				EventDelegate del = new EventDelegate(menu, "OnToggle");
+				del.parameters[0].obj = toggles[i];
+				toggles[i].onChange.Add(del);
+			}
+			menu.Set("_SideToggles", toggles);
+
+			GameObject intro = New("Intro", ui, typeof(UIPanel), typeof(AudioSource), typeof(SInitialization));
+			New("Window", intro, typeof(CWindow)).Set("UID", UIDS.Intro);
+
+			New("Toast", ui, typeof(Toast)).tag = "Toast";
+			New("LoadingToast", ui, typeof(LoadingToast));
+			ui.SetActive(true);
+		}
+
+		static GameObject New(string name, GameObject parent, params Type[] components)
+		{
+			GameObject go = new GameObject(name);
+			if (parent != null) go.transform.parent = parent.transform;
+			foreach (Type t in components) go.AddComponent(t);
+			return go;
+		}
+
+		static Component Set(this GameObject go, string field, object value)
+		{
+			foreach (Component c in go.GetComponents<Component>())
+				if (c.Set(field, value) != null) return c;
+			throw new MissingFieldException(go.name, field);
+		}
+
+		static Component Set(this Component c, string field, object value)
+		{
+			for (Type t = c.GetType(); t != null; t = t.BaseType)
+			{
+				FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+				if (f != null) { f.SetValue(c, value); return c; }
+			}
+			return null;
+		}
+	}
+}
