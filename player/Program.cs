@@ -61,7 +61,9 @@ namespace MarketPlayer
 
 		static void Print(Transform t, string path, StringBuilder sb)
 		{
-			if (!t.gameObject.activeSelf) return;
+			// A window that is not showing (off screen, or faded out) is not on the screen.
+			CWindow window = t.Find("Window")?.GetComponent<CWindow>();
+			if (!t.gameObject.activeSelf || (window != null && !window.IsShowing)) return;
 			UILabel label = t.GetComponent<UILabel>();
 			UIToggle toggle = t.GetComponent<UIToggle>();
 			UIInput input = t.GetComponent<UIInput>();

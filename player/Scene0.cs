@@ -23,10 +23,10 @@ namespace MarketPlayer
 			// Built inactive, so every Awake runs once the values below are set, as when a scene loads.
 			GameObject ui = New("StaticUI", null, typeof(UIPanel));
 			ui.SetActive(false);
-			New("Window", New("MainTitle", ui, typeof(UIPanel), typeof(MainTitle)), typeof(CWindow)).Set("UID", UIDS.MainTitle);
+			New("MainTitle", ui, typeof(UIPanel), typeof(MainTitle));
 
 			GameObject side = New("SideMenu", ui, typeof(UIPanel), typeof(SideMenu));
-			New("Window", side, typeof(CWindow)).Set("UID", UIDS.SideMenu).Set("IsStartVisible", false);
+			New("Window", side, typeof(CWindow)).Set("UID", UIDS.SideMenu).Set("IsStartVisible", false).Set("OnShowNotify", side).Set("OnHideNotify", side);
 			SideMenu menu = side.GetComponent<SideMenu>();
 			UIToggle[] toggles = new UIToggle[SideToggles.Length];
 			for (int i = 0; i < toggles.Length; i++)
@@ -41,7 +41,7 @@ namespace MarketPlayer
 			menu.Set("_SideToggles", toggles);
 
 			GameObject intro = New("Intro", ui, typeof(UIPanel), typeof(AudioSource), typeof(SInitialization));
-			New("Window", intro, typeof(CWindow)).Set("UID", UIDS.Intro);
+			New("Window", intro, typeof(CWindow)).Set("UID", UIDS.Intro).Set("OnShowNotify", null);
 
 			New("Toast", ui, typeof(Toast)).tag = "Toast";
 			New("LoadingToast", ui, typeof(LoadingToast));

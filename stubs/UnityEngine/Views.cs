@@ -34,7 +34,8 @@ namespace UnityEngine
 				GameObject root = Node(doc.RootElement, null, values);
 				foreach (var v in values) Set(v.Key, v.Value, root);
 				foreach (GameObject g in Engine.Subtree(root, false).ToList())
-					foreach (Component c in g._components.ToArray()) Wiring.Wire(c, 0);
+					foreach (Component c in g._components.ToArray())
+						Wiring.Wire(c, 0, values.Where(v => v.Key == c).SelectMany(v => v.Value.EnumerateObject()).Select(p => p.Name).ToList());
 				return root;
 			}
 		}

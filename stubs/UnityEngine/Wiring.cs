@@ -10,10 +10,12 @@ namespace UnityEngine
 	{
 		const int MaxDepth = 2;
 
-		internal static void Wire(Component c, int depth)
+		// skip: the fields a view sets itself (null there stays null)
+		internal static void Wire(Component c, int depth, ICollection<string> skip = null)
 		{
 			foreach (FieldInfo f in Serialized.Fields(c.GetType()))
 			{
+				if (skip != null && skip.Contains(f.Name)) continue;
 				object v = f.GetValue(c);
 				if (v != null && !(v is Object o && !o)) continue;
 				Type t = f.FieldType;

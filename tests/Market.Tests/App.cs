@@ -1,0 +1,118 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Market.Tests
+{
+	/// <summary>
+	/// One run of the app as the device runs it: the game server stand-in on a copy of its sample data,
+	/// scene 0 built by the player, and the frame loop stepped by the test.
+	/// </summary>
+	public sealed class App : IDisposable
+	{
+		/// <summary>The port the settings point at.</summary>
+		public static readonly int Port = int.Parse(Regex.Match(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources/Config/KO_KR/Context.json")), @"127\.0\.0\.1:(\d+)").Groups[1].Value);
+
+		public readonly string Dir = Path.Combine(Path.GetTempPath(), "market-test-" + Guid.NewGuid().ToString("N"));
+		public readonly GameServer.Server Server;
+
+		public App()
+		{
+			string from = Path.Combine(AppContext.BaseDirectory, "data");
+			foreach (string file in Directory.GetFiles(from, "*", System.IO.SearchOption.AllDirectories))
+			{
+				string to = Path.Combine(Dir, "data", Path.GetRelativePath(from, file));
+				Directory.CreateDirectory(Path.GetDirectoryName(to));
+				if (file.EndsWith(".json")) File.WriteAllText(to, File.ReadAllText(file).Replace("127.0.0.1:18650", "127.0.0.1:" + Port));
+				else File.Copy(file, to);
+			}
+			Server = new GameServer.Server(Path.Combine(Dir, "data"), Port);
+			Server.Start();
+			UnityEngine.Player.Reset();
+			DataStructs.Clear();
+			UnityEngine.Player.PersistentDataPath = Path.Combine(Dir, "persist");
+			MarketPlayer.Scene0.Register();
+			Application.LoadLevel(0);
+		}
+
+		/// <summary>Sets the server's reply for a path (relative to the data folder, without ".json").</summary>
+		public void Reply(string path, string json)
+		{
+			string file = Path.Combine(Dir, "data", path + ".json");
+			Directory.CreateDirectory(Path.GetDirectoryName(file));
+			File.WriteAllText(file, json.Replace('\'', '"'));
+		}
+
+		public void Until(Func<bool> done, string what)
+		{
+			Assert.True(UnityEngine.Player.RunUntil(done, 20), "timed out waiting for " + what);
+		}
+
+		public void Run(float seconds) { UnityEngine.Player.Run(seconds); }
+
+		/// <summary>The active scene object at path ("StaticUI/..."), or below one found by name.</summary>
+		public GameObject Find(string path)
+		{
+			GameObject go = GameObject.Find(path);
+			Assert.True(go != null, "no object " + path);
+			return go;
+		}
+
+		public T Find<T>(string path) where T : Component { return Find(path).GetComponent<T>(); }
+
+		/// <summary>The OnClick a touch sends, then a few frames.</summary>
+		public void Tap(string path) { Tap(Find(path)); }
+
+		public void Tap(GameObject go)
+		{
+			go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+			Run(0.5f);
+		}
+
+		public void Type(string path, string text) { Find<UIInput>(path).value = text; }
+
+		/// <summary>The open alert's message, or null.</summary>
+		public string Alert()
+		{
+			CAlret a = UnityEngine.Object.FindObjectOfType(typeof(CAlret)) as CAlret;
+			return a ? a.transform.Find("_lbMessage")?.GetComponent<UILabel>()?.text : null;
+		}
+
+		/// <summary>Runs the start sequence to the main screen, taking the resource update when offered.</summary>
+		public void Start(bool toMain = true)
+		{
+			Run(0.2f);
+			Until(() => Alert() != null || Main() != null, "the update alert");
+			if (Main() == null) Tap("StaticUI/Alret_TwoButton(Clone)/btnPositive");
+			if (!toMain) return;
+			Until(() => Main() != null && Main().IsShowing, "the main window");
+			Run(1.5f);
+		}
+
+		public CWindow Main() { return CWindow.Get(UIDS.Main); }
+
+		/// <summary>Signs in from the side menu's login button with an id and password.</summary>
+		public void SignIn(string id = "tester", string password = "secret")
+		{
+			LoginAlret.OnShowLoginAlret();
+			Run(0.5f);
+			Type("StaticUI/Login(Clone)/_iptID", id);
+			Type("StaticUI/Login(Clone)/_iptPassWord", password);
+			Tap("StaticUI/Login(Clone)/btnLogin");
+			Until(() => Account.IsLogin() && DataStructs.Get<object>(BestHTTP.RequestTag.LOGIN) != null, "the sign-in");
+			Run(1f);
+		}
+
+		public void Dispose()
+		{
+			UnityEngine.Player.Reset();
+			Server.Dispose();
+			try { Directory.Delete(Dir, true); } catch (IOException) { }
+		}
+	}
+}
