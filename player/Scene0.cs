@@ -21,13 +21,14 @@ namespace MarketPlayer
 		public static void Build()
 		{
 			// Built inactive, so every Awake runs once the values below are set, as when a scene loads.
-			GameObject ui = New("StaticUI", null, typeof(UIPanel));
+			GameObject ui = New("StaticUI", null, typeof(UIPanel), typeof(SceneManager));
 			ui.SetActive(false);
 			New("MainTitle", ui, typeof(UIPanel), typeof(MainTitle));
 
-			GameObject side = New("SideMenu", ui, typeof(UIPanel), typeof(SideMenu));
-			New("Window", side, typeof(CWindow)).Set("UID", UIDS.SideMenu).Set("IsStartVisible", false).Set("OnShowNotify", side).Set("OnHideNotify", side);
-			SideMenu menu = side.GetComponent<SideMenu>();
+			// SideMenu.Awake takes the first CWindow below it: the window is made first, under the field's name.
+			GameObject side = New("SideMenu", ui, typeof(UIPanel));
+			New("_Window", side, typeof(CWindow)).Set("UID", UIDS.SideMenu).Set("IsStartVisible", false).Set("OnShowNotify", side).Set("OnHideNotify", side);
+			SideMenu menu = side.AddComponent<SideMenu>();
 			UIToggle[] toggles = new UIToggle[SideToggles.Length];
 			for (int i = 0; i < toggles.Length; i++)
 			{
@@ -43,8 +44,9 @@ namespace MarketPlayer
 			GameObject intro = New("Intro", ui, typeof(UIPanel), typeof(AudioSource), typeof(SInitialization));
 			New("Window", intro, typeof(CWindow)).Set("UID", UIDS.Intro).Set("OnShowNotify", null);
 
-			New("Toast", ui, typeof(Toast)).tag = "Toast";
-			New("LoadingToast", ui, typeof(LoadingToast));
+			New("Label", New("Toast", ui, typeof(Toast)), typeof(UILabel)).transform.parent.tag = "Toast";
+			// The loading toast's collider blocks input only while ShowOnCollider has it up.
+			New("LoadingToast", ui, typeof(UIPanel), typeof(LoadingToast)).transform.Find("_Collider").GetComponent<Collider>().enabled = false;
 			ui.SetActive(true);
 		}
 

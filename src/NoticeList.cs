@@ -110,7 +110,9 @@ public class NoticeList : DefaultList {
 
 		_CurrentCategroy = item._CurrentCateogry.ID;
 
-		StartCoroutine(Clear(false));
+		// The first entry is switched on from Awake, before AsyncInit loads the list.
+		if(bfirst) bfirst = false;
+		else StartCoroutine(Clear(false));
 	}
 	
 	void DoResponse(RequestTag tag, HTTPResponse res)

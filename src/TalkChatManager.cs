@@ -294,7 +294,7 @@ public class TalkChatManager : MonoBehaviour
         if (_CachedTalk.ContainsKey(cid) && _CachedTalk[cid].ContainsKey(talk.ToName))
         {
             List<STalk> talks = _CachedTalk[cid][talk.ToName];
-            talks.Remove(talk);
+            talks.RemoveAll(s => s.MessageID == talk.MessageID && s.Type == talk.Type);
             return true;
         }
         return false;

@@ -357,6 +357,8 @@ public class TradeBoardListItem : BaseListItem
 			else
 			{
 				_MyBoardGroup.SetActive(false);
+				// A reused row may have held the player's own post.
+				_btnWhisper.enabled = true;
 			}
 		}
 

@@ -54,7 +54,7 @@ namespace GameServer
 			_listener.Close();
 		}
 
-		/// <summary>The last urlencoded form POSTed on that path (e.g. "api/CheckServer"), or null.</summary>
+		/// <summary>The last urlencoded form POSTed on that path (e.g. "api/CheckServer"), or a GET's query, or null.</summary>
 		public IReadOnlyDictionary<string, string> LastForm(string path)
 		{
 			IReadOnlyDictionary<string, string> form;
@@ -97,6 +97,8 @@ namespace GameServer
 				{
 					if (req.HttpMethod == "POST")
 						_forms[path] = ParseForm(new StreamReader(req.InputStream, Encoding.UTF8).ReadToEnd());
+					else if (req.Url.Query.Length > 1)
+						_forms[path] = ParseForm(req.Url.Query.Substring(1));
 					string file = Path.Combine(DataDir, Path.HasExtension(path) ? path : path + ".json");
 					Reply(res, File.Exists(file) ? 200 : 404, File.Exists(file) ? File.ReadAllBytes(file) : new byte[0], Path.GetExtension(file));
 				}
@@ -161,7 +163,7 @@ namespace GameServer
 			{
 				string prefix = req.QueryString["prefix"] ?? "";
 				bool v2 = req.QueryString["list-type"] == "2";
-				var files = Directory.GetFiles(dir, "*", SearchOption.AllDirectories)
+				var files = Directory.GetFiles(dir, "*", System.IO.SearchOption.AllDirectories)
 					.Select(f => new { Key = Path.GetRelativePath(dir, f).Replace('\\', '/'), Info = new FileInfo(f) })
 					.Where(f => f.Key.StartsWith(prefix, StringComparison.Ordinal))
 					.OrderBy(f => f.Key, StringComparer.Ordinal).ToList();
@@ -222,21 +224,34 @@ namespace GameServer
 
 		/// <summary>
 		/// On connect the socket's data file (whisper: a Type 21 batch; guild: the status 1 frame) goes
-		/// out as is. Whisper: each frame goes to the other sockets with CharacterName as FromName, and a
-		/// Type 2 frame comes back to the sender as its echo; both carry Ticks. Guild: each typed line
-		/// goes to every guild socket as a status 21 frame from the character of the socket's cid.
+		/// out as is; a file holding a non-zero ErrorCode refuses the upgrade with it instead. Whisper:
+		/// each frame goes to the other sockets with CharacterName as FromName, and a Type 2 frame comes
+		/// back to the sender as its echo; both carry Ticks. Guild: each typed line goes to every guild
+		/// socket as a status 21 frame from the character of the socket's cid; the other sockets hear
+		/// its join (status 3) and leave (status 4), as WebMember for the app, else as GameMember.
 		/// </summary>
 		async Task Chat(HttpListenerContext ctx, string path)
 		{
+			string file = Path.Combine(DataDir, path + ".json");
+			string first = File.Exists(file) ? File.ReadAllText(file) : null;
+			string code = first != null ? JsonNode.Parse(first)["ErrorCode"]?.ToString() : null;
+			if (code != null && code != "0")
+			{
+				Reply(ctx.Response, 200, Encoding.UTF8.GetBytes(first), ".json");
+				ctx.Response.Close();
+				return;
+			}
 			var peer = new Peer { Path = path, Cid = ctx.Request.Headers["cid"] ?? "" };
+			string member = (ctx.Request.UserAgent ?? "").StartsWith("heroes_plus") ? "WebMember" : "GameMember";
 			peer.Socket = (await ctx.AcceptWebSocketAsync(null)).WebSocket;
 			lock (_peers)
 				_peers.Add(peer);
 			if (Log != null)
 				Log("socket /" + path + " open");
-			string file = Path.Combine(DataDir, path + ".json");
-			if (File.Exists(file))
-				await peer.Send(File.ReadAllText(file));
+			if (first != null)
+				await peer.Send(first);
+			if (path == "guild")
+				await Broadcast(path, peer, new JsonObject { ["status"] = 3, [member] = NameOfCid(peer.Cid) }.ToJsonString(Json));
 			try
 			{
 				string text;
@@ -262,6 +277,8 @@ namespace GameServer
 			lock (_peers)
 				_peers.Remove(peer);
 			peer.Socket.Dispose();
+			if (path == "guild")
+				await Broadcast(path, null, new JsonObject { ["status"] = 4, [member] = NameOfCid(peer.Cid) }.ToJsonString(Json));
 		}
 
 		async Task Broadcast(string path, Peer except, string text)

@@ -20,6 +20,8 @@ namespace Market.Tests
 
 		public readonly string Dir = Path.Combine(Path.GetTempPath(), "market-test-" + Guid.NewGuid().ToString("N"));
 		public readonly GameServer.Server Server;
+		/// <summary>Every log line of this run: web pages the SDK opens, OpenURL, analytics, exceptions.</summary>
+		public readonly System.Collections.Generic.List<string> Log = new System.Collections.Generic.List<string>();
 
 		public App()
 		{
@@ -34,6 +36,7 @@ namespace Market.Tests
 			Server = new GameServer.Server(Path.Combine(Dir, "data"), Port);
 			Server.Start();
 			UnityEngine.Player.Reset();
+			UnityEngine.Player.OnLog += OnLog;
 			DataStructs.Clear();
 			UnityEngine.Player.PersistentDataPath = Path.Combine(Dir, "persist");
 			MarketPlayer.Scene0.Register();
@@ -108,8 +111,14 @@ namespace Market.Tests
 			Run(1f);
 		}
 
+		void OnLog(string line) { lock (Log) Log.Add(line); }
+
+		/// <summary>Whether a log line contains text.</summary>
+		public bool Logged(string text) { lock (Log) return Log.Exists(l => l.Contains(text)); }
+
 		public void Dispose()
 		{
+			UnityEngine.Player.OnLog -= OnLog;
 			UnityEngine.Player.Reset();
 			Server.Dispose();
 			try { Directory.Delete(Dir, true); } catch (IOException) { }
