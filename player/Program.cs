@@ -62,7 +62,8 @@ namespace MarketPlayer
 		static void Print(Transform t, string path, StringBuilder sb)
 		{
 			// A window that is not showing (off screen, or faded out) is not on the screen.
-			CWindow window = t.Find("Window")?.GetComponent<CWindow>();
+			CWindow window = null;
+			for (int i = 0; i < t.childCount && window == null; i++) window = t.GetChild(i).GetComponent<CWindow>();
 			if (!t.gameObject.activeSelf || (window != null && !window.IsShowing)) return;
 			UILabel label = t.GetComponent<UILabel>();
 			UIToggle toggle = t.GetComponent<UIToggle>();
