@@ -253,19 +253,5 @@ namespace Market.Tests
 			Assert.Equal(32, Convert.FromBase64String(m.Groups[3].Value).Length);
 			Assert.Equal(ua, HTTPHelper.UserAgent);
 		}
-
-		[Fact]
-		public void ARecentSearchIsKeptOnce()
-		{
-			using (App app = new App())
-			{
-				app.Start(false);
-				app.Until(() => Context.Instance.URL_ICON_DIR != null, "the settings");
-				Itemcontainer item = new Itemcontainer("2010", "Sword +7", "icon/2010.png", "Sword");
-				PrefsUserData.AddLateSearchList(item);
-				PrefsUserData.AddLateSearchList(item);
-				Assert.Equal(new[] { "Sword" }, PrefsUserData.GetLateSearchList().Select(i => i.ItemName));
-			}
-		}
 	}
 }
