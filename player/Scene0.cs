@@ -40,6 +40,9 @@ namespace MarketPlayer
 				toggles[i].onChange.Add(del);
 			}
 			menu.Set("_SideToggles", toggles);
+			// The card's login button calls the card's OnClickLogin, as the scene wires it.
+			Transform card = side.transform.Find("_CharacterInfo");
+			card.Find("_btnLogin").GetComponent<UIButton>().onClick.Add(new EventDelegate(card.GetComponent<SideMenuCharacterInfomaion>(), "OnClickLogin"));
 
 			GameObject intro = New("Intro", ui, typeof(UIPanel), typeof(AudioSource), typeof(SInitialization));
 			New("Window", intro, typeof(CWindow)).Set("UID", UIDS.Intro).Set("OnShowNotify", null);
