@@ -83,6 +83,8 @@ namespace GameServer
 		{
 			var req = ctx.Request;
 			var res = ctx.Response;
+			// One request a connection: a client keeps no connection to a stand-in that a test has stopped.
+			res.KeepAlive = false;
 			string path = Clean(Uri.UnescapeDataString(req.Url.AbsolutePath));
 			try
 			{

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
@@ -17,6 +19,13 @@ namespace Market.Tests
 	{
 		/// <summary>The port the settings point at.</summary>
 		public static readonly int Port = int.Parse(Regex.Match(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources/Config/KO_KR/Context.json")), @"127\.0\.0\.1:(\d+)").Groups[1].Value);
+
+		/// <summary>The app's static fields as a new process has them; each run starts from these.</summary>
+		static readonly KeyValuePair<FieldInfo, object>[] Statics = typeof(SInitialization).Assembly.GetTypes()
+			.Where(t => !t.IsGenericTypeDefinition)
+			.SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			.Where(f => !f.IsInitOnly && !f.IsLiteral)
+			.Select(f => new KeyValuePair<FieldInfo, object>(f, f.GetValue(null))).ToArray();
 
 		public readonly string Dir = Path.Combine(Path.GetTempPath(), "market-test-" + Guid.NewGuid().ToString("N"));
 		public readonly GameServer.Server Server;
@@ -37,6 +46,7 @@ namespace Market.Tests
 			Server.Start();
 			UnityEngine.Player.Reset();
 			UnityEngine.Player.OnLog += OnLog;
+			foreach (KeyValuePair<FieldInfo, object> f in Statics) f.Key.SetValue(null, f.Value);
 			DataStructs.Clear();
 			UnityEngine.Player.PersistentDataPath = Path.Combine(Dir, "persist");
 			MarketPlayer.Scene0.Register();
@@ -51,9 +61,11 @@ namespace Market.Tests
 			File.WriteAllText(file, json.Replace('\'', '"'));
 		}
 
+		/// <summary>Steps frames until done holds (an object it looks for may not be there yet), or fails.</summary>
 		public void Until(Func<bool> done, string what)
 		{
-			Assert.True(UnityEngine.Player.RunUntil(done, 20), "timed out waiting for " + what);
+			if (!UnityEngine.Player.RunUntil(() => { try { return done(); } catch (Exception) { return false; } }, 20) && !done())
+				lock (Log) Assert.Fail("timed out waiting for " + what + "; the log's end:\n" + string.Join("\n", Log.Skip(Math.Max(0, Log.Count - 15))));
 		}
 
 		public void Run(float seconds) { UnityEngine.Player.Run(seconds); }
@@ -119,9 +131,12 @@ namespace Market.Tests
 		public void Dispose()
 		{
 			UnityEngine.Player.OnLog -= OnLog;
-			UnityEngine.Player.Reset();
-			Server.Dispose();
-			try { Directory.Delete(Dir, true); } catch (IOException) { }
+			try { UnityEngine.Player.Reset(); }
+			finally
+			{
+				Server.Dispose();
+				try { Directory.Delete(Dir, true); } catch (IOException) { }
+			}
 		}
 	}
 }

@@ -91,13 +91,17 @@ namespace Market.Tests
 		static App SignedIn()
 		{
 			App app = new App();
-			app.Start();
-			app.SignIn();
-			SeletedCharacterItem aria = UnityEngine.Object.FindObjectsOfType<SeletedCharacterItem>().First(i => i.GetCharacter().Name == "Aria");
-			app.Tap(aria.transform.Find("_SeleteWidget").gameObject);
-			Assert.Equal("Aria", CharacterManager.Instance.SeletedCharacter.Name);
-			app.Until(() => !TalkChatManager.Instance.IsNullOrClose() && Talks("Bob").Count == 1, "the whisper socket and its pending batch");
-			return app;
+			try
+			{
+				app.Start();
+				app.SignIn();
+				SeletedCharacterItem aria = UnityEngine.Object.FindObjectsOfType<SeletedCharacterItem>().First(i => i.GetCharacter().Name == "Aria");
+				app.Tap(aria.transform.Find("_SeleteWidget").gameObject);
+				Assert.Equal("Aria", CharacterManager.Instance.SeletedCharacter.Name);
+				app.Until(() => !TalkChatManager.Instance.IsNullOrClose() && Talks("Bob").Count == 1, "the whisper socket and its pending batch");
+				return app;
+			}
+			catch { app.Dispose(); throw; }
 		}
 
 		static void OpenFriends(App app, string tab = null)
