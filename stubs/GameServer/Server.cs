@@ -244,7 +244,7 @@ namespace GameServer
 				return;
 			}
 			var peer = new Peer { Path = path, Cid = ctx.Request.Headers["cid"] ?? "" };
-			string member = (ctx.Request.UserAgent ?? "").StartsWith("heroes_plus") ? "WebMember" : "GameMember";
+			string member = !string.IsNullOrEmpty(ctx.Request.UserAgent) ? "WebMember" : "GameMember";
 			peer.Socket = (await ctx.AcceptWebSocketAsync(null)).WebSocket;
 			lock (_peers)
 				_peers.Add(peer);

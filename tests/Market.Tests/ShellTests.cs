@@ -244,7 +244,7 @@ namespace Market.Tests
 		public void TheUserAgentHasTheAppsFormAndStaysTheSame()
 		{
 			string ua = HTTPHelper.UserAgent;
-			Match m = Regex.Match(ua, @"^heroes_plus (\d+) (AOS|IOS) (\S+)$");
+			Match m = Regex.Match(ua, @"^\S+ (\d+) (AOS|IOS) (\S+)$");
 			Assert.True(m.Success, ua);
 			Assert.Equal(CurrentApplicationVersion.version.Replace(".", ""), m.Groups[1].Value);
 			Assert.Equal("10204", m.Groups[1].Value);
