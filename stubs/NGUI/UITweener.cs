@@ -169,7 +169,7 @@ public class TweenScale : UITweener
 }
 
 /// <summary>Springs its object's local position to target; onFinished when it arrives.</summary>
-public class SpringPosition : MonoBehaviour
+public abstract class UISpring : MonoBehaviour
 {
     public delegate void OnFinished();
 
@@ -177,21 +177,24 @@ public class SpringPosition : MonoBehaviour
     public float strength = 10f;
     public OnFinished onFinished;
 
+    /// <summary>Moves the object from p to next.</summary>
+    protected virtual void Move(Vector3 p, Vector3 next) { transform.localPosition = next; }
+
     void Update()
     {
         Vector3 p = transform.localPosition;
         Vector3 next = Vector3.Lerp(p, target, 1f - Mathf.Exp(-strength * Time.deltaTime));
         bool done = Vector3.Distance(next, target) < 0.05f;
-        transform.localPosition = done ? target : next;
+        Move(p, done ? target : next);
         if (!done) return;
         enabled = false;
         if (onFinished != null) onFinished();
     }
 
-    public static SpringPosition Begin(GameObject go, Vector3 pos, float strength)
+    protected static T Begin<T>(GameObject go, Vector3 pos, float strength) where T : UISpring
     {
-        SpringPosition sp = go.GetComponent<SpringPosition>();
-        if (sp == null) sp = go.AddComponent<SpringPosition>();
+        T sp = go.GetComponent<T>();
+        if (sp == null) sp = go.AddComponent<T>();
         sp.target = pos;
         sp.strength = strength;
         sp.onFinished = null;
@@ -200,37 +203,20 @@ public class SpringPosition : MonoBehaviour
     }
 }
 
-/// <summary>Springs a panel's local position to target, shifting its clip offset the other way.</summary>
-public class SpringPanel : MonoBehaviour
+public class SpringPosition : UISpring
 {
-    public delegate void OnFinished();
+    public static SpringPosition Begin(GameObject go, Vector3 pos, float strength) { return Begin<SpringPosition>(go, pos, strength); }
+}
 
-    public Vector3 target = Vector3.zero;
-    public float strength = 10f;
-    public OnFinished onFinished;
-
-    void Update()
+/// <summary>Springs a panel's local position to target, shifting its clip offset the other way.</summary>
+public class SpringPanel : UISpring
+{
+    protected override void Move(Vector3 p, Vector3 next)
     {
-        Vector3 p = transform.localPosition;
-        Vector3 next = Vector3.Lerp(p, target, 1f - Mathf.Exp(-strength * Time.deltaTime));
-        bool done = Vector3.Distance(next, target) < 0.05f;
-        if (done) next = target;
-        transform.localPosition = next;
+        base.Move(p, next);
         UIPanel panel = GetComponent<UIPanel>();
         if (panel != null) panel.clipOffset = panel.clipOffset - (Vector2)(next - p);
-        if (!done) return;
-        enabled = false;
-        if (onFinished != null) onFinished();
     }
 
-    public static SpringPanel Begin(GameObject go, Vector3 pos, float strength)
-    {
-        SpringPanel sp = go.GetComponent<SpringPanel>();
-        if (sp == null) sp = go.AddComponent<SpringPanel>();
-        sp.target = pos;
-        sp.strength = strength;
-        sp.onFinished = null;
-        sp.enabled = true;
-        return sp;
-    }
+    public static SpringPanel Begin(GameObject go, Vector3 pos, float strength) { return Begin<SpringPanel>(go, pos, strength); }
 }
