@@ -80,6 +80,27 @@ namespace Market.Tests
 
 		public T Find<T>(string path) where T : Component { return Find(path).GetComponent<T>(); }
 
+		/// <summary>The text of the label at path.</summary>
+		public string Text(string path) { return Find<UILabel>(path).text; }
+
+		/// <summary>The text of the label at child below c.</summary>
+		public static string Label(Component c, string child) { return c.transform.Find(child).GetComponent<UILabel>().text; }
+
+		/// <summary>The toast's current text.</summary>
+		public string ToastText() { return Find<UILabel>("StaticUI/Toast/Label").text; }
+
+		/// <summary>The path of the open window's root with a trailing "/", or null.</summary>
+		public static string Win(UIDS id) { CWindow w = CWindow.Get(id); return w == null ? null : PathOf(w.transform.parent) + "/"; }
+
+		static string PathOf(Transform t) { return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name; }
+
+		/// <summary>The back key, then a second of frames.</summary>
+		public void Back()
+		{
+			UnityEngine.Player.PressKey(KeyCode.Escape);
+			Run(1f);
+		}
+
 		/// <summary>The OnClick a touch sends, then a few frames.</summary>
 		public void Tap(string path) { Tap(Find(path)); }
 

@@ -8,14 +8,10 @@ namespace Market.Tests
 	/// <summary>Mail (letters, reader, stand-by letters) and gold transfer (send, history).</summary>
 	public class MailGoldTests
 	{
-		static string Text(App app, string path) { return app.Find<UILabel>(path).text; }
 
-		static string PathOf(Transform t) { return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name; }
 
 		/// <summary>The path of an open window's view, or null.</summary>
-		static string Win(UIDS id) { CWindow w = CWindow.Get(id); return w == null ? null : PathOf(w.transform.parent) + "/"; }
 
-		static string Toast() { return Object.FindObjectOfType<Toast>().GetComponentInChildren<UILabel>().text; }
 
 		static string Rows(int from, int count, string box)
 		{
@@ -43,8 +39,8 @@ namespace Market.Tests
 				var form = app.Server.LastForm("api/Letter");
 				Assert.Equal(new[] { "1002", "receive", "0" }, new[] { form["cid"], form["ListType"], form["lastMailID"] });
 				const string got = "StaticUI/Letter(Clone)/_GetList/_List/";
-				Assert.Equal("01-01 10:00 From0", Text(app, got + "0000/_lbName"));
-				Assert.Equal("[333333]Got 1", Text(app, got + "0001/_lbTitle"));
+				Assert.Equal("01-01 10:00 From0", app.Text(got + "0000/_lbName"));
+				Assert.Equal("[333333]Got 1", app.Text(got + "0001/_lbTitle"));
 				// A text mail (type 1) has no attachment marker.
 				Assert.False(app.Find(got + "0000").transform.Find("_spIsItem").gameObject.activeSelf);
 				Assert.True(app.Find(got + "0001").transform.Find("_spIsItem").gameObject.activeSelf);
@@ -56,7 +52,7 @@ namespace Market.Tests
 				scroll.onMomentumMove();
 				app.Until(() => GameObject.Find(got + "0020") != null, "the second page");
 				Assert.Equal("5019", app.Server.LastForm("api/Letter")["lastMailID"]);
-				Assert.Equal("01-03 10:00 From20", Text(app, got + "0020/_lbName"));
+				Assert.Equal("01-03 10:00 From20", app.Text(got + "0020/_lbName"));
 
 				// The sent tab shows when each mail was posted and to whom.
 				app.Reply("api/Letter", "{'ErrorCode':0,'ErrorMessage':'','MailListItems':[" + Rows(0, 2, "Sent") + "]}");
@@ -64,7 +60,7 @@ namespace Market.Tests
 				const string sent = "StaticUI/Letter(Clone)/_SentList/_List/";
 				app.Until(() => GameObject.Find(sent + "0001") != null, "the sent mail");
 				Assert.Equal("send", app.Server.LastForm("api/Letter")["ListType"]);
-				Assert.Equal("01-02 09:00 To1", Text(app, sent + "0001/_lbName"));
+				Assert.Equal("01-02 09:00 To1", app.Text(sent + "0001/_lbName"));
 			}
 		}
 
@@ -82,17 +78,17 @@ namespace Market.Tests
 					+ "{'ItemName':'Potion','ItemCount':3,'Icon':'icon/potion.png'},{'ItemName':'Sword','ItemCount':1,'Icon':'icon/potion.png'}]}}");
 				const string row = "StaticUI/Letter(Clone)/_GetList/_List/0001";
 				app.Tap(row);
-				app.Until(() => Win(UIDS.LetterReader) != null && Text(app, Win(UIDS.LetterReader) + "_lbContent") == "Hello", "the mail");
-				string reader = Win(UIDS.LetterReader);
+				app.Until(() => App.Win(UIDS.LetterReader) != null && app.Text(App.Win(UIDS.LetterReader) + "_lbContent") == "Hello", "the mail");
+				string reader = App.Win(UIDS.LetterReader);
 				app.Until(() => app.Find<UITexture>(reader + "_Items/item1/_iconTexture").mainTexture != null, "the item icons");
 				Assert.Equal("5001", app.Server.LastForm("api/Mail")["MailID"]);
 				// Opened mail turns grey in the list.
-				Assert.Equal("[999999]Got 1", Text(app, row + "/_lbTitle"));
-				Assert.Equal("From1", Text(app, reader + "_lbFromTO"));
-				Assert.Equal(Localization.Get("attach_golld"), Text(app, reader + "_lbInclusion"));
-				Assert.Equal("50,000", Text(app, reader + "_lbCargedGold"));
+				Assert.Equal("[999999]Got 1", app.Text(row + "/_lbTitle"));
+				Assert.Equal("From1", app.Text(reader + "_lbFromTO"));
+				Assert.Equal(Localization.Get("attach_golld"), app.Text(reader + "_lbInclusion"));
+				Assert.Equal("50,000", app.Text(reader + "_lbCargedGold"));
 				Assert.True(app.Find(reader + "_GoldGroup").activeSelf);
-				Assert.Equal(new[] { "3", "" }, new[] { 0, 1 }.Select(i => Text(app, reader + "_Items/item" + i + "/_lbItemCount")));
+				Assert.Equal(new[] { "3", "" }, new[] { 0, 1 }.Select(i => app.Text(reader + "_Items/item" + i + "/_lbItemCount")));
 				// The slots past the items stay empty.
 				Assert.False(app.Find(reader + "_Items/item2").transform.Find("_iconTexture").gameObject.activeSelf);
 
@@ -100,13 +96,13 @@ namespace Market.Tests
 				app.Reply("api/Mail", "{'ErrorCode':0,'ErrorMessage':'','MailInfo':{'Content':'Pay','chargedGold':'1234567','Gold':'5','ItemList':[]}}");
 				app.Tap(reader + "_btnClose");
 				app.Tap("StaticUI/Letter(Clone)/_GetList/_List/0000");
-				app.Until(() => Text(app, reader + "_lbContent") == "Pay", "the second mail");
-				Assert.Equal(Localization.Get("charge_golld"), Text(app, reader + "_lbInclusion"));
-				Assert.Equal("1,234,567", Text(app, reader + "_lbCargedGold"));
+				app.Until(() => app.Text(reader + "_lbContent") == "Pay", "the second mail");
+				Assert.Equal(Localization.Get("charge_golld"), app.Text(reader + "_lbInclusion"));
+				Assert.Equal("1,234,567", app.Text(reader + "_lbCargedGold"));
 				app.Reply("api/Mail", "{'ErrorCode':0,'ErrorMessage':'','MailInfo':{'Content':'Text','chargedGold':'0','Gold':'0','ItemList':[]}}");
 				app.Tap(reader + "_btnClose");
 				app.Tap(row);
-				app.Until(() => Text(app, reader + "_lbContent") == "Text", "the third mail");
+				app.Until(() => app.Text(reader + "_lbContent") == "Text", "the third mail");
 				Assert.False(app.Find(reader.TrimEnd('/')).transform.Find("_GoldGroup").gameObject.activeSelf);
 			}
 		}
@@ -124,9 +120,9 @@ namespace Market.Tests
 				const string row = "StaticUI/StandByLetter(Clone)/_LetterList/_List/0000";
 				app.Until(() => GameObject.Find(row) != null, "the stand-by letters");
 				Assert.Equal("queued", app.Server.LastForm("api/Letter")["ListType"]);
-				Assert.Equal("From : Aria / To : Kyle", Text(app, row + "/_lbName"));
+				Assert.Equal("From : Aria / To : Kyle", app.Text(row + "/_lbName"));
 				app.Tap(row);
-				Assert.Equal(Localization.Get("letter_standby_tip3"), Toast());
+				Assert.Equal(Localization.Get("letter_standby_tip3"), app.ToastText());
 				Assert.Null(CWindow.Get(UIDS.LetterReader));
 			}
 		}
@@ -170,24 +166,24 @@ namespace Market.Tests
 				app.Start();
 				app.SignIn();
 				PickGold(app, "100", "10");
-				Assert.Equal("1,100,000", Text(app, "StaticUI/SendGold(Clone)/InputGold(Clone)/_lbDisplayGold"));
+				Assert.Equal("1,100,000", app.Text("StaticUI/SendGold(Clone)/InputGold(Clone)/_lbDisplayGold"));
 				Confirm(app);
-				Assert.Equal("1,100,000", Text(app, "StaticUI/SendGold(Clone)/_lbTotGold"));
-				Assert.Equal("Aria", Text(app, "StaticUI/SendGold(Clone)/_RecevierCharacters/MyCharacterListItem(Clone)/_lbName"));
+				Assert.Equal("1,100,000", app.Text("StaticUI/SendGold(Clone)/_lbTotGold"));
+				Assert.Equal("Aria", app.Text("StaticUI/SendGold(Clone)/_RecevierCharacters/MyCharacterListItem(Clone)/_lbName"));
 				SendAndCheck(app, "1100000");
 				var check = app.Server.LastForm("api/GoldTransferCheck");
 				Assert.Equal(new[] { "1002", "1100000", "1001" }, new[] { check["cid"], check["sendCount"], check["toCID"] });
-				Assert.Equal(Localization.Get("2nd_password"), Text(app, Auth + "_lbTitleAuth"));
+				Assert.Equal(Localization.Get("2nd_password"), app.Text(Auth + "_lbTitleAuth"));
 
 				app.Reply("api/GoldTransfer", "{'ErrorCode':0,'ErrorMessage':'','Gold':'2400000'}");
 				app.Type(Auth + "_iptAuth", "pw2");
 				app.Tap(Auth + "btnOk");
-				app.Until(() => Text(app, "StaticUI/SendGold(Clone)/_lbHaveGold") == "2,400,000", "the new balance");
+				app.Until(() => app.Text("StaticUI/SendGold(Clone)/_lbHaveGold") == "2,400,000", "the new balance");
 				var send = app.Server.LastForm("api/GoldTransfer");
 				Assert.Equal(new[] { "1100000", "1001", "pw2" }, new[] { send["sendCount"], send["toCID"], send["secondpassword"] });
 				Assert.False(send.ContainsKey("authCode"));
 				Assert.Equal(2400000, CharacterManager.Instance.SeletedCharacter.Gold);
-				Assert.Equal(Localization.Get("send_gold_done"), Toast());
+				Assert.Equal(Localization.Get("send_gold_done"), app.ToastText());
 			}
 		}
 
@@ -202,12 +198,12 @@ namespace Market.Tests
 				PickGold(app, "10");
 				Confirm(app);
 				SendAndCheck(app, "100000");
-				Assert.Equal(Localization.Get("otp"), Text(app, Auth + "_lbTitleAuth"));
+				Assert.Equal(Localization.Get("otp"), app.Text(Auth + "_lbTitleAuth"));
 				Assert.Equal(UIInput.Validation.Integer, app.Find<UIInput>(Auth + "_iptAuth").validation);
 				app.Reply("api/GoldTransfer", "{'ErrorCode':0,'ErrorMessage':'','Gold':'3400000'}");
 				app.Type(Auth + "_iptAuth", "123456");
 				app.Tap(Auth + "btnOk");
-				app.Until(() => Text(app, "StaticUI/SendGold(Clone)/_lbHaveGold") == "3,400,000", "the new balance");
+				app.Until(() => app.Text("StaticUI/SendGold(Clone)/_lbHaveGold") == "3,400,000", "the new balance");
 				var send = app.Server.LastForm("api/GoldTransfer");
 				Assert.Equal("123456", send["authCode"]);
 				Assert.False(send.ContainsKey("secondpassword"));
@@ -226,7 +222,7 @@ namespace Market.Tests
 				Confirm(app);
 				app.Tap("StaticUI/SendGold(Clone)/_RecevierCharacters/MyCharacterListItem(Clone)/_tgCheck");
 				app.Tap("StaticUI/SendGold(Clone)/btnSend");
-				Assert.Equal(Localization.Get("lack_send_gold"), Toast());
+				Assert.Equal(Localization.Get("lack_send_gold"), app.ToastText());
 				Assert.Null(app.Alert());
 
 				// 3,500,000 owned: a step reaching it is refused with the warning, the total stays.
@@ -235,9 +231,9 @@ namespace Market.Tests
 				Assert.Equal(0f, app.Find<UIWidget>(input + "_lbWarning").alpha);
 				app.Tap(input + "btnGold50");
 				Assert.Equal(1f, app.Find<UIWidget>(input + "_lbWarning").alpha);
-				Assert.Equal("3,000,000", Text(app, input + "_lbDisplayGold"));
+				Assert.Equal("3,000,000", app.Text(input + "_lbDisplayGold"));
 				Confirm(app);
-				Assert.Equal("3,000,000", Text(app, "StaticUI/SendGold(Clone)/_lbTotGold"));
+				Assert.Equal("3,000,000", app.Text("StaticUI/SendGold(Clone)/_lbTotGold"));
 
 				// A wrong second password shows the server's error and keeps the balance.
 				SendAndCheck(app, "3000000");
@@ -245,7 +241,7 @@ namespace Market.Tests
 				app.Type(Auth + "_iptAuth", "bad");
 				app.Tap(Auth + "btnOk");
 				app.Until(() => app.Alert() == "The second password is wrong.", "the error alert");
-				Assert.Equal("3,500,000", Text(app, "StaticUI/SendGold(Clone)/_lbHaveGold"));
+				Assert.Equal("3,500,000", app.Text("StaticUI/SendGold(Clone)/_lbHaveGold"));
 				Assert.Equal(3500000, CharacterManager.Instance.SeletedCharacter.Gold);
 			}
 		}
@@ -265,8 +261,8 @@ namespace Market.Tests
 				const string list = "StaticUI/SendGoldHistory(Clone)/_HistoryList/";
 				app.Until(() => GameObject.Find(list + "_List/0001") != null, "the history");
 				Assert.Equal("0", app.Server.LastForm("api/GoldTransferHistory")["lastJournalID"]);
-				Assert.Equal(string.Format(Localization.Get("remain_gold_format"), "5,000,000"), Text(app, list + "_lbRemainGold"));
-				string[] Row(string r) => new[] { "_lbNickName", "_lbType", "_lbDate", "_lbBalanceGold", "_lbGold" }.Select(l => Text(app, list + "_List/" + r + "/" + l)).ToArray();
+				Assert.Equal(string.Format(Localization.Get("remain_gold_format"), "5,000,000"), app.Text(list + "_lbRemainGold"));
+				string[] Row(string r) => new[] { "_lbNickName", "_lbType", "_lbDate", "_lbBalanceGold", "_lbGold" }.Select(l => app.Text(list + "_List/" + r + "/" + l)).ToArray();
 				Assert.Equal(new[] { "Aria", "[205174]" + Localization.Get("sent_gold"), "2024-01-02 10:00", Localization.Get("balance") + " 900,000", "100,000" }, Row("0000"));
 				Assert.Equal(new[] { "Aria", "[d73939]" + Localization.Get("got_gold"), "2024-01-01 10:00", Localization.Get("balance") + " 1,000,000", "2,500,000" }, Row("0001"));
 				Assert.Equal("05_gold_plus", app.Find<UISprite>(list + "_List/0001/_spTypeIcon").spriteName);

@@ -11,7 +11,6 @@ namespace Market.Tests
 		const string MainPanel = "StaticUI/Main(Clone)/MainPanel";
 		const string Pager = MainPanel + "/_CharacterPage/_PanelPrefab(Clone)/Pager/";
 
-		static string Label(App app, string path) { return app.Find<UILabel>(path).text; }
 
 		static bool Active(string path, string child) { return GameObject.Find(path).transform.Find(child).gameObject.activeSelf; }
 
@@ -21,11 +20,6 @@ namespace Market.Tests
 			app.Run(1f);
 		}
 
-		static void Back(App app)
-		{
-			Player.PressKey(KeyCode.Escape);
-			app.Run(1f);
-		}
 
 		static SEventAlrams ServerNotices() { return DataStructs.Get<SEventAlrams>(RequestTag.SERVER_NOTICE); }
 
@@ -48,17 +42,17 @@ namespace Market.Tests
 				Assert.False(Active(MainPanel, "_CharacterPage"));
 				Assert.False(Active("StaticUI/SideMenu", "tgMyChar"));
 				Assert.True(Active("StaticUI/SideMenu", "tgNotice"));
-				Assert.Equal(Localization.Get("heroes_plus_title"), Label(app, "StaticUI/SideMenu/_CharacterInfo/_lbTitle"));
+				Assert.Equal(Localization.Get("heroes_plus_title"), app.Text("StaticUI/SideMenu/_CharacterInfo/_lbTitle"));
 				Assert.Null(app.Server.LastForm("api/ServerNotice"));
 
 				app.SignIn();
-				Assert.Equal("Aria", Label(app, Pager + "00/_lbNickName"));
-				Assert.Equal("Kyle", Label(app, Pager + "01/_lbNickName"));
+				Assert.Equal("Aria", app.Text(Pager + "00/_lbNickName"));
+				Assert.Equal("Kyle", app.Text(Pager + "01/_lbNickName"));
 				// With nothing saved the middle character is chosen, saved and shown.
 				Assert.Equal("1002", PrefsUserData.GetSelectedCharacterCID());
 				Assert.Equal(1f, app.Find<UILabel>(Pager + "01/_lbNickName").alpha);
 				Assert.Equal(0f, app.Find<UILabel>(Pager + "00/_lbNickName").alpha);
-				Assert.Equal("Kyle", Label(app, "StaticUI/SideMenu/_CharacterInfo/_lbTitle"));
+				Assert.Equal("Kyle", app.Text("StaticUI/SideMenu/_CharacterInfo/_lbTitle"));
 				Assert.True(Active("StaticUI/SideMenu", "tgMyChar"));
 				app.Until(() => ServerNotices() != null, "the server notices");
 				Assert.Equal(1002, ServerNotices().CID);
@@ -75,7 +69,7 @@ namespace Market.Tests
 				app.SignIn();
 				app.Tap(Pager + "00/_SeleteWidget");
 				Assert.Equal("1001", PrefsUserData.GetSelectedCharacterCID());
-				Assert.Equal("Aria", Label(app, "StaticUI/SideMenu/_CharacterInfo/_lbTitle"));
+				Assert.Equal("Aria", app.Text("StaticUI/SideMenu/_CharacterInfo/_lbTitle"));
 				app.Until(() => ServerNotices() != null && ServerNotices().CID == 1001, "Aria's server notices");
 				Assert.Equal("1001", app.Server.LastForm("api/ServerNotice")["cid"]);
 
@@ -90,7 +84,7 @@ namespace Market.Tests
 				app.Tap(Pager + "01/_SeleteWidget");
 				Assert.Equal("1002", PrefsUserData.GetSelectedCharacterCID());
 				Assert.True(GuildChatManager.Instance.IsNull());
-				Assert.Equal("Kyle", Label(app, "StaticUI/SideMenu/_CharacterInfo/_lbTitle"));
+				Assert.Equal("Kyle", app.Text("StaticUI/SideMenu/_CharacterInfo/_lbTitle"));
 			}
 		}
 
@@ -141,7 +135,7 @@ namespace Market.Tests
 					Assert.True(CWindow.Get(uids[i]).IsShowing, toggles[i]);
 					Assert.False(app.Main().IsShowing, toggles[i]);
 					Assert.False(SideMenu.IsShowing(), toggles[i]);
-					Assert.Equal(Localization.Get(uids[i].ToString()), Label(app, "StaticUI/MainTitle/_lbTitle"));
+					Assert.Equal(Localization.Get(uids[i].ToString()), app.Text("StaticUI/MainTitle/_lbTitle"));
 				}
 				Drag(app, 30);
 				app.Tap("StaticUI/SideMenu/tgHome");
@@ -176,29 +170,29 @@ namespace Market.Tests
 				Drag(app, 30);
 				CAlret.CreateAlretSystemError("oops", null);
 				app.Run(1f);
-				Back(app);
+				app.Back();
 				Assert.Null(app.Alert());
 				Assert.True(SideMenu.IsShowing());
-				Back(app);
+				app.Back();
 				Assert.False(SideMenu.IsShowing());
 
 				Drag(app, 30);
 				app.Tap("StaticUI/SideMenu/tgNotice");
 				app.Until(() => app.Server.LastForm("m/PacthNote") != null && !LoadingToast.IsShowing, "the lists");
 				Assert.True(CWindow.Get(UIDS.NoticeNEvent).IsShowing);
-				Back(app);
+				app.Back();
 				Assert.True(app.Main().IsShowing);
 				Assert.False(CWindow.Get(UIDS.NoticeNEvent).IsShowing);
 				Assert.True(app.Find<UIToggle>("StaticUI/SideMenu/tgHome").value);
-				Assert.Equal(Localization.Get("Main"), Label(app, "StaticUI/MainTitle/_lbTitle"));
+				Assert.Equal(Localization.Get("Main"), app.Text("StaticUI/MainTitle/_lbTitle"));
 
 				// At the start screen one press warns; a second within 2 s quits, a later one warns again.
-				Back(app);
-				Assert.Equal(Localization.Get("exit_application"), Label(app, "StaticUI/Toast/Label"));
+				app.Back();
+				Assert.Equal(Localization.Get("exit_application"), app.Text("StaticUI/Toast/Label"));
 				app.Run(2f);
-				Back(app);
+				app.Back();
 				Assert.False(Player.Quit);
-				Back(app);
+				app.Back();
 				Assert.True(Player.Quit);
 			}
 		}

@@ -64,7 +64,6 @@ namespace Market.Tests
 		const string Friends = "StaticUI/FriendList(Clone)";
 		const string TalkWin = "StaticUI/Talk(Clone)";
 
-		static string Label(Component c, string path) { return c.transform.Find(path).GetComponent<UILabel>().text; }
 
 		static bool Shown(Component c, string path) { return c.transform.Find(path).gameObject.activeSelf; }
 
@@ -115,7 +114,7 @@ namespace Market.Tests
 		static void TalkFromHistory(App app, string name)
 		{
 			OpenFriends(app, "toggleTalkList");
-			app.Tap(Row<TalkHistoryItem>(Friends + "/_TalkHistory/_Offset", r => r.name.StartsWith("_pfTalkitem") && Label(r, "_lbName") == name).gameObject);
+			app.Tap(Row<TalkHistoryItem>(Friends + "/_TalkHistory/_Offset", r => r.name.StartsWith("_pfTalkitem") && App.Label(r, "_lbName") == name).gameObject);
 			app.Until(() => OpenTalk() != null && OpenTalk()._CurrentToName == name, "the talk with " + name);
 		}
 
@@ -135,11 +134,11 @@ namespace Market.Tests
 				app.Until(() => GameObject.Find(Friends + "/_FriendList/_List/0015") != null, "the friend rows");
 				Assert.Equal("1001", app.Server.LastForm("api/FriendList")["cid"]);
 				GameObject list = app.Find(Friends + "/_FriendList/_List");
-				Assert.Equal(Localization.Get("online") + " (1)", Label(list.transform, "0000/_lbTitle"));
-				Assert.Equal("Bob Lv.60", Label(list.transform, "0001/_lbTitle"));
-				Assert.Equal(Localization.Get("offline") + " (1)", Label(list.transform, "0002/_lbTitle"));
-				Assert.Equal("Eve Lv.12", Label(list.transform, "0003/_lbTitle"));
-				Assert.Equal("3 days ago", Label(list.transform, "0003/_lbLastConTime"));
+				Assert.Equal(Localization.Get("online") + " (1)", App.Label(list.transform, "0000/_lbTitle"));
+				Assert.Equal("Bob Lv.60", App.Label(list.transform, "0001/_lbTitle"));
+				Assert.Equal(Localization.Get("offline") + " (1)", App.Label(list.transform, "0002/_lbTitle"));
+				Assert.Equal("Eve Lv.12", App.Label(list.transform, "0003/_lbTitle"));
+				Assert.Equal("3 days ago", App.Label(list.transform, "0003/_lbLastConTime"));
 				Assert.False(list.transform.Find("0004").GetComponent<UIButton>().enabled);
 
 				// The row slides open; its whisper button opens the talk with Bob (no block list loaded yet).
@@ -160,12 +159,12 @@ namespace Market.Tests
 				// The pending message is listed with its unread count; opening it sends the read receipt.
 				OpenFriends(app, "toggleTalkList");
 				TalkHistoryItem row = Row<TalkHistoryItem>(Friends + "/_TalkHistory/_Offset", r => r.name.StartsWith("_pfTalkitem"));
-				Assert.Equal("Hi Aria", Label(row, "_lbMessage"));
-				Assert.Equal("1", Label(row, "_spCnt/Label"));
-				Assert.Equal("Aria", Label(Row<TalkHistoryItem>(Friends + "/_TalkHistory/_Offset", r => r.name.StartsWith("_pfTalkTitle")), "_lbName"));
+				Assert.Equal("Hi Aria", App.Label(row, "_lbMessage"));
+				Assert.Equal("1", App.Label(row, "_spCnt/Label"));
+				Assert.Equal("Aria", App.Label(Row<TalkHistoryItem>(Friends + "/_TalkHistory/_Offset", r => r.name.StartsWith("_pfTalkTitle")), "_lbName"));
 				TalkFromHistory(app, "Bob");
 				app.Until(() => Bubble("Hi Aria") != null && bob.Got("Type", "12", "MessageID", "1", "FromName", "Aria", "ToName", "Bob").Count == 1, "the read receipt");
-				Assert.Equal("APP", Label(Bubble("Hi Aria"), "_lbKind"));
+				Assert.Equal("APP", App.Label(Bubble("Hi Aria"), "_lbKind"));
 				Assert.Equal(0, TalkChatManager.Instance.GetNewReceviedCount(1001, "Bob"));
 
 				// Sent: Bob gets it, and it shows when the server echoes it back.
@@ -332,14 +331,14 @@ namespace Market.Tests
 
 					GuildSay(app, "hello guild");
 					app.Until(() => GuildRow("hello guild") != null, "one's own message");
-					Assert.Equal("APP", Label(GuildRow("hello guild"), "_lbKind"));
+					Assert.Equal("APP", App.Label(GuildRow("hello guild"), "_lbKind"));
 					Assert.Single(bob.Got("status", "21", "CharacterName", "Aria", "Message", "hello guild"));
 					Assert.Equal("", app.Find<UIInput>(GuildWin + "/_bottom/_iptMessage").value);
 
 					bob.Send("hi from the game");
 					app.Until(() => GuildRow("hi from the game") != null, "Bob's message");
-					Assert.Equal("Bob", Label(GuildRow("hi from the game"), "_lbSender"));
-					Assert.Equal("GAME", Label(GuildRow("hi from the game"), "_lbKind"));
+					Assert.Equal("Bob", App.Label(GuildRow("hi from the game"), "_lbSender"));
+					Assert.Equal("GAME", App.Label(GuildRow("hi from the game"), "_lbKind"));
 
 					// A forbidden word hides the message; six digits of one's own warn; an empty line isn't sent.
 					bob.Send("바보");
@@ -434,7 +433,7 @@ namespace Market.Tests
 				app.Reply("api/GetWhisperBlock", "{'ErrorCode':0,'Blocks':[" + block + "]}");
 				app.Reply("api/AddWhisperBlock", "{'ErrorCode':0,'ErrorMessage':''}");
 				OpenFriends(app, "toggleBlock");
-				Func<string[]> names = () => app.Find(Friends + "/_BlockList/_Offset").GetComponentsInChildren<BlockListItem>().Select(b => Label(b, "_lbName")).ToArray();
+				Func<string[]> names = () => app.Find(Friends + "/_BlockList/_Offset").GetComponentsInChildren<BlockListItem>().Select(b => App.Label(b, "_lbName")).ToArray();
 				app.Until(() => Blocks.Get() != null && !LoadingToast.IsShowing, "the block list");
 				Assert.Empty(app.Server.LastForm("api/GetWhisperBlock"));
 				Assert.Equal(new[] { "Spammer" }, names());
@@ -459,7 +458,7 @@ namespace Market.Tests
 
 				app.Tap(Friends + "/toggleBlock");
 				app.Until(() => names().Length == 2 && !LoadingToast.IsShowing, "the list again");
-				app.Tap(app.Find(Friends + "/_BlockList/_Offset").GetComponentsInChildren<BlockListItem>().First(b => Label(b, "_lbName") == "Spammer").transform.Find("_btnRemove").gameObject);
+				app.Tap(app.Find(Friends + "/_BlockList/_Offset").GetComponentsInChildren<BlockListItem>().First(b => App.Label(b, "_lbName") == "Spammer").transform.Find("_btnRemove").gameObject);
 				app.Until(() => names().Length == 1 && !LoadingToast.IsShowing, "the removal");
 				Assert.Equal("5", app.Server.LastForm("api/AddWhisperBlock")["rowID"]);
 				Assert.Equal(new[] { "Troll" }, names());

@@ -25,12 +25,7 @@ namespace Market.Tests
 		const string Price = "{'ErrorCode':0,'Items':[{'LowestPrice':100,'HighestPrice':300,'ItemClass':'sword_01','ItemAttributeEx':'','AvgPrice':200}]}";
 
 		static string Loc(string key) { return Localization.Get(key); }
-		static string Text(App app, string path) { return app.Find<UILabel>(path).text; }
-		static string Toast() { return GameObject.Find("StaticUI/Toast/Label").GetComponent<UILabel>().text; }
 		static IReadOnlyDictionary<string, string> Sent(App app, string path) { return app.Server.LastForm(path); }
-		static string Label(Component row, string child) { return row.transform.Find(child).GetComponent<UILabel>().text; }
-		static string PathOf(Transform t) { return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name; }
-		static string Win(UIDS id) { return PathOf(CWindow.Get(id).transform.parent) + "/"; }
 
 		/// <summary>Does act, then waits for a new request on the path and for done (by default: the loading toast gone).</summary>
 		static IReadOnlyDictionary<string, string> After(App app, string path, System.Action act, System.Func<bool> done = null)
@@ -64,7 +59,6 @@ namespace Market.Tests
 			return GameObject.Find(list) == null ? null : All<TradeItemListItem>(list).Select(r => r.gameObject).FirstOrDefault();
 		}
 
-		static void Back(App app) { UnityEngine.Player.PressKey(KeyCode.Escape); app.Run(1); }
 
 		/// <summary>Taps a row and waits for the detail panel (and the market price its stand asks); returns its path.</summary>
 		static string OpenDetail(App app, GameObject row, bool priced = true)
@@ -72,7 +66,7 @@ namespace Market.Tests
 			if (priced) After(app, "api/Market/GetPrice", () => app.Tap(row));
 			else app.Tap(row);
 			app.Until(() => CWindow.Get(UIDS.ItemInfo) != null && CWindow.Get(UIDS.ItemInfo).IsShowing, "the item detail");
-			return Win(UIDS.ItemInfo);
+			return App.Win(UIDS.ItemInfo);
 		}
 
 		[Fact]
@@ -84,10 +78,10 @@ namespace Market.Tests
 				app.SignIn();
 				OpenMarket(app, Ti(501, "Sword", 15000, 3));
 				string stand = OpenDetail(app, Row()) + "_ItemBuyStand/";
-				Assert.Equal(new[] { "300", "100", "3,500,000" }, new[] { Text(app, stand + "_lbUpPrice"), Text(app, stand + "_lbDwonPrice"), Text(app, stand + "_lbMyHaveGold") });
+				Assert.Equal(new[] { "300", "100", "3,500,000" }, new[] { app.Text(stand + "_lbUpPrice"), app.Text(stand + "_lbDwonPrice"), app.Text(stand + "_lbMyHaveGold") });
 				app.Tap(stand + "_btnView");
 				app.Tap(stand + "_goActiveGroup/btnPlus");
-				Assert.Equal("30,000", Text(app, stand + "_lbAtPrice"));
+				Assert.Equal("30,000", app.Text(stand + "_lbAtPrice"));
 
 				app.Reply("api/Market/BuyTradeItemCheck", "{'ErrorCode':0,'IsBinded':false,'IsExpire':true}");
 				app.Reply("api/Market/BuyTradeItem", "{'ErrorCode':0,'gold':'3470000'}");
@@ -97,14 +91,14 @@ namespace Market.Tests
 
 				// An empty code keeps the dialog; the second password goes out under its own name.
 				app.Tap("StaticUI/Alret_Auth(Clone)/btnOk");
-				Assert.Equal(Loc("not_input_auth"), Toast());
+				Assert.Equal(Loc("not_input_auth"), app.ToastText());
 				app.Type("StaticUI/Alret_Auth(Clone)/_iptAuth", "pw12");
 				var buy = After(app, "api/Market/BuyTradeItem", () => app.Tap("StaticUI/Alret_Auth(Clone)/btnOk"));
 				Assert.Equal(new[] { "2", "501", "pw12" }, new[] { buy["buycount"], buy["tid"], buy["secondpassword"] });
 				Assert.False(buy.ContainsKey("authCode"));
-				Assert.Equal(Loc("buy_tradeitem_success"), Toast());
+				Assert.Equal(Loc("buy_tradeitem_success"), app.ToastText());
 				Assert.Equal(3470000, CharacterManager.Instance.SeletedCharacter.Gold);
-				Assert.Equal("", Label(Row().transform, "_lbItemCount"));
+				Assert.Equal("", App.Label(Row().transform, "_lbItemCount"));
 				app.Until(() => !CWindow.Get(UIDS.ItemInfo).IsShowing, "the detail to close");
 			}
 		}
@@ -122,7 +116,7 @@ namespace Market.Tests
 				app.Tap(stand + "_goActiveGroup/btnPlus");
 				app.Tap(stand + "_goActiveGroup/btnPlus");
 				app.Tap(stand + "_goActiveGroup/btnPlus");
-				Assert.Equal("4,500,000", Text(app, stand + "_lbAtPrice"));
+				Assert.Equal("4,500,000", app.Text(stand + "_lbAtPrice"));
 				app.Tap(stand + "_goActiveGroup/btnBuy");
 				Assert.Equal(Loc("error_gold_not_enough"), app.Alert());
 				app.Tap("StaticUI/Alret_OneButton(Clone)/btnPositive");
@@ -154,7 +148,7 @@ namespace Market.Tests
 
 		static InventoryItem Slot(int slot) { return All<InventoryItem>("StaticUI/MyInventory(Clone)/_MyInv").First(s => s.Slot == slot); }
 
-		static string SlotCount(int slot) { return Label(Slot(slot), "_lbItemCount"); }
+		static string SlotCount(int slot) { return App.Label(Slot(slot), "_lbItemCount"); }
 
 		[Fact]
 		public void SellsAfterTheFeeCheckAndKeepsTheDuration()
@@ -167,22 +161,22 @@ namespace Market.Tests
 				string stand = OpenDetail(app, Slot(2).gameObject) + "_RegisterGroup/_ItemSellStand/";
 				app.Tap(stand + "_btnView");
 				Assert.Equal("200", app.Find<UIInput>(stand + "_goActiveGroup/_iptAtPrice").value);
-				Assert.Equal("1,000", Text(app, stand + "_lbTotPrice"));
+				Assert.Equal("1,000", app.Text(stand + "_lbTotPrice"));
 				app.Tap(stand + "_goActiveGroup/7day");
 				app.Type(stand + "_goActiveGroup/_iptAtPrice", "1500");
 				app.Tap(stand + "_goActiveGroup/btnMinus");
-				Assert.Equal("6,000", Text(app, stand + "_lbTotPrice"));
+				Assert.Equal("6,000", app.Text(stand + "_lbTotPrice"));
 
 				app.Reply("api/Market/AddTradeItemCheck", "{'ErrorCode':0,'TradeFee':'150','TotalPrice':'6000','IsExpire':false}");
 				app.Reply("api/Market/AddTradeItem", "{'ErrorCode':0,'Gold':'3400000'}");
 				var check = After(app, "api/Market/AddTradeItemCheck", () => app.Tap(stand + "_goActiveGroup/btnConfirm"));
 				Assert.Equal(new[] { "0", "9002", "4", "1500", "7" }, new[] { check["collection"], check["itemID"], check["num"], check["unitPrice"], check["durationDays"] });
 				Assert.Equal(string.Format(Loc("check_add_tradeitem"), "Sword", 6000, 150), app.Alert());
-				Assert.Equal(Loc("trade_fee_infomation"), Toast());
+				Assert.Equal(Loc("trade_fee_infomation"), app.ToastText());
 				var add = After(app, "api/Market/AddTradeItem", () => app.Tap("StaticUI/Alret_TwoButton(Clone)/btnPositive"));
 				Assert.Equal(new[] { "4", "1500", "7", "" }, new[] { add["num"], add["unitPrice"], add["durationDays"], add["authCode"] });
-				Assert.Equal(Loc("registration_item_done"), Toast());
-				Assert.Equal("3,400,000", Text(app, "StaticUI/MyInventory(Clone)/_lbHaveGold"));
+				Assert.Equal(Loc("registration_item_done"), app.ToastText());
+				Assert.Equal("3,400,000", app.Text("StaticUI/MyInventory(Clone)/_lbHaveGold"));
 				Assert.Equal("1", SlotCount(2));
 				Assert.Equal("7", PlayerPrefs.GetString("TradeRegistrationDay_1002"));
 
@@ -206,10 +200,10 @@ namespace Market.Tests
 				app.Tap(stand + "_btnView");
 				app.Type(stand + "_goActiveGroup/_iptAtPrice", "12a");
 				app.Tap(stand + "_goActiveGroup/btnConfirm");
-				Assert.Equal(Loc("error_trade_price_out_of_range"), Toast());
+				Assert.Equal(Loc("error_trade_price_out_of_range"), app.ToastText());
 				app.Type(stand + "_goActiveGroup/_iptAtPrice", "0");
 				app.Tap(stand + "_goActiveGroup/btnConfirm");
-				Assert.Equal(Loc("input_sell_price_low"), Toast());
+				Assert.Equal(Loc("input_sell_price_low"), app.ToastText());
 				Assert.Null(Sent(app, "api/Market/AddTradeItemCheck"));
 
 				app.Type(stand + "_goActiveGroup/_iptAtPrice", "700");
@@ -243,11 +237,11 @@ namespace Market.Tests
 				app.SignIn();
 				OpenMyTrade(app, Ti(601, "Sword", 15000, 3) + "," + Ti(602, "Bow", 900, 1, "bow_01", "Bow"));
 				Assert.Equal("MYITEM", Sent(app, "api/Market/TradeItem")["tradeCategory"]);
-				Assert.Equal(Loc("sold_tip"), Toast());
+				Assert.Equal(Loc("sold_tip"), app.ToastText());
 				const string list = "StaticUI/MyTrade(Clone)/_TradeList/_Offset";
 				MyTradeListItem[] rows = All<MyTradeListItem>(list);
-				Assert.Equal(new[] { "Sword", "Bow" }, rows.Select(r => Label(r, "_lbItemName")));
-				Assert.Equal("15,000", Label(rows[0], "_lbSellPrice"));
+				Assert.Equal(new[] { "Sword", "Bow" }, rows.Select(r => App.Label(r, "_lbItemName")));
+				Assert.Equal("15,000", App.Label(rows[0], "_lbSellPrice"));
 
 				// The player's own listing opens without the buy stand.
 				string info = OpenDetail(app, rows[0].gameObject, false);
@@ -258,21 +252,21 @@ namespace Market.Tests
 				Assert.Equal("Bow" + Loc("cancel_tradeitem_desc"), app.Alert());
 				app.Reply("api/Market/CancelTradeItem", "{'ErrorCode':0}");
 				Assert.Equal("602", After(app, "api/Market/CancelTradeItem", () => app.Tap("StaticUI/Alret_TwoButton(Clone)/btnPositive"))["tID"]);
-				Assert.Equal(Loc("cancel_tradeitem_success"), Toast());
+				Assert.Equal(Loc("cancel_tradeitem_success"), app.ToastText());
 				Assert.Single(All<MyTradeListItem>(list));
 
 				app.Reply("api/Market/TradeItem", "{'ErrorCode':0,'Items':[" + Ti(590, "Helm", 400, 1, "helm_01", "Helm") + "]}");
 				Assert.Equal("MYTRADEHISTORY", After(app, "api/Market/TradeItem", () => app.Tap(list + "/_OnViewCompletePrefab(Clone)/btnViewComplete"))["tradeCategory"]);
 				app.Until(() => All<MyTradeListItem>(list).Length == 2, "the completed rows");
 				MyTradeListItem sold = All<MyTradeListItem>(list).Single(r => r.IsSelled);
-				Assert.Equal("Helm", Label(sold, "_lbItemName"));
+				Assert.Equal("Helm", App.Label(sold, "_lbItemName"));
 				Assert.False(sold.transform.Find("_btnCancel").gameObject.activeSelf);
 			}
 		}
 
 		static string Favorites(App app, System.Action act, string toast)
 		{
-			return After(app, "api/Market/FavoritesItem", act, () => Toast() == toast || app.Alert() != null)["Type"];
+			return After(app, "api/Market/FavoritesItem", act, () => app.ToastText() == toast || app.Alert() != null)["Type"];
 		}
 
 		[Fact]
@@ -288,9 +282,9 @@ namespace Market.Tests
 				Assert.Equal("1", Sent(app, "api/Market/FavoritesItem")["Type"]);
 				const string list = "StaticUI/MyTrade(Clone)/_BookmarkList/Offset";
 				BookMarkItem[] rows = All<BookMarkItem>(list);
-				Assert.Equal(new[] { "Bow", "Sword" }, rows.Select(r => Label(r, "_lbName")));
-				Assert.Equal(string.Format("[ff1e00]{0}▲[-] [1774b7]{0}▼[-]", Loc("dontknow")), Label(rows[0], "_lbPrice"));
-				Assert.Equal("[ff1e00]300▲[-] [1774b7]100▼[-]", Label(rows[1], "_lbPrice"));
+				Assert.Equal(new[] { "Bow", "Sword" }, rows.Select(r => App.Label(r, "_lbName")));
+				Assert.Equal(string.Format("[ff1e00]{0}▲[-] [1774b7]{0}▼[-]", Loc("dontknow")), App.Label(rows[0], "_lbPrice"));
+				Assert.Equal("[ff1e00]300▲[-] [1774b7]100▼[-]", App.Label(rows[1], "_lbPrice"));
 
 				app.Reply("api/Market/FavoritesItem", "{'ErrorCode':0}");
 				Assert.Equal("3", Favorites(app, () => app.Tap(rows[0].transform.Find("tgBookmark").gameObject), string.Format(Loc("remove_bookmark_remove"), "Bow")));
@@ -350,14 +344,14 @@ namespace Market.Tests
 				var letes = SimpleJSON.JSONNode.Parse(PlayerPrefs.GetString("LeteSearchList"))["Letes"];
 				Assert.Equal(new[] { "Sword", "Bow" }, letes.Childs.Select(n => n["ItemName"].Value));
 
-				Back(app);
-				Back(app);
-				Back(app);
+				app.Back();
+				app.Back();
+				app.Back();
 				OpenMyTrade(app, "");
 				After(app, "api/Market/GetPrice", () => app.Tap("StaticUI/MyTrade(Clone)/toggleSearched"));
 				LateSearchListItem[] rows = All<LateSearchListItem>("StaticUI/MyTrade(Clone)/_LateSearchList/Offset");
-				Assert.Equal(new[] { "Bow", "Sword" }, rows.Select(r => Label(r, "_lbName")));
-				Assert.Equal("[ff1e00]300▲[-] [1774b7]100▼[-]", Label(rows[1], "_lbPrice"));
+				Assert.Equal(new[] { "Bow", "Sword" }, rows.Select(r => App.Label(r, "_lbName")));
+				Assert.Equal("[ff1e00]300▲[-] [1774b7]100▼[-]", App.Label(rows[1], "_lbPrice"));
 				app.Reply("api/Market/TradeItem", "{'ErrorCode':0,'Items':[" + Ti(502, "Bow", 900, 1, "bow_01", "Bow") + "]}");
 				Assert.Equal("Bow", After(app, "api/Market/TradeItem", () => app.Tap(rows[0].gameObject), () => Row() != null)["search"]);
 			}
@@ -376,16 +370,16 @@ namespace Market.Tests
 				app.Tap("StaticUI/SideMenu/tgShop");
 				app.Tap("StaticUI/TradePlace(Clone)/btnBuyItem");
 				app.Tap("StaticUI/TradePlaceBuy(Clone)/btnNormalSearch");
-				var sent = After(app, "api/Market/TradeItemSearchString", () => app.Tap(Win(UIDS.NormalSearch) + "_btnSearchHistory"),
+				var sent = After(app, "api/Market/TradeItemSearchString", () => app.Tap(App.Win(UIDS.NormalSearch) + "_btnSearchHistory"),
 					() => GameObject.Find("StaticUI/SearchHistory(Clone)/_Offset/SearchHistoryListItem(Clone)") != null);
 				Assert.Equal(new[] { "", "1" }, new[] { sent["searchString"], sent["methodType"] });
 				SearchHistoryListItem[] rows = All<SearchHistoryListItem>("StaticUI/SearchHistory(Clone)/_Offset");
-				Assert.Equal(new[] { "bow", "sword", "helm" }, rows.Select(r => Label(r, "_lbName")));
+				Assert.Equal(new[] { "bow", "sword", "helm" }, rows.Select(r => App.Label(r, "_lbName")));
 
 				app.Tap(rows[1].gameObject);
 				app.Run(1);
 				Assert.True(CWindow.Get(UIDS.NormalSearch).IsShowing);
-				Assert.Equal("sword", app.Find<UIInput>(Win(UIDS.NormalSearch) + "_iptItemName").value);
+				Assert.Equal("sword", app.Find<UIInput>(App.Win(UIDS.NormalSearch) + "_iptItemName").value);
 			}
 		}
 
@@ -401,7 +395,7 @@ namespace Market.Tests
 				app.Reply("api/Inventory", "{'ErrorCode':0,'Items':[" + Inv(-1, 1, 1) + "," + Inv(-1, 4, 1, "helm_01") + "]}");
 				Assert.False(After(app, "api/Inventory", () => app.Tap("StaticUI/SideMenu/tgMyChar")).ContainsKey("collection"));
 				const string inv = "StaticUI/MyInventory(Clone)/";
-				Assert.Equal(new[] { "Kyle", "3,500,000", "45Lv. Mage" }, new[] { Text(app, inv + "_lbNickName"), Text(app, inv + "_lbHaveGold"), Text(app, inv + "_lbLevelNClass") });
+				Assert.Equal(new[] { "Kyle", "3,500,000", "45Lv. Mage" }, new[] { app.Text(inv + "_lbNickName"), app.Text(inv + "_lbHaveGold"), app.Text(inv + "_lbLevelNClass") });
 				Assert.Equal(new[] { InventoryItem.Parts.RIGHTHAND, InventoryItem.Parts.HEAD }, All<InventoryItem>(inv + "_CombatInv").Where(Filled).Select(s => s.Part).OrderBy(p => p));
 
 				app.Reply("api/StorageStatus", "{'ErrorCode':0,'StorageStatus':[{'IsOpen':true,'collection':0},{'IsOpen':true,'collection':1},{'IsOpen':false,'collection':2}]}");
@@ -438,20 +432,20 @@ namespace Market.Tests
 				app.SignIn();
 				var get = OpenBoard(app);
 				Assert.Equal(new[] { "43", "0", "1" }, new[] { get["bbsno"], get["stype"], get["page"] });
-				Assert.Equal("[Sell][3A1111]Sword /귓속말 Bob", Text(app, BoardRows + "0000/_lbTitle"));
-				Assert.Equal(new[] { "Alice", "2016-01-02", "2" }, new[] { Text(app, BoardRows + "0000/_lbUpLoader"), Text(app, BoardRows + "0000/_lbDate"), Text(app, BoardRows + "0000/_lbCommentCnt") });
+				Assert.Equal("[Sell][3A1111]Sword /귓속말 Bob", app.Text(BoardRows + "0000/_lbTitle"));
+				Assert.Equal(new[] { "Alice", "2016-01-02", "2" }, new[] { app.Text(BoardRows + "0000/_lbUpLoader"), app.Text(BoardRows + "0000/_lbDate"), app.Text(BoardRows + "0000/_lbCommentCnt") });
 				Assert.Null(GameObject.Find(BoardRows + "0000/_MyBoardGroup"));
 				Assert.NotNull(GameObject.Find(BoardRows + "0001/_MyBoardGroup"));
 				Assert.False(app.Find<UIButton>(BoardRows + "0001/_btnWhisper").enabled);
 
 				app.Tap("StaticUI/TradeBoard(Clone)/btnSearch");
-				Assert.Equal(Loc("input_serach_text"), Toast());
+				Assert.Equal(Loc("input_serach_text"), app.ToastText());
 				app.Reply("m/TradeBoard", "{'ErrorCode':0,'Response':[]}");
 				app.Type("StaticUI/TradeBoard(Clone)/_iptSearchWord", "long bow");
 				app.Find<UIPopupList>("StaticUI/TradeBoard(Clone)/_plTypes").value = Loc("preparing");
 				get = After(app, "m/TradeBoard", () => app.Tap("StaticUI/TradeBoard(Clone)/btnSearch"));
 				Assert.Equal(new[] { "43", "2", "long bow" }, new[] { get["bbsno"], get["stype"], get["stext"] });
-				Assert.Equal(Loc("not_board_list_item"), Text(app, "StaticUI/TradeBoard(Clone)/_TradeBoardList/_lbError"));
+				Assert.Equal(Loc("not_board_list_item"), app.Text("StaticUI/TradeBoard(Clone)/_TradeBoardList/_lbError"));
 
 				app.Reply("m/TradeBoard", Board);
 				Assert.Equal("44", After(app, "m/TradeBoard", () => app.Tap("StaticUI/TradeBoard(Clone)/toggleBuy"))["bbsno"]);
@@ -476,7 +470,7 @@ namespace Market.Tests
 				app.Reply("m/TradeBoardCompletion", "{'result':true}");
 				var done = After(app, "m/TradeBoardCompletion", () => app.Tap(BoardRows + "0000/_MyBoardGroup/_btnComplte"));
 				Assert.Equal(new[] { "43", "8" }, new[] { done["bbsno"], done["postno"] });
-				Assert.Equal(Loc("board_complete"), Text(app, BoardRows + "0000/_lbCategoryName"));
+				Assert.Equal(Loc("board_complete"), app.Text(BoardRows + "0000/_lbCategoryName"));
 
 				app.Reply("m/TradeBoardDelete", "{'result':false,'ErrorCode':-1}");
 				After(app, "m/TradeBoardDelete", () => app.Tap(BoardRows + "0000/_MyBoardGroup/btnRemove"));
@@ -486,7 +480,7 @@ namespace Market.Tests
 				Assert.Equal("8", After(app, "m/TradeBoardDelete", () => app.Tap(BoardRows + "0000/_MyBoardGroup/btnRemove"), () => GameObject.Find(BoardRows + "0001") == null)["postno"]);
 
 				// The row now shows the other poster's post, who can be whispered.
-				Assert.Equal("Alice", Text(app, BoardRows + "0000/_lbUpLoader"));
+				Assert.Equal("Alice", app.Text(BoardRows + "0000/_lbUpLoader"));
 				Assert.Null(GameObject.Find(BoardRows + "0000/_MyBoardGroup"));
 				Assert.True(app.Find<UIButton>(BoardRows + "0000/_btnWhisper").enabled);
 			}
@@ -507,12 +501,12 @@ namespace Market.Tests
 				app.Reply("api/GCM/CheckCharacterName", "{'ErrorCode':0}");
 				Assert.Equal("Bob", After(app, "api/GCM/CheckCharacterName", () => app.Tap("StaticUI/Alret_Input(Clone)/btnPositive"),
 					() => CWindow.Get(UIDS.Talk) != null && CWindow.Get(UIDS.Talk).IsShowing)["CharacterName"]);
-				Assert.Equal("Bob", Text(app, "StaticUI/MainTitle/_lbTitle"));
+				Assert.Equal("Bob", app.Text("StaticUI/MainTitle/_lbTitle"));
 
 				app.Type("StaticUI/Talk(Clone)/_bottom/_iptMessage", "너 바보야");
 				app.Tap("StaticUI/Talk(Clone)/_bottom/_btnSend");
 				app.Until(() => All<TalkMessageItem>("StaticUI/Talk(Clone)/_ScrollVeiw").Length > 0, "the sent line");
-				Assert.Equal(new[] { Loc("system_whisper_forbidden") }, All<TalkMessageItem>("StaticUI/Talk(Clone)/_ScrollVeiw").Select(m => Label(m, "_lbMessage")).Distinct());
+				Assert.Equal(new[] { Loc("system_whisper_forbidden") }, All<TalkMessageItem>("StaticUI/Talk(Clone)/_ScrollVeiw").Select(m => App.Label(m, "_lbMessage")).Distinct());
 			}
 		}
 

@@ -36,7 +36,6 @@ namespace Market.Tests
 			app.Until(() => DataStructs.Get<List<QuickDyeColor>>(RequestTag.QUICK_DYE_SEARCH) != null, "the dye colours");
 		}
 
-		static string Text(App app, string path) { return app.Find<UILabel>(path).text; }
 
 		static IReadOnlyDictionary<string, string> Sent(App app, string path) { return app.Server.LastForm(path); }
 
@@ -114,15 +113,15 @@ namespace Market.Tests
 				Assert.True(tabs[0].GetComponent<UIToggle>().value);
 
 				Assert.Equal(2, Rows(app, Grid));
-				Assert.Equal(new[] { "Sword", "3", "30Lv.", 3000000000L.ToString("n0"), "Bob" }, new[] { "_lbItemName", "_lbItemCount", "_lbLevel", "_lbSellPrice", "_lbSeller" }.Select(f => Text(app, Grid + "/0000/" + f)));
+				Assert.Equal(new[] { "Sword", "3", "30Lv.", 3000000000L.ToString("n0"), "Bob" }, new[] { "_lbItemName", "_lbItemCount", "_lbLevel", "_lbSellPrice", "_lbSeller" }.Select(f => app.Text(Grid + "/0000/" + f)));
 				Assert.Equal(2, app.Find(Grid + "/0000/_StarOffset").GetComponentsInChildren<UISprite>().Count(x => x.enabled));
-				Assert.Equal("", Text(app, Grid + "/0001/_lbItemCount"));
+				Assert.Equal("", app.Text(Grid + "/0001/_lbItemCount"));
 
 				// The bow tab searches its sub; an empty answer says so.
 				app.Reply("api/Market/TradeItem", Items(new string[0]));
 				app.Tap(tabs[2].gameObject);
 				Assert.Equal("weapon", Searched(app, "tradeCategorySub", "bow")["tradeCategory"]);
-				Assert.Equal(Localization.Get("not_trade_item"), Text(app, List + "/_lbError"));
+				Assert.Equal(Localization.Get("not_trade_item"), app.Text(List + "/_lbError"));
 				Assert.Equal(0, Rows(app, Grid));
 			}
 		}
@@ -140,13 +139,13 @@ namespace Market.Tests
 				app.Tap(app.Find(Buy + "/_Offset").GetComponentsInChildren<MainCategoryItem>().First(m => m.MainCategory == "armor").gameObject);
 				Searched(app, "tradeCategory", "armor");
 				Assert.Equal(20, Rows(app, Grid));
-				Assert.Equal(new[] { "X+5", "X+1", "C0" }, new[] { 0, 1, 2 }.Select(i => Text(app, Grid + "/" + i.ToString("0000") + "/_lbItemName")));
+				Assert.Equal(new[] { "X+5", "X+1", "C0" }, new[] { 0, 1, 2 }.Select(i => app.Text(Grid + "/" + i.ToString("0000") + "/_lbItemName")));
 
 				app.Reply("api/Market/TradeItem", Items(new[] { Ti(40, "d", "D", 10, 1, 100, 1), Ti(41, "e", "E", 10, 1, 100, 1) }));
 				ScrollTo(app, Grid, 10);
 				Searched(app, "pageNo", "2");
 				Assert.Equal(22, Rows(app, Grid));
-				Assert.Equal("E", Text(app, Grid + "/0021/_lbItemName"));
+				Assert.Equal("E", app.Text(Grid + "/0021/_lbItemName"));
 			}
 		}
 		[Fact]
@@ -182,7 +181,7 @@ namespace Market.Tests
 					Assert.Equal(new[] { "Rarity", "2", "2" }, new[] { "Key", "Value", "SearchType" }.Select(k => rarity[0][k].Value));
 					Assert.True(app.Find(List + "/SubScroll/_SubCateogryOffset").GetComponentsInChildren<SubCategoryItem>().First(t => t._SubCategoy.Name == "sword").GetComponent<UIToggle>().value);
 					Assert.Equal(1, Rows(app, Grid));
-					Assert.Equal("Blade", Text(app, Grid + "/0000/_lbItemName"));
+					Assert.Equal("Blade", app.Text(Grid + "/0000/_lbItemName"));
 				}
 				finally { TradeItemListItems._IsUsedViewItems = false; }
 			}
@@ -267,7 +266,7 @@ namespace Market.Tests
 				JSONNode a = JSONNode.Parse(sent["Attributes"])["Attributes"];
 				Assert.Equal(new[] { "Color1R=0@10", "Color1G=0@12", "Color1B=255@14", "Color1R=0@11", "Color1G=0@13", "Color1B=255@15" },
 					Enumerable.Range(0, 6).Select(i => a[i]["Key"].Value + "=" + a[i]["Value"].Value + "@" + a[i]["SearchType"].Value));
-				Assert.Equal("Blue Robe", Text(app, Grid + "/0000/_lbItemName"));
+				Assert.Equal("Blue Robe", app.Text(Grid + "/0000/_lbItemName"));
 			}
 		}
 		[Fact]
@@ -289,7 +288,7 @@ namespace Market.Tests
 				app.Type(w + "/_iptItemName", "Sw");
 				app.Until(() => GameObject.Find(w + "/_Offset/SmartSearchListItem(Clone)") != null, "the suggestions");
 				Assert.Equal("Sw", Sent(app, "api/Market/WordByItemInfos")["Word"]);
-				Assert.Equal("30Lv.", Text(app, w + "/_Offset/SmartSearchListItem(Clone)/_lbLv"));
+				Assert.Equal("30Lv.", app.Text(w + "/_Offset/SmartSearchListItem(Clone)/_lbLv"));
 
 				// Refining (4) and total (10) options and untitled ones are not offered.
 				string[] stats = { "ATK", "DEF", "HP", "MP", "STR", "DEX" };
@@ -318,7 +317,7 @@ namespace Market.Tests
 				ScrollTo(app, grid, 10);
 				app.Until(() => GameObject.Find(grid + "/0020") != null, "the second page");
 				Assert.Equal("2", Sent(app, "api/Market/SmartSearch")["pageNo"]);
-				Assert.Equal("Sword 20", Text(app, grid + "/0020/_lbItemName"));
+				Assert.Equal("Sword 20", app.Text(grid + "/0020/_lbItemName"));
 			}
 		}
 		[Fact]
