@@ -61,20 +61,19 @@ namespace MarketPlayer
 
 		static void Print(Transform t, string path, StringBuilder sb, bool hidden = false)
 		{
+			if (!t.gameObject.activeSelf) return;
 			// A window that is not showing (off screen, or faded out) is not on the screen; a window opened inside it is.
 			CWindow window = null;
 			for (int i = 0; i < t.childCount && window == null; i++) window = t.GetChild(i).GetComponent<CWindow>();
-			if (!t.gameObject.activeSelf) return;
 			if (window != null) hidden = !window.IsShowing;
 			UILabel label = t.GetComponent<UILabel>();
 			UIToggle toggle = t.GetComponent<UIToggle>();
 			UIInput input = t.GetComponent<UIInput>();
-			bool button = t.GetComponent<UIButton>() != null;
 			if (hidden) { }
 			else if (input != null) sb.AppendLine(path + " [input] " + input.value);
 			else if (toggle != null) sb.AppendLine(path + (toggle.value ? " [x]" : " [ ]"));
 			else if (label != null && !string.IsNullOrEmpty(label.text)) sb.AppendLine(path + " \"" + label.text + "\"");
-			else if (button) sb.AppendLine(path + " [button]");
+			else if (t.GetComponent<UIButton>() != null) sb.AppendLine(path + " [button]");
 			for (int i = 0; i < t.childCount; i++) Print(t.GetChild(i), path + "/" + t.GetChild(i).name, sb, hidden);
 		}
 	}
