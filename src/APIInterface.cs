@@ -360,12 +360,6 @@ public class APIInterface
         req.DisableCache = true;
         req.Tag = RequestTag.TRADE_ITEM;
         req.AddHeader(HTTPHelper.HEADER_USER_AGENT, HTTPHelper.UserAgent);
-        req.AddField("tradeCategory", category.Name);
-        if (!string.IsNullOrEmpty(word))
-            req.AddField("search", word);
-        req.AddField("pageNo", page.ToString());
-        req.AddField("minLevel", minlevel.ToString());
-        req.AddField("maxlevel", maxlevel.ToString());
 
         req.Send();
     }

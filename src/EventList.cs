@@ -116,6 +116,8 @@ public class EventList : DefaultList {
 		{
 			CAlret.CreateAlretSystemError(message, null);
 		}
+		
+		LoadingToast.Hide();
 	}
 	
 	/// <summary>

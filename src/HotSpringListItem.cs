@@ -32,7 +32,7 @@ public class HotSpringListItem : MonoBehaviour {
 	}
 
 	public bool Equal(int channel, string townname) {
-		// TownName is null until SetHotSpringItem runs, so Equal must not be called before that.
+		// TownName is null until SetHotSpringItem or Summit sets it, so Equal must not be called before that.
 		if(Channel == channel && TownName.Equals(townname))
 			return true;
 		return false;
@@ -40,13 +40,11 @@ public class HotSpringListItem : MonoBehaviour {
 
 	// Group header caption (EventAlram).
 	public string Summit {
-		get { return TownName; }
 		set { _lbPlace.text = TownName = value; }
 	}
 
 	// The group's item names.
 	public string Titles {
-		get { return _lbitemnames.text; }
 		set { _lbitemnames.text = value; }
 	}
 

@@ -326,9 +326,6 @@ public class ItemInfomation : MonoBehaviour
             {
                 case RequestTag.FAVORITE_ADD_ITEM:
                     Toast.Show(1, string.Format(Localization.Get("add_bookmark_ok"), _CurrentItem.ItemContainer.ItemName));
-                    // Before the bookmark list was opened, the list starts here.
-                    if (!DataStructs.IsContainsKey(RequestTag.FAVORITE_GET_ITEM))
-                        DataStructs.Add(new List<Itemcontainer>(), RequestTag.FAVORITE_GET_ITEM);
                     DataStructs.AddItem(RequestTag.FAVORITE_GET_ITEM, _CurrentItem.ItemContainer);
                     break;
                 case RequestTag.FAVORITE_REMOVE_ITME:

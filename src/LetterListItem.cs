@@ -90,9 +90,9 @@ public class LetterListItem : BaseListItem
 			
 			LetterReader _letterReader = _reader.GetComponentInParent< LetterReader >();
 				
-			StartCoroutine( _letterReader.InitLetterDetail( _CurrentItem  ) );
-			
 			_reader.OnShowAnimateMove( true ,  new Vector3( 0.0f , - 197.0f , 0.0f) , 10.0f );
+			
+			StartCoroutine( _letterReader.InitLetterDetail( _CurrentItem  ) );
 		}
 		else
 		{

@@ -59,7 +59,7 @@ public class MainTitle : MonoBehaviour
 
         CWindows current = CWindow.PopCurrentWindow();
         if (current.Window != null)
-            current.Window.OnHideAnimateMove(true, 10f, true);
+            current.Window.OnHideAnimateMove(true, 10f);
 
         CWindows prev = CWindow.PeekCurrentWindow();
         CWindow side = CWindow.Get(UIDS.SideMenu);

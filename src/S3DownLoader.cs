@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;
@@ -143,19 +144,19 @@ public class S3DownLoader : MonoBehaviour
         {
             task = Task.FromException<T>(e);
         }
-        task.ContinueWith(t =>
-        {
-            if (token.IsCancellationRequested)
-                return;
-            T args = t.IsCompletedSuccessfully ? t.Result : failed();
-            if (!t.IsCompletedSuccessfully)
-                Debug.LogWarning("S3DownLoader Error : " + (t.Exception != null ? t.Exception.GetBaseException().Message : "Canceled"));
-            Player.Post(() =>
-            {
-                if (!token.IsCancellationRequested)
-                    callback(this, args);
-            });
-        });
+        StartCoroutine(WaitFor(task, token, failed, callback));
+    }
+
+    private IEnumerator WaitFor<T>(Task<T> task, CancellationToken token, Func<T> failed, EventHandler<T> callback) where T : EventArgs
+    {
+        while (!task.IsCompleted)
+            yield return null;
+        if (token.IsCancellationRequested)
+            yield break;
+        T args = task.IsCompletedSuccessfully ? task.Result : failed();
+        if (!task.IsCompletedSuccessfully)
+            Debug.LogWarning("S3DownLoader Error : " + (task.Exception != null ? task.Exception.GetBaseException().Message : "Canceled"));
+        callback(this, args);
     }
 }
 

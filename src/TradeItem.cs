@@ -217,8 +217,6 @@ public struct TradeItem
 
         if (optionalStatNode.Childs.Count() > 0)
         {
-            // long.Parse throws on an empty or non-numeric TID here, unlike the TryParse in the
-            // other branch. ItemPrice and CloseDate below behave the same way.
             ti.TID = long.Parse(optionalDetailNode["TID"].Value);
             ti.ItemContainer = new Itemcontainer(
                     optionalDetailNode["ItemClass"].Value,
@@ -433,8 +431,6 @@ public struct TradeItem
             ti.ItemPrice = long.Parse(optionalDetailNode["ItemPrice"].Value);
             ti.CharacterName = optionalDetailNode["CharacterName"].Value;
             ti.ItemCount = optionalDetailNode["ItemCount"].AsInt;
-            // CloseDate still uses long.Parse, so an empty or non-numeric value throws in this
-            // branch too.
             ti.CloseDate = long.Parse(optionalDetailNode["CloseDate"].Value);
             ti.ItemColor = optionalDetailNode["ItemColor"].Value;
             ti.MaxDurability = optionalDetailNode["MaxDurability"].AsInt;

@@ -135,8 +135,7 @@ namespace Market.Tests
 		/// <summary>Signs in from the side menu's login button with an id and password.</summary>
 		public void SignIn(string id = "tester", string password = "secret")
 		{
-			LoginAlret.OnShowLoginAlret();
-			Run(0.5f);
+			Tap("StaticUI/SideMenu/_CharacterInfo/_btnLogin");
 			Type("StaticUI/Login(Clone)/_iptID", id);
 			Type("StaticUI/Login(Clone)/_iptPassWord", password);
 			Tap("StaticUI/Login(Clone)/btnLogin");

@@ -8,11 +8,6 @@ namespace Market.Tests
 	/// <summary>Mail (letters, reader, stand-by letters) and gold transfer (send, history).</summary>
 	public class MailGoldTests
 	{
-
-
-		/// <summary>The path of an open window's view, or null.</summary>
-
-
 		static string Rows(int from, int count, string box)
 		{
 			return string.Join(",", Enumerable.Range(from, count).Select(i => "{'MailID':'" + (5000 + i) + "','MailType':" + (i == 0 ? 1 : 2)
@@ -84,6 +79,7 @@ namespace Market.Tests
 				Assert.Equal("5001", app.Server.LastForm("api/Mail")["MailID"]);
 				// Opened mail turns grey in the list.
 				Assert.Equal("[999999]Got 1", app.Text(row + "/_lbTitle"));
+				Assert.Equal("[333333]Got 1", app.Text(reader + "_lbTitle"));
 				Assert.Equal("From1", app.Text(reader + "_lbFromTO"));
 				Assert.Equal(Localization.Get("attach_golld"), app.Text(reader + "_lbInclusion"));
 				Assert.Equal("50,000", app.Text(reader + "_lbCargedGold"));

@@ -120,6 +120,27 @@ namespace Market.Tests
 		}
 
 		[Fact]
+		public void TheEventListsNextPageHidesTheLoadingToast()
+		{
+			using (App app = new App())
+			{
+				System.Func<int, int, string> events = (from, count) => "{'ErrorCode':0,'Response':[" + string.Join(",", Enumerable.Range(from, count)
+					.Select(i => "{'Title':'E" + i + "','Link':'','Image':'','OpenDate':'','CloseDate':'','Summary':'','Mno':" + i + ",'Link2':'','IsMobile':true}")) + "]}";
+				app.Reply("m/EventList", events(0, 20));
+				app.Start();
+				OpenFromSideMenu(app);
+				app.Tap(Window + "/_tgEvent");
+				app.Reply("m/EventList", events(20, 5));
+				UIScrollView scroll = app.Find<UIScrollView>(Window + "/_eventList");
+				scroll.transform.localPosition += new Vector3(0, 3000, 0);
+				scroll.onMomentumMove();
+				app.Until(() => Texts(app, Window + "/_eventList", "_lbTitle").Length == 25, "page 2");
+				Assert.Equal("2", app.Server.LastForm("m/EventList")["page"]);
+				Assert.False(LoadingToast.IsShowing);
+			}
+		}
+
+		[Fact]
 		public void TheNewsPanelGroupsHotSpringsAndShowsTheDailyNews()
 		{
 			using (App app = new App())
@@ -132,11 +153,11 @@ namespace Market.Tests
 				app.Until(() => DataStructs.Get<SimpleJSON.JSONNode>(RequestTag.HOT_SPRING).Count == 3, "the hot springs");
 				Assert.Equal("server_pr", app.Server.LastForm("api/TodayNews/HotSpring")["servername"]);
 				// One group per channel and town.
-				app.Until(() => app.Find(Panel + "/_newsScroll/_NewsOffset").GetComponentsInChildren<HotSpringListItem>().Any(g => g.Titles == "Rock,"), "the groups");
+				app.Until(() => app.Find(Panel + "/_newsScroll/_NewsOffset").GetComponentsInChildren<HotSpringListItem>().Any(g => App.Label(g, "_lbitemnames") == "Rock,"), "the groups");
 				HotSpringListItem[] groups = app.Find(Panel + "/_newsScroll/_NewsOffset").GetComponentsInChildren<HotSpringListItem>();
-				Assert.Contains(groups, g => g.Summit == "North" && g.Titles == "Egg,Leaf,");
-				Assert.Contains(groups, g => g.Summit == "North" && g.Titles == "Rock,");
-				Assert.DoesNotContain(groups, g => g.Titles == "Egg,Leaf,Rock,");
+				Assert.Contains(groups, g => App.Label(g, "_lbPlace") == "North" && App.Label(g, "_lbitemnames") == "Egg,Leaf,");
+				Assert.Contains(groups, g => App.Label(g, "_lbPlace") == "North" && App.Label(g, "_lbitemnames") == "Rock,");
+				Assert.DoesNotContain(groups, g => App.Label(g, "_lbitemnames") == "Egg,Leaf,Rock,");
 
 				app.Tap(Panel + "/_scrollNewsSubMenu/toggleMission");
 				app.Run(1f);

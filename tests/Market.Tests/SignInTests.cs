@@ -21,8 +21,7 @@ namespace Market.Tests
 
 		static void OpenLogin(App app)
 		{
-			LoginAlret.OnShowLoginAlret();
-			app.Run(0.5f);
+			app.Tap("StaticUI/SideMenu/_CharacterInfo/_btnLogin");
 		}
 
 		static void CloseAlert(App app)

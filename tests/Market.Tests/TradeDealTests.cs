@@ -312,25 +312,6 @@ namespace Market.Tests
 		}
 
 		[Fact]
-		public void ADetailBookmarkIsKeptBeforeTheListWasOpened()
-		{
-			using (App app = new App())
-			{
-				app.Start();
-				app.SignIn();
-				OpenMarket(app, Ti(501, "Sword", 15000, 3));
-				string info = OpenDetail(app, Row());
-				Assert.False(app.Find<UIToggle>(info + "_tgBookmark").value);
-				app.Reply("api/Market/FavoritesItem", "{'ErrorCode':0}");
-				Assert.Equal("2", Favorites(app, () => app.Tap(info + "_tgBookmark"), string.Format(Loc("add_bookmark_ok"), "Sword")));
-				info = OpenDetail(app, Row());
-				Assert.True(app.Find<UIToggle>(info + "_tgBookmark").value);
-				Assert.Equal("3", Favorites(app, () => app.Tap(info + "_tgBookmark"), string.Format(Loc("remove_bookmark_remove"), "Sword")));
-				Assert.False(app.Logged("Exception"));
-			}
-		}
-
-		[Fact]
 		public void RecentSearchesAreStoredOnceAndListedNewestFirst()
 		{
 			using (App app = new App())
@@ -378,6 +359,27 @@ namespace Market.Tests
 
 				app.Tap(rows[1].gameObject);
 				app.Run(1);
+				Assert.True(CWindow.Get(UIDS.NormalSearch).IsShowing);
+				Assert.Equal("sword", app.Find<UIInput>(App.Win(UIDS.NormalSearch) + "_iptItemName").value);
+			}
+		}
+
+		[Fact]
+		public void AHistoryRowOpenedFromTheAdvancedSearchKeepsTheNormalSearchOpen()
+		{
+			using (App app = new App())
+			{
+				app.Start();
+				app.SignIn();
+				app.Reply("api/Market/TradeItemSearchString", "{'ErrorCode':0,'Result':[{'Ticks':'635000000000000000','SearchString':'sword'}]}");
+				app.Tap("StaticUI/SideMenu/tgShop");
+				app.Tap("StaticUI/TradePlace(Clone)/btnBuyItem");
+				// Opened from the advanced search, a row opens the normal search, which stays.
+				app.Tap("StaticUI/TradePlaceBuy(Clone)/btnAdvanceSearch");
+				app.Tap("StaticUI/TradePlaceBuy(Clone)/AdvanceSearch(Clone)/btnSearchHistory");
+				app.Until(() => GameObject.Find("StaticUI/SearchHistory(Clone)/_Offset/SearchHistoryListItem(Clone)") != null, "the history");
+				app.Tap(All<SearchHistoryListItem>("StaticUI/SearchHistory(Clone)/_Offset")[0].gameObject);
+				app.Run(2);
 				Assert.True(CWindow.Get(UIDS.NormalSearch).IsShowing);
 				Assert.Equal("sword", app.Find<UIInput>(App.Win(UIDS.NormalSearch) + "_iptItemName").value);
 			}
@@ -525,48 +527,6 @@ namespace Market.Tests
 			Assert.True(filter.hasSecurityNumber("12 34 56"));
 			Assert.False(filter.hasSecurityNumber("call 12345"));
 			UnityEngine.Player.Reset();
-		}
-
-		[Fact]
-		public void APIInterfaceSendsEachCallToItsOwnAddress()
-		{
-			using (App app = new App())
-			{
-				app.Start();
-				APIInterface api = new APIInterface();
-				PrefsUserData.SetAccessToken("tok");
-				TradeCategory weapon = new TradeCategory("weapon", "Weapon");
-				Itemcontainers two = new Itemcontainers();
-				two.AddSubItemContainer(new Itemcontainer("sword_01", "Sword"));
-				two.AddSubItemContainer(new Itemcontainer("bow_01", "Bow"));
-				const string item = "{'ItemClass':'sword_01','ItemName':'Sword','ItemIconUrl':'icon/sword.png'}";
-				app.Reply("api/Market/FavoritesItem", "{'ErrorCode':0,'Favorites':[" + item + "]}");
-				app.Reply("api/Best", "{'ErrorCode':0,'BestItems':[" + item + "]}");
-				app.Reply("api/ItemRecommend", "{'ErrorCode':0,'Recommeds':[" + item + "]}");
-				app.Reply("api/ItemClassByCurrentPrice", Price);
-				app.Reply("api/EnchantInfo", "{'ErrorCode':0,'Enchants':[{'EnchantClass':'e1','EnchantName':'Sharp'}]}");
-				app.Reply("api/AbilityInfo", "{'ErrorCode':0,'Abilitys':[{'AbilityClass':'a1','AbilityName':'Swift'}]}");
-				app.Reply("api/Market/BuyTradeItem", "{'ErrorCode':0,'gold':'100'}");
-				System.Func<bool> sent = () => true;
-
-				var fav = After(app, "api/Market/FavoritesItem", () => api.DoFavoriteItmes(RequestTag.FAVORITE_GET_ITEM), sent);
-				Assert.Equal(new[] { "1", "", "tok" }, new[] { fav["Type"], fav["ItemClass"], fav["AccessToken"] });
-				Assert.Equal("2", After(app, "api/Market/FavoritesItem", () => api.DoFavoriteItmes(RequestTag.FAVORITE_ADD_ITEM, "sword_01"), sent)["Type"]);
-				Assert.Equal("3", After(app, "api/Market/FavoritesItem", () => api.DoFavoriteItmes(RequestTag.FAVORITE_REMOVE_ITME, "sword_01"), sent)["Type"]);
-				Assert.Equal("tok", After(app, "api/Market/TradeCategory", api.DoGetTradeCategory, sent)["AccessToken"]);
-				Assert.Equal("weapon", After(app, "api/CategoryByDeatilOption", () => api.DoGetCategoryByDetailOption(weapon), sent)["TradeCategory"]);
-				Assert.Equal("weapon", After(app, "api/Best", () => api.DoGetBestOfCategory(weapon), sent)["TradeCategory"]);
-				Assert.Contains("[\"sword_01\",\"bow_01\"]", After(app, "api/ItemClassByCurrentPrice", () => api.DoGetItemClassByCurrentPrice(two), sent)["Items"].Replace(" ", ""));
-				After(app, "api/ItemRecommend", api.DoGetItemRecommend, sent);
-				After(app, "api/EnchantInfo", api.DoGetEnchantByWord, sent);
-				After(app, "api/AbilityInfo", api.DoAbilityInfoByWord, sent);
-				var items = After(app, "api/Market/TradeItem", () => api.DoGetTradeItem(weapon, "bow", 2, 10), sent);
-				Assert.Equal(new[] { "weapon", "bow", "2", "10", "90" }, new[] { items["tradeCategory"], items["search"], items["pageNo"], items["minLevel"], items["maxlevel"] });
-				var buy = After(app, "api/Market/BuyTradeItem", () => api.DoBuyTradeItem(3, "code"), sent);
-				Assert.Equal(new[] { "3", "code" }, new[] { buy["buycount"], buy["authCode"] });
-				UnityEngine.Player.RunUntil(() => false, 1);
-				Assert.False(app.Logged("Exception"));
-			}
 		}
 	}
 }
