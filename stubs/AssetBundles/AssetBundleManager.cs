@@ -1,4 +1,4 @@
-// Stand-in for Unity's AssetBundleManager sample (AssetBundles): a bundle file is a ZIP of assets named like the assets.
+// Replacement for Unity's AssetBundleManager sample (AssetBundles): a bundle file is a ZIP of assets named like the assets.
 using System;
 using System.Collections;
 using System.IO;

@@ -9,13 +9,11 @@ namespace BestHTTP
         public Uri Address { get; private set; }
         // The app's own BestHTTP.Authentication.Credentials (in src), kept as it is handed in.
         public object Credentials { get; private set; }
-        public bool IsTransparent { get; private set; }
 
         public HTTPProxy(Uri address, object credentials, bool isTransparent)
         {
             Address = address;
             Credentials = credentials;
-            IsTransparent = isTransparent;
         }
 
         internal WebProxy ToWebProxy()

@@ -2,18 +2,16 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Net;
 using System.Net.Http;
-using System.Threading;
 using System.Threading.Tasks;
 using BestHTTP.Caching;
 using UnityEngine;
 
 namespace BestHTTP
 {
-    public enum HTTPMethods { Get, Head, Post, Put, Delete, Patch }
+    public enum HTTPMethods { Get, Post }
 
-    public enum HTTPRequestStates { Initial, Queued, Processing, Finished, Error, Aborted, ConnectionTimedOut, TimedOut }
+    public enum HTTPRequestStates { Queued = 1, Processing, Finished, Error, ConnectionTimedOut, TimedOut }
 
     public delegate void OnRequestFinishedDelegate(HTTPRequest originalRequest, HTTPResponse response);
 
@@ -42,7 +40,6 @@ namespace BestHTTP
     {
         readonly List<KeyValuePair<string, string>> _Headers = new List<KeyValuePair<string, string>>();
         List<KeyValuePair<string, string>> _Fields = new List<KeyValuePair<string, string>>();
-        CancellationTokenSource _Cts;
         volatile bool _Done;
 
         public Uri Uri { get; private set; }
@@ -104,24 +101,16 @@ namespace BestHTTP
             Response = null;
             Exception = null;
             State = HTTPRequestStates.Queued;
-            _Cts = new CancellationTokenSource();
             var message = CreateMessage();
-            var token = _Cts.Token;
-            Task.Run(() => Process(message, token));
+            Task.Run(() => Process(message));
             return this;
-        }
-
-        public void Abort()
-        {
-            if (_Cts != null && State <= HTTPRequestStates.Processing)
-                _Cts.Cancel();
         }
 
         internal HttpRequestMessage CreateMessage()
         {
             var message = new HttpRequestMessage(new HttpMethod(MethodType.ToString().ToUpperInvariant()), Uri);
             message.Headers.ConnectionClose = !IsKeepAlive;
-            if (MethodType != HTTPMethods.Get && MethodType != HTTPMethods.Head)
+            if (MethodType != HTTPMethods.Get)
                 message.Content = new FormUrlEncodedContent(_Fields);
             foreach (var h in _Headers)
                 if (!message.Headers.TryAddWithoutValidation(h.Key, h.Value) && message.Content != null)
@@ -132,14 +121,14 @@ namespace BestHTTP
             return message;
         }
 
-        async Task Process(HttpRequestMessage message, CancellationToken token)
+        async Task Process(HttpRequestMessage message)
         {
             try
             {
                 State = HTTPRequestStates.Processing;
-                using (var res = await HTTPManager.ClientFor(Proxy ?? HTTPManager.Proxy).SendAsync(message, token))
+                using (var res = await HTTPManager.ClientFor(Proxy ?? HTTPManager.Proxy).SendAsync(message))
                 {
-                    var data = await res.Content.ReadAsByteArrayAsync(token);
+                    var data = await res.Content.ReadAsByteArrayAsync();
                     Response = new HTTPResponse((int)res.StatusCode, res.ReasonPhrase, data);
                 }
                 if (MethodType == HTTPMethods.Get && !DisableCache && Response.IsSuccess)
@@ -149,8 +138,7 @@ namespace BestHTTP
             catch (Exception e)
             {
                 Exception = e;
-                State = token.IsCancellationRequested ? HTTPRequestStates.Aborted
-                    : e is OperationCanceledException ? HTTPRequestStates.TimedOut
+                State = e is OperationCanceledException ? HTTPRequestStates.TimedOut
                     : e.InnerException is TimeoutException || e.InnerException is OperationCanceledException ? HTTPRequestStates.ConnectionTimedOut
                     : HTTPRequestStates.Error;
             }

@@ -37,9 +37,6 @@ public class EventDelegate
 
     public EventDelegate(MonoBehaviour target, string methodName) { mTarget = target; mMethodName = methodName; }
 
-    public MonoBehaviour target { get { return mTarget; } }
-    public string methodName { get { return mMethodName; } }
-
     /// <summary>One slot per argument of the target method.</summary>
     public Parameter[] parameters
     {
@@ -65,8 +62,6 @@ public class EventDelegate
                 if (m.Name == mMethodName) return m;
         return null;
     }
-
-    public bool Execute() { return Execute((Component)null); }
 
     /// <summary>
     /// Calls the method. An argument with no object set gets the widget that fired the event
@@ -108,8 +103,6 @@ public class EventDelegate
         }
         return t.IsValueType ? Activator.CreateInstance(t) : null;
     }
-
-    public static void Execute(List<EventDelegate> list) { Execute(list, null); }
 
     internal static void Execute(List<EventDelegate> list, Component sender)
     {

@@ -1,4 +1,4 @@
-// Replacement for the NGUI UI kit (draws nothing): buttons, toggles, inputs, popup lists, bars and listeners that keep state and fire their events.
+// Replacement for the NGUI UI kit (draws nothing): buttons, toggles, inputs, popup lists and bars that keep state and fire their events; UIEventListener's delegate types.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -41,7 +41,6 @@ public class UIToggle : MonoBehaviour
     /// <summary>Toggles sharing a non-zero group are exclusive.</summary>
     public int group;
     public bool startsActive;
-    public bool optionCanBeNone;
     public List<EventDelegate> onChange = new List<EventDelegate>();
 
     bool mIsActive = true;
@@ -54,7 +53,7 @@ public class UIToggle : MonoBehaviour
         set
         {
             if (!mStarted) startsActive = value;
-            else if (group == 0 || value || optionCanBeNone) Set(value);
+            else if (group == 0 || value) Set(value);
         }
     }
 
@@ -101,8 +100,8 @@ public class UIToggle : MonoBehaviour
 
 public class UIInput : MonoBehaviour
 {
-    public enum KeyboardType { Default, ASCIICapable, NumbersAndPunctuation, URL, NumberPad, PhonePad, NamePhonePad, EmailAddress }
-    public enum Validation { None, Integer, Float, Alphanumeric, Username, Name }
+    public enum KeyboardType { NumberPad = 4, EmailAddress = 7 }
+    public enum Validation { None, Integer }
 
     public UILabel label;
     public KeyboardType keyboardType;
@@ -132,9 +131,6 @@ public class UIInput : MonoBehaviour
     void Start() { UpdateLabel(); }
 
     void UpdateLabel() { if (label != null) label.text = mValue.Length > 0 ? mValue : mDefaultText; }
-
-    /// <summary>What the return key does.</summary>
-    public void Submit() { EventDelegate.Execute(onSubmit, this); }
 
     /// <summary>Empties the input.</summary>
     public void ClearText() { value = ""; }
@@ -215,17 +211,4 @@ public class UIEventListener : MonoBehaviour
     public delegate void VoidDelegate(GameObject go);
     public delegate void BoolDelegate(GameObject go, bool state);
     public delegate void FloatDelegate(GameObject go, float delta);
-
-    public VoidDelegate onClick;
-    public BoolDelegate onPress;
-
-    public static UIEventListener Get(GameObject go)
-    {
-        UIEventListener l = go.GetComponent<UIEventListener>();
-        if (l == null) l = go.AddComponent<UIEventListener>();
-        return l;
-    }
-
-    void OnClick() { if (onClick != null) onClick(gameObject); }
-    void OnPress(bool isPressed) { if (onPress != null) onPress(gameObject, isPressed); }
 }

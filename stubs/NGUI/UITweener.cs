@@ -4,9 +4,8 @@ using UnityEngine;
 
 public abstract class UITweener : MonoBehaviour
 {
-    public enum Style { Once, Loop, PingPong }
+    public enum Style { Once, PingPong }
 
-    public static UITweener current;
     public Style style = Style.Once;
     public float duration = 1f;
     public List<EventDelegate> onFinished = new List<EventDelegate>();
@@ -20,8 +19,7 @@ public abstract class UITweener : MonoBehaviour
     void Update()
     {
         mFactor += (duration > 0f ? Time.deltaTime / duration : 1f) * mDirection;
-        if (style == Style.Loop && mFactor > 1f) mFactor -= Mathf.Floor(mFactor);
-        else if (style == Style.PingPong && (mFactor > 1f || mFactor < 0f))
+        if (style == Style.PingPong && (mFactor > 1f || mFactor < 0f))
         {
             mFactor = mFactor > 1f ? 2f - mFactor : -mFactor;
             mDirection = -mDirection;
@@ -31,10 +29,7 @@ public abstract class UITweener : MonoBehaviour
             mFactor = Mathf.Clamp01(mFactor);
             OnUpdate(mFactor);
             enabled = false;
-            UITweener old = current;
-            current = this;
-            try { EventDelegate.Execute(onFinished, this); }
-            finally { current = old; }
+            EventDelegate.Execute(onFinished, this);
             return;
         }
         OnUpdate(mFactor);

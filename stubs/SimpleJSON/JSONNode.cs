@@ -252,7 +252,7 @@ namespace SimpleJSON
                             sb.Append((char)code);
                             pos += 4;
                             break;
-                        default: throw Fail("bad escape"); break;
+                        default: throw Fail("bad escape");
                     }
                 }
             }

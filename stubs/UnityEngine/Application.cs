@@ -1,5 +1,4 @@
 // Stand-in for the Unity engine: Application (an Android device; scenes come from Player.RegisterScene).
-using System;
 using System.IO;
 
 namespace UnityEngine
@@ -7,11 +6,6 @@ namespace UnityEngine
 	public static class Application
 	{
 		public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
-		public static bool isMobilePlatform { get { return true; } }
-		public static bool isEditor { get { return false; } }
-		public static bool isPlaying { get { return true; } }
-		public static string version { get { return "1.0.0"; } }
-		public static string dataPath { get { return AppContext.BaseDirectory; } }
 		public static bool runInBackground;
 		public static int targetFrameRate = -1;
 
@@ -36,12 +30,11 @@ namespace UnityEngine
 
 		public static void LoadLevel(string name) { Player.LoadScene(name); }
 		public static void LoadLevel(int index) { Player.LoadScene(index); }
-		public static AsyncOperation LoadLevelAsync(string name) { return Player.LoadScene(name); }
 		public static AsyncOperation LoadLevelAsync(int index) { return Player.LoadScene(index); }
 	}
 
 	public enum RuntimePlatform
 	{
-		OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13
+		IPhonePlayer = 8, Android = 11
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Instantiate, a deep copy of a hierarchy with its serialized fields (see CONTRACT.md).
+// Stand-in for the Unity engine: Instantiate, a deep copy of a hierarchy with its serialized fields.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -157,15 +157,5 @@ namespace UnityEngine
 			if (!found && options == SendMessageOptions.RequireReceiver)
 				Debug.LogError("SendMessage " + name + " has no receiver! (" + go.name + ")");
 		}
-
-		internal static void Broadcast(GameObject go, string name, object arg, bool hasArg, SendMessageOptions options)
-		{
-			bool found = false;
-			foreach (GameObject g in Subtree(go, true).ToList())
-				foreach (Component c in g._components.ToArray())
-					if (c is MonoBehaviour && !c._destroyed && g.activeInHierarchy) found |= Call(c, name, arg, hasArg);
-			if (!found && options == SendMessageOptions.RequireReceiver)
-				Debug.LogError("BroadcastMessage " + name + " has no receiver! (" + go.name + ")");
-		}
 	}
 }

@@ -38,8 +38,6 @@ namespace UnityEngine
 			Engine.Activation(this, was);
 		}
 
-		public bool CompareTag(string t) { return tag == t; }
-
 		public Component AddComponent(Type componentType) { return Engine.Add(this, componentType, 0); }
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 
@@ -48,17 +46,14 @@ namespace UnityEngine
 		public Component[] GetComponents(Type type) { return _components.Where(c => type.IsInstanceOfType(c)).ToArray(); }
 		public T[] GetComponents<T>() { return GetComponents(typeof(T)).Cast<T>().ToArray(); }
 
-		public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
 		public Component GetComponentInChildren(Type type, bool includeInactive) { return InChildren(type, includeInactive).FirstOrDefault(); }
 		public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
 		public T GetComponentInChildren<T>(bool includeInactive) { return (T)(object)GetComponentInChildren(typeof(T), includeInactive); }
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return InChildren(type, includeInactive).ToArray(); }
 		public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive) { return InChildren(typeof(T), includeInactive).Cast<T>().ToArray(); }
 
 		public Component GetComponentInParent(Type type) { return InParents(type).FirstOrDefault(); }
 		public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T)); }
-		public T[] GetComponentsInParent<T>(bool includeInactive = false) { return InParents(typeof(T), includeInactive).Cast<T>().ToArray(); }
 
 		IEnumerable<Component> InChildren(Type type, bool includeInactive)
 		{
@@ -68,10 +63,10 @@ namespace UnityEngine
 				foreach (Component c in child.gameObject.InChildren(type, includeInactive)) yield return c;
 		}
 
-		IEnumerable<Component> InParents(Type type, bool includeInactive = false)
+		IEnumerable<Component> InParents(Type type)
 		{
 			for (Transform t = transform; t != null; t = t._parent)
-				if (includeInactive || t.gameObject.activeInHierarchy)
+				if (t.gameObject.activeInHierarchy)
 					foreach (Component c in t.gameObject.GetComponents(type)) yield return c;
 		}
 
@@ -79,10 +74,6 @@ namespace UnityEngine
 		public void SendMessage(string methodName, object value) { Engine.Send(this, methodName, value, true, SendMessageOptions.RequireReceiver); }
 		public void SendMessage(string methodName, SendMessageOptions options) { Engine.Send(this, methodName, null, false, options); }
 		public void SendMessage(string methodName, object value, SendMessageOptions options) { Engine.Send(this, methodName, value, true, options); }
-		public void BroadcastMessage(string methodName) { Engine.Broadcast(this, methodName, null, false, SendMessageOptions.RequireReceiver); }
-		public void BroadcastMessage(string methodName, object parameter) { Engine.Broadcast(this, methodName, parameter, true, SendMessageOptions.RequireReceiver); }
-		public void BroadcastMessage(string methodName, SendMessageOptions options) { Engine.Broadcast(this, methodName, null, false, options); }
-		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) { Engine.Broadcast(this, methodName, parameter, true, options); }
 
 		static IEnumerable<GameObject> Active { get { return Player._objects.ToArray().Where(g => g.activeInHierarchy && g.InScene); } }
 
@@ -102,6 +93,5 @@ namespace UnityEngine
 
 		public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
 		public static GameObject FindGameObjectWithTag(string tag) { return Active.FirstOrDefault(g => g.tag == tag); }
-		public static GameObject[] FindGameObjectsWithTag(string tag) { return Active.Where(g => g.tag == tag).ToArray(); }
 	}
 }

@@ -22,14 +22,7 @@ namespace UnityEngine
 
 		public void StopCoroutine(IEnumerator routine) { foreach (Coroutine c in Player._coroutines) if (c._owner == this && c._root == routine) c._done = true; }
 		public void StopCoroutine(Coroutine routine) { if (routine != null && routine._owner == this) routine._done = true; }
-		public void StopAllCoroutines() { foreach (Coroutine c in Player._coroutines) if (c._owner == this) c._done = true; }
 
-		public void Invoke(string methodName, float time) { Player._invokes.Add(new Player.Invocation { owner = this, method = methodName, due = Time.time + time, repeat = -1f }); }
-		public void InvokeRepeating(string methodName, float time, float repeatRate) { Player._invokes.Add(new Player.Invocation { owner = this, method = methodName, due = Time.time + time, repeat = repeatRate }); }
-		public void CancelInvoke() { Player._invokes.RemoveAll(i => i.owner == this); }
-		public void CancelInvoke(string methodName) { Player._invokes.RemoveAll(i => i.owner == this && i.method == methodName); }
-		public bool IsInvoking(string methodName) { return Player._invokes.Exists(i => i.owner == this && i.method == methodName); }
-
-		public static void print(object message) { Debug.Log(message); }
+		public void Invoke(string methodName, float time) { Player._invokes.Add(new Player.Invocation { owner = this, method = methodName, due = Time.time + time }); }
 	}
 }

@@ -15,8 +15,6 @@ namespace UnityEngine
 
 		public virtual string name { get { return _name; } set { _name = value; } }
 
-		public int GetInstanceID() { return _id; }
-
 		internal static bool Alive(Object o) { return !ReferenceEquals(o, null) && !o._destroyed; }
 
 		public static implicit operator bool(Object o) { return Alive(o); }
@@ -37,7 +35,6 @@ namespace UnityEngine
 		public static void Destroy(Object obj) { Destroy(obj, 0f); }
 		public static void Destroy(Object obj, float t) { if (Alive(obj)) Player.DestroyLater(obj, t); }
 		public static void DestroyImmediate(Object obj) { Player.DestroyNow(obj); }
-		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) { Player.DestroyNow(obj); }
 
 		public static void DontDestroyOnLoad(Object target)
 		{
@@ -45,19 +42,7 @@ namespace UnityEngine
 			if (Alive(go)) go.transform.root.gameObject._keep = true;
 		}
 
-		public static Object Instantiate(Object original) { return Cloner.Clone(original, null); }
-		public static Object Instantiate(Object original, Transform parent) { return Cloner.Clone(original, parent); }
 		public static T Instantiate<T>(T original) where T : Object { return (T)Cloner.Clone(original, null); }
-		public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Cloner.Clone(original, parent); }
-
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-		{
-			Object o = Cloner.Clone(original, null);
-			Transform t = o is GameObject g ? g.transform : ((Component)o).transform;
-			t.position = position;
-			t.rotation = rotation;
-			return o;
-		}
 
 		public static Object[] FindObjectsOfType(Type type)
 		{
@@ -73,6 +58,5 @@ namespace UnityEngine
 
 		public static T[] FindObjectsOfType<T>() where T : Object { return FindObjectsOfType(typeof(T)).Cast<T>().ToArray(); }
 		public static Object FindObjectOfType(Type type) { return FindObjectsOfType(type).FirstOrDefault(); }
-		public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
 	}
 }

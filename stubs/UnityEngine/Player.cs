@@ -16,7 +16,7 @@ namespace UnityEngine
 		public static string ResourcesPath = Path.Combine(AppContext.BaseDirectory, "Resources");
 		public static string PersistentDataPath = Path.Combine(AppContext.BaseDirectory, "PersistentData");
 
-		internal class Invocation { public MonoBehaviour owner; public string method; public float due, repeat; }
+		internal class Invocation { public MonoBehaviour owner; public string method; public float due; }
 
 		internal static readonly List<GameObject> _objects = new List<GameObject>();
 		internal static readonly List<MonoBehaviour> _behaviours = new List<MonoBehaviour>();
@@ -86,7 +86,7 @@ namespace UnityEngine
 			foreach (Invocation i in _invokes.ToArray())
 			{
 				if (i.due > _time || !i.owner._go.Live) continue;
-				if (i.repeat < 0f) _invokes.Remove(i); else i.due += Math.Max(i.repeat, Step);
+				_invokes.Remove(i);
 				Engine.Call(i.owner, i.method);
 			}
 			Coroutines(false);

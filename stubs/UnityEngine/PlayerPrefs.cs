@@ -45,14 +45,9 @@ namespace UnityEngine
 		public static float GetFloat(string key, float defaultValue = 0f) { return Prefs.Float.TryGetValue(key, out float v) ? v : defaultValue; }
 		public static string GetString(string key) { return GetString(key, ""); }
 		public static string GetString(string key, string defaultValue) { return Prefs.String.TryGetValue(key, out string v) ? v : defaultValue; }
-		public static bool HasKey(string key) { return Prefs.Int.ContainsKey(key) || Prefs.Float.ContainsKey(key) || Prefs.String.ContainsKey(key); }
-		public static void DeleteKey(string key) { Remove(key); }
 		public static void DeleteAll() { _store = new Store(); }
 		public static void Save() { File.WriteAllText(FilePath, JsonSerializer.Serialize(Prefs)); }
 	}
 
-	public class PlayerPrefsException : Exception
-	{
-		public PlayerPrefsException(string error) : base(error) { }
-	}
+	public class PlayerPrefsException : Exception { }
 }

@@ -19,8 +19,6 @@ namespace UnityEngine
 		public Transform GetChild(int index) { return _children[index]; }
 		public IEnumerator GetEnumerator() { return _children.ToArray().GetEnumerator(); }
 
-		public void SetParent(Transform p) { SetParent(p, true); }
-
 		public void SetParent(Transform p, bool worldPositionStays)
 		{
 			if (p == _parent) return;
@@ -47,18 +45,12 @@ namespace UnityEngine
 
 		public Transform FindChild(string name) { return Find(name); }
 
-		public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t._parent) if (t == p) return true; return false; }
-		public int GetSiblingIndex() { return _parent == null ? 0 : _parent._children.IndexOf(this); }
-
 		public void SetSiblingIndex(int index)
 		{
 			if (_parent == null) return;
 			_parent._children.Remove(this);
 			_parent._children.Insert(Mathf.Clamp(index, 0, _parent._children.Count), this);
 		}
-
-		public void SetAsFirstSibling() { SetSiblingIndex(0); }
-		public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
 
 		public Vector3 TransformPoint(Vector3 p)
 		{
@@ -79,15 +71,5 @@ namespace UnityEngine
 			get { return _parent == null ? localPosition : _parent.TransformPoint(localPosition); }
 			set { localPosition = _parent == null ? value : _parent.InverseTransformPoint(value); }
 		}
-
-		public Quaternion rotation
-		{
-			get { return _parent == null ? localRotation : _parent.rotation * localRotation; }
-			set { localRotation = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value; }
-		}
-
-		public Vector3 lossyScale { get { return _parent == null ? localScale : Vector3.Scale(_parent.lossyScale, localScale); } }
-		public Vector3 localEulerAngles { get { return localRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
-		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: prefabs, built from the view JSON files (format in CONTRACT.md).
+// Stand-in for the Unity engine: prefabs, built from the view JSON files.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -7,7 +7,6 @@ namespace UnityEngine
 	public static class WWW
 	{
 		public static string EscapeURL(string s) { return HttpUtility.UrlEncode(s); }
-		public static string UnEscapeURL(string s) { return HttpUtility.UrlDecode(s); }
 	}
 
 	public class WWWForm

@@ -1,6 +1,5 @@
-// Stand-in for the Unity engine: the references a scene or prefab would hold, found by field name (see CONTRACT.md).
+// Stand-in for the Unity engine: the references a scene or prefab would hold, found by field name.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 

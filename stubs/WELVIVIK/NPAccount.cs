@@ -25,7 +25,6 @@ namespace WELVIVIK
         public static NPAccount Instance { get { return _instance ?? (_instance = new NPAccount()); } }
 
         INPRecvNotificationListener _pushListener;
-        NPLocale _locale;
 
         static string SessionFile { get { return Path.Combine(Application.persistentDataPath, "npaccount.txt"); } }
 
@@ -131,10 +130,7 @@ namespace WELVIVIK
             Player.Post(() => listener.OnResult(npResult));
         }
 
-        public void setLocale(NPLocale locale)
-        {
-            _locale = locale;
-        }
+        public void setLocale(NPLocale locale) { }
 
         /// <summary>Keeps the listener; DeliverNotification hands it a push.</summary>
         public void pushInit(INPRecvNotificationListener listener, string senderID)

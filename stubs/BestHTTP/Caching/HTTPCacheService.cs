@@ -24,12 +24,10 @@ namespace BestHTTP.Caching
     /// <summary>One stored response body.</summary>
     public class HTTPCacheFileInfo
     {
-        public Uri Uri { get; private set; }
         internal string Path { get; private set; }
 
-        internal HTTPCacheFileInfo(Uri uri, string path)
+        internal HTTPCacheFileInfo(string path)
         {
-            Uri = uri;
             Path = path;
         }
 
@@ -69,7 +67,7 @@ namespace BestHTTP.Caching
             if (!File.Exists(path))
                 return null;
             File.SetLastAccessTimeUtc(path, DateTime.UtcNow);
-            return new HTTPCacheFileInfo(uri, path);
+            return new HTTPCacheFileInfo(path);
         }
 
         public static bool DeleteEntity(Uri uri, bool removeFromLibrary = true)
