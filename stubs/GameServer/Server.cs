@@ -86,6 +86,7 @@ namespace GameServer
 			// One request a connection: a client keeps no connection to a stand-in that a test has stopped.
 			res.KeepAlive = false;
 			string path = Clean(Uri.UnescapeDataString(req.Url.AbsolutePath));
+			Dictionary<string, string> sent = null;
 			try
 			{
 				if (req.IsWebSocketRequest && (path == "whisper" || path == "guild"))
@@ -98,14 +99,15 @@ namespace GameServer
 				else
 				{
 					if (req.HttpMethod == "POST")
-						_forms[path] = ParseForm(new StreamReader(req.InputStream, Encoding.UTF8).ReadToEnd());
+						_forms[path] = sent = ParseForm(new StreamReader(req.InputStream, Encoding.UTF8).ReadToEnd());
 					else if (req.Url.Query.Length > 1)
 						_forms[path] = ParseForm(req.Url.Query.Substring(1));
 					string file = Path.Combine(DataDir, Path.HasExtension(path) ? path : path + ".json");
 					Reply(res, File.Exists(file) ? 200 : 404, File.Exists(file) ? File.ReadAllBytes(file) : new byte[0], Path.GetExtension(file));
 				}
 				if (Log != null)
-					Log(string.Format("{0} /{1} {2}", req.HttpMethod, path, res.StatusCode));
+					Log(string.Format("{0} /{1} {2}{3}", req.HttpMethod, path, res.StatusCode,
+						sent == null || sent.Count == 0 ? "" : " " + string.Join("&", sent.Select(f => f.Key + "=" + f.Value))));
 			}
 			catch (Exception e)
 			{

@@ -184,9 +184,6 @@ public class UIPopupList : MonoBehaviour
     }
 
     void Start() { if (string.IsNullOrEmpty(mSelectedItem) && items.Count > 0) value = items[0]; }
-
-    /// <summary>Would open the drop-down; nothing is drawn here.</summary>
-    void OnClick() { }
 }
 
 public class UIProgressBar : MonoBehaviour

@@ -16,6 +16,10 @@ public class UIScrollView : MonoBehaviour
     UIPanel mPanel;
     Vector3 mStartPos;
     Vector2 mStartClip;
+    bool mPressed;
+    bool mDragStarted;
+    bool mShouldMove;
+    Vector3 mMomentum;
 
     public UIPanel panel
     {
@@ -40,6 +44,58 @@ public class UIScrollView : MonoBehaviour
         if (sp != null) sp.enabled = false;
         transform.localPosition = mStartPos;
         panel.clipOffset = mStartClip;
+    }
+
+    /// <summary>A touch on an object inside goes down or up (as its UIDragScrollView passes it on); up after a drag notifies onDragFinished.</summary>
+    public void Press(bool pressed)
+    {
+        mPressed = pressed;
+        if (pressed)
+        {
+            mMomentum = Vector3.zero;
+            mDragStarted = false;
+            SpringPanel sp = GetComponent<SpringPanel>();
+            if (sp != null) sp.enabled = false;
+        }
+        else if (mDragStarted && onDragFinished != null) onDragFinished();
+    }
+
+    /// <summary>The touch moves by delta and the view with it; the first move notifies onDragStarted.</summary>
+    public void Drag(Vector2 delta)
+    {
+        if (!mDragStarted)
+        {
+            mDragStarted = true;
+            mShouldMove = true;
+            if (onDragStarted != null) onDragStarted();
+        }
+        mMomentum = mMomentum * 0.5f + (Vector3)delta;
+        MoveRelative(delta);
+    }
+
+    void MoveRelative(Vector3 offset)
+    {
+        transform.localPosition += offset;
+        panel.clipOffset = panel.clipOffset - (Vector2)offset;
+    }
+
+    /// <summary>Let go, the view glides on, notifying onMomentumMove each frame, then onStoppedMoving once it (and its spring) rests.</summary>
+    void LateUpdate()
+    {
+        if (mPressed || !mShouldMove) return;
+        if (mMomentum.magnitude > 1f)
+        {
+            Vector3 step = mMomentum * (1f - Mathf.Exp(-9f * Time.deltaTime));
+            mMomentum -= step;
+            MoveRelative(step);
+            if (onMomentumMove != null) onMomentumMove();
+            return;
+        }
+        mMomentum = Vector3.zero;
+        SpringPanel sp = GetComponent<SpringPanel>();
+        if (sp != null && sp.enabled) return;
+        mShouldMove = false;
+        if (onStoppedMoving != null) onStoppedMoving();
     }
 }
 

@@ -47,9 +47,7 @@ namespace Market.Tests
 
 				// Scrolling to row 10 asks for the next page after the last mail.
 				app.Reply("api/Letter", "{'ErrorCode':0,'ErrorMessage':'','MailListItems':[" + Rows(20, 1, "Got") + "]}");
-				UIScrollView scroll = app.Find<UIScrollView>("StaticUI/Letter(Clone)/_GetList");
-				scroll.transform.localPosition += new Vector3(0, 1000f);
-				scroll.onMomentumMove();
+				MarketPlayer.Program.Command("drag StaticUI/Letter(Clone)/_GetList 0 1000");
 				app.Until(() => GameObject.Find(got + "0020") != null, "the second page");
 				Assert.Equal("5019", app.Server.LastForm("api/Letter")["lastMailID"]);
 				Assert.Equal("01-03 10:00 From20", app.Text(got + "0020/_lbName"));

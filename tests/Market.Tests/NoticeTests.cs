@@ -97,19 +97,14 @@ namespace Market.Tests
 
 				// Scrolling past the 10th row asks page 2 and appends it.
 				app.Reply("m/NoticeList", Rows(20, 5));
-				UIScrollView scroll = app.Find<UIScrollView>(Notices);
-				Vector3 top = scroll.transform.localPosition;
-				scroll.transform.localPosition = top + new Vector3(0, 1000, 0);
-				scroll.onMomentumMove();
+				MarketPlayer.Program.Command("drag " + Notices + " 0 1200");
 				app.Until(() => Texts(app, Notices, "_lbDate").Length == 25, "page 2");
 				Assert.Equal("2", app.Server.LastForm("m/NoticeList")["page"]);
 				Assert.EndsWith("[000000]N24", Texts(app, Notices, "_lbNotice")[24]);
 
 				// Pulling down from the top spins the indicator and reloads page 1 without the loading toast.
 				app.Reply("m/NoticeList", Rows(100, 3));
-				scroll.transform.localPosition = top;
-				scroll.onDragStarted();
-				scroll.transform.localPosition = top - new Vector3(0, 200, 0);
+				MarketPlayer.Program.Command("drag " + Notices + "/_List/0003 0 -3000");
 				app.Run(0.5f);
 				Assert.True(app.Find<TweenRotation>(Notices + "/goReflash/Spinner").enabled);
 				app.Until(() => Texts(app, Notices, "_lbDate").Length == 3, "the refresh");
