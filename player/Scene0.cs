@@ -12,6 +12,7 @@ namespace MarketPlayer
 	{
 		static readonly string[] SideToggles = { "tgHome", "tgNotice", "tgMyChar", "tgShop", "tgSendGold", "tgLatter",
 			"tgFriend", "tgGuild", "tgSetting", "tgCommunity", "tgUcc", "tgTradeBoard", "tgMegaphone" };
+		static readonly string[] SideLinks = { "FaceBook", "Youtobe", "Twitter", "Comment", "LookARound", "DevNote" };
 
 		public static void Register()
 		{
@@ -40,6 +41,9 @@ namespace MarketPlayer
 				toggles[i].onChange.Add(del);
 			}
 			menu.Set("_SideToggles", toggles);
+			// Each link button calls the menu's OnClick<link>.
+			foreach (string link in SideLinks)
+				New("btn" + link, side, typeof(UIButton)).GetComponent<UIButton>().onClick.Add(new EventDelegate(menu, "OnClick" + link));
 			// The card's login button calls the card's OnClickLogin, as the scene wires it.
 			Transform card = side.transform.Find("_CharacterInfo");
 			card.Find("_btnLogin").GetComponent<UIButton>().onClick.Add(new EventDelegate(card.GetComponent<SideMenuCharacterInfomaion>(), "OnClickLogin"));

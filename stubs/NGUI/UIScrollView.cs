@@ -53,12 +53,12 @@ public class UITable : MonoBehaviour
     public delegate void OnReposition();
     public enum Sorting { None, Alphabetic, Custom }
 
-    public Sorting sorting = Sorting.Alphabetic;
+    public Sorting sorting = Sorting.None;
     public bool hideInactive = true;
     public OnReposition onReposition;
     public Comparison<Transform> onCustomSort;
 
-    /// <summary>The (active) children in table order: onCustomSort when set, else by name.</summary>
+    /// <summary>The (active) children in table order: onCustomSort when set, else by name when Alphabetic, else as they are.</summary>
     public List<Transform> GetChildList()
     {
         List<Transform> list = new List<Transform>();

@@ -91,6 +91,9 @@ namespace Market.Tests
 				Assert.Equal(new[] { "3", "" }, new[] { 0, 1 }.Select(i => app.Text(reader + "_Items/item" + i + "/_lbItemCount")));
 				// The slots past the items stay empty.
 				Assert.False(app.Find(reader + "_Items/item2").transform.Find("_iconTexture").gameObject.activeSelf);
+				// An attachment tap shows the item's name in the tooltip.
+				app.Tap(reader + "_Items/item1");
+				Assert.Equal("Sword", app.Text(reader + "Tooltip/_lbWidget"));
 
 				// Charged gold is shown before attached gold; with neither the gold row hides.
 				app.Reply("api/Mail", "{'ErrorCode':0,'ErrorMessage':'','MailInfo':{'Content':'Pay','chargedGold':'1234567','Gold':'5','ItemList':[]}}");

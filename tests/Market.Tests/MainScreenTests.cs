@@ -136,23 +136,23 @@ namespace Market.Tests
 					Assert.False(app.Main().IsShowing, toggles[i]);
 					Assert.False(SideMenu.IsShowing(), toggles[i]);
 					Assert.Equal(Localization.Get(uids[i].ToString()), app.Text("StaticUI/MainTitle/_lbTitle"));
+					Assert.NotEqual(uids[i].ToString(), app.Text("StaticUI/MainTitle/_lbTitle"));
 				}
 				Drag(app, 30);
 				app.Tap("StaticUI/SideMenu/tgHome");
 				Assert.True(app.Main().IsShowing);
 				Assert.False(CWindow.Get(UIDS.MegaPhone).IsShowing);
 
-				GameObject side = app.Find("StaticUI/SideMenu");
-				side.SendMessage("OnClickComment");
+				app.Tap("StaticUI/SideMenu/btnComment");
 				Assert.True(app.Logged(Web(Localization.Get("leave_comment"), Context.Instance.URL_LEAVE_COMMENT)));
-				side.SendMessage("OnClickLookARound");
+				app.Tap("StaticUI/SideMenu/btnLookARound");
 				Assert.True(app.Logged(Web(Localization.Get("mobile_home"), Context.Instance.LookARound) + " post access_token=" + Account.Get.AccessToken + "," + Account.Get.NPID + "," + Account.Get.CyletixSN + "&cid=1002"));
-				side.SendMessage("OnClickDevNote");
+				app.Tap("StaticUI/SideMenu/btnDevNote");
 				Assert.True(app.Logged(Web(Localization.Get("dev_note"), Context.Instance.DevNoteWeb)));
-				side.SendMessage("OnClickYoutobe");
+				app.Tap("StaticUI/SideMenu/btnYoutobe");
 				Assert.True(app.Logged("Application.OpenURL: " + Context.Instance.YouTobeURL));
-				side.SendMessage("OnClickFaceBook");
-				side.SendMessage("OnClickTwitter");
+				app.Tap("StaticUI/SideMenu/btnFaceBook");
+				app.Tap("StaticUI/SideMenu/btnTwitter");
 				Assert.True(app.Logged("ON_SIDE_FACEBOOK_CLICK") && app.Logged("ON_SIDE_TWITTER_CLICK"));
 			}
 		}

@@ -141,6 +141,8 @@ namespace Market.Tests
 				app.Tap(Panel + "/_scrollNewsSubMenu/toggleMission");
 				app.Run(1f);
 				Assert.Equal("Hunt Wolves [10회]", app.Find<UILabel>(Panel + "/_newsScroll/_NewsOffset/_pfDailyMissionListItem(Clone)/Item/_lbtitle").text);
+				// The title stays above its rows.
+				Assert.Equal("_pfDailyMissionTitle(Clone)", app.Find(Panel + "/_newsScroll/_NewsOffset").transform.GetChild(0).name);
 				app.Tap(Panel + "/_scrollNewsSubMenu/toggleQuest");
 				app.Run(1f);
 				Assert.Equal("Lost Letter", app.Find<UILabel>(Panel + "/_newsScroll/_NewsOffset/_pfEqualListItem(Clone)/Label").text);

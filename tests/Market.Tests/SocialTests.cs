@@ -165,6 +165,7 @@ namespace Market.Tests
 				TalkFromHistory(app, "Bob");
 				app.Until(() => Bubble("Hi Aria") != null && bob.Got("Type", "12", "MessageID", "1", "FromName", "Aria", "ToName", "Bob").Count == 1, "the read receipt");
 				Assert.Equal("APP", App.Label(Bubble("Hi Aria"), "_lbKind"));
+				Assert.False(Shown(Bubble("Hi Aria"), "_spbtnResend"));
 				Assert.Equal(0, TalkChatManager.Instance.GetNewReceviedCount(1001, "Bob"));
 
 				// Sent: Bob gets it, and it shows when the server echoes it back.
@@ -174,6 +175,7 @@ namespace Market.Tests
 				Assert.Equal("", app.Find<UIInput>(TalkWin + "/_bottom/_iptMessage").value);
 				TalkMessageItem mine = Bubble("hello");
 				Assert.True(Shown(mine, "_lbRead"));
+				Assert.NotEmpty(App.Label(mine, "_lbRead"));
 				Assert.False(Shown(mine, "_spbtnResend"));
 
 				// Bob answers: a bubble from him, and a receipt back.
@@ -187,6 +189,7 @@ namespace Market.Tests
 				app.Until(() => Bubble("there?") != null, "the second echo");
 				bob.Send("{'Type':'11','CharacterName':'Bob','ToName':'Aria','MessageID':'" + Bubble("there?")._CurrentItem.MessageID + "'}");
 				app.Until(() => Shown(Bubble("there?"), "_lbKind") && !Shown(Bubble("there?"), "_lbRead"), "the offline notice");
+				Assert.NotEmpty(App.Label(Bubble("there?"), "_lbKind"));
 
 				// An empty message is not sent; a forbidden word sends the notice in its place.
 				Send(app, "");
