@@ -220,7 +220,7 @@ namespace Market.Tests
 				app.Tap(later.transform.Find("_spbtnResend").gameObject);
 				Assert.Equal(Localization.Get("resend_title"), app.Alert());
 				app.Tap("StaticUI/Alret_TwoButton(Clone)/btnPositive");
-				app.Until(() => !TalkChatManager.Instance.IsNullOrClose() && Shown(later, "_lbRead") && !Shown(later, "_spbtnResend"), "the resent message's echo");
+				app.Until(() => !TalkChatManager.Instance.IsNullOrClose() && Shown(later, "_lbRead") && !Shown(later, "_spbtnResend") && bob.Got("Message", "later").Count > 0, "the resent message's echo");
 				Assert.Single(bob.Got("Message", "later"));
 				Assert.Single(Talks("Bob"), t => t.Message == "later");
 
