@@ -364,27 +364,6 @@ namespace Market.Tests
 			}
 		}
 
-		[Fact]
-		public void AHistoryRowOpenedFromTheAdvancedSearchKeepsTheNormalSearchOpen()
-		{
-			using (App app = new App())
-			{
-				app.Start();
-				app.SignIn();
-				app.Reply("api/Market/TradeItemSearchString", "{'ErrorCode':0,'Result':[{'Ticks':'635000000000000000','SearchString':'sword'}]}");
-				app.Tap("StaticUI/SideMenu/tgShop");
-				app.Tap("StaticUI/TradePlace(Clone)/btnBuyItem");
-				// Opened from the advanced search, a row opens the normal search, which stays.
-				app.Tap("StaticUI/TradePlaceBuy(Clone)/btnAdvanceSearch");
-				app.Tap("StaticUI/TradePlaceBuy(Clone)/AdvanceSearch(Clone)/btnSearchHistory");
-				app.Until(() => GameObject.Find("StaticUI/SearchHistory(Clone)/_Offset/SearchHistoryListItem(Clone)") != null, "the history");
-				app.Tap(All<SearchHistoryListItem>("StaticUI/SearchHistory(Clone)/_Offset")[0].gameObject);
-				app.Run(2);
-				Assert.True(CWindow.Get(UIDS.NormalSearch).IsShowing);
-				Assert.Equal("sword", app.Find<UIInput>(App.Win(UIDS.NormalSearch) + "_iptItemName").value);
-			}
-		}
-
 		static bool Filled(InventoryItem s) { return s.transform.Find("_iconTexture").gameObject.activeSelf; }
 
 		[Fact]

@@ -243,6 +243,24 @@ namespace Market.Tests
 		}
 
 		[Fact]
+		public void AHistoryRowOpenedFromTheAdvancedSearchKeepsTheNormalSearchOpen()
+		{
+			using (App app = new App())
+			{
+				app.Reply("api/Market/TradeItemSearchString", "{'ErrorCode':0,'Result':[{'Ticks':'635000000000000000','SearchString':'sword'}]}");
+				OpenBuy(app);
+				// Opened from the advanced search, a row opens the normal search, which stays.
+				app.Tap(Buy + "/btnAdvanceSearch");
+				app.Tap(Buy + "/AdvanceSearch(Clone)/btnSearchHistory");
+				app.Until(() => GameObject.Find("StaticUI/SearchHistory(Clone)/_Offset/SearchHistoryListItem(Clone)") != null, "the history");
+				app.Tap("StaticUI/SearchHistory(Clone)/_Offset/SearchHistoryListItem(Clone)");
+				app.Run(2);
+				Assert.True(CWindow.Get(UIDS.NormalSearch).IsShowing);
+				Assert.Equal("sword", app.Find<UIInput>(App.Win(UIDS.NormalSearch) + "_iptItemName").value);
+			}
+		}
+
+		[Fact]
 		public void QuickDyeSearchSendsTheSwatchAsSixColourBoundsAndNeedsASwatch()
 		{
 			using (App app = new App())
