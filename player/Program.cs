@@ -110,6 +110,9 @@ namespace MarketPlayer
 			CWindow window = null;
 			for (int i = 0; i < t.childCount && window == null; i++) window = t.GetChild(i).GetComponent<CWindow>();
 			if (window != null) hidden = !window.IsShowing;
+			// A widget or panel faded out to alpha 0 is not on the screen, nor is what it holds.
+			UIRect rect = t.GetComponent<UIRect>();
+			if (rect != null && rect.alpha == 0) hidden = true;
 			UILabel label = t.GetComponent<UILabel>();
 			UIToggle toggle = t.GetComponent<UIToggle>();
 			UIInput input = t.GetComponent<UIInput>();

@@ -18,8 +18,8 @@ namespace GameServer
 {
 	/// <summary>
 	/// HTTP on 127.0.0.1: API paths and web pages answer data/&lt;path&gt;.json (or data/&lt;path&gt; when the
-	/// path has an extension), 404 otherwise; /whisper and /guild are the chat sockets; /s3/&lt;bucket&gt;
-	/// serves data/s3/&lt;bucket&gt;/ to the AWS SDK (path style).
+	/// path has an extension), with {Field} filled from a POST's form, 404 otherwise; /whisper and /guild are
+	/// the chat sockets; /s3/&lt;bucket&gt; serves data/s3/&lt;bucket&gt;/ to the AWS SDK (path style).
 	/// </summary>
 	public sealed class Server : IDisposable
 	{
@@ -103,7 +103,13 @@ namespace GameServer
 					else if (req.Url.Query.Length > 1)
 						_forms[path] = ParseForm(req.Url.Query.Substring(1));
 					string file = Path.Combine(DataDir, Path.HasExtension(path) ? path : path + ".json");
-					Reply(res, File.Exists(file) ? 200 : 404, File.Exists(file) ? File.ReadAllBytes(file) : new byte[0], Path.GetExtension(file));
+					string ext = Path.GetExtension(file);
+					byte[] body = File.Exists(file) ? File.ReadAllBytes(file) : new byte[0];
+					// A reply file's {Field} stands for that posted form field's value.
+					if (sent != null && ext == ".json")
+						body = Encoding.UTF8.GetBytes(sent.Aggregate(Encoding.UTF8.GetString(body), (text, f) =>
+							text.Replace("{" + f.Key + "}", JsonEncodedText.Encode(f.Value, Json.Encoder).ToString())));
+					Reply(res, File.Exists(file) ? 200 : 404, body, ext);
 				}
 				if (Log != null)
 					Log(string.Format("{0} /{1} {2}{3}", req.HttpMethod, path, res.StatusCode,

@@ -228,6 +228,7 @@ namespace Market.Tests
 				Assert.Equal(0f, app.Find<UIWidget>(input + "_lbWarning").alpha);
 				app.Tap(input + "btnGold50");
 				Assert.Equal(1f, app.Find<UIWidget>(input + "_lbWarning").alpha);
+				Assert.Equal(Localization.Get("error_gold_not_enough"), app.Text(input + "_lbWarning"));
 				Assert.Equal("3,000,000", app.Text(input + "_lbDisplayGold"));
 				Confirm(app);
 				Assert.Equal("3,000,000", app.Text("StaticUI/SendGold(Clone)/_lbTotGold"));
