@@ -104,12 +104,13 @@ namespace GameServer
 						_forms[path] = ParseForm(req.Url.Query.Substring(1));
 					string file = Path.Combine(DataDir, Path.HasExtension(path) ? path : path + ".json");
 					string ext = Path.GetExtension(file);
-					byte[] body = File.Exists(file) ? File.ReadAllBytes(file) : new byte[0];
+					bool found = File.Exists(file);
+					byte[] body = found ? File.ReadAllBytes(file) : new byte[0];
 					// A reply file's {Field} stands for that posted form field's value.
 					if (sent != null && ext == ".json")
 						body = Encoding.UTF8.GetBytes(sent.Aggregate(Encoding.UTF8.GetString(body), (text, f) =>
 							text.Replace("{" + f.Key + "}", JsonEncodedText.Encode(f.Value, Json.Encoder).ToString())));
-					Reply(res, File.Exists(file) ? 200 : 404, body, ext);
+					Reply(res, found ? 200 : 404, body, ext);
 				}
 				if (Log != null)
 					Log(string.Format("{0} /{1} {2}{3}", req.HttpMethod, path, res.StatusCode,
