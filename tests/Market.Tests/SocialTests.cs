@@ -118,10 +118,11 @@ namespace Market.Tests
 			app.Until(() => OpenTalk() != null && OpenTalk()._CurrentToName == name, "the talk with " + name);
 		}
 
-		static void Send(App app, string text)
+		/// <summary>Types the text into a chat window (TalkWin or GuildWin) and sends it.</summary>
+		static void Say(App app, string window, string text)
 		{
-			app.Type(TalkWin + "/_bottom/_iptMessage", text);
-			app.Tap(TalkWin + "/_bottom/_btnSend");
+			app.Type(window + "/_bottom/_iptMessage", text);
+			app.Tap(window + "/_bottom/_btnSend");
 		}
 
 		[Fact]
@@ -169,7 +170,7 @@ namespace Market.Tests
 				Assert.Equal(0, TalkChatManager.Instance.GetNewReceviedCount(1001, "Bob"));
 
 				// Sent: Bob gets it, and it shows when the server echoes it back.
-				Send(app, "hello");
+				Say(app, TalkWin, "hello");
 				app.Until(() => Bubble("hello") != null, "the echo of one's own message");
 				Assert.Single(bob.Got("Type", "2", "FromName", "Aria", "ToName", "Bob", "Message", "hello", "CID", "1001", "ServerName", "server_pr"));
 				Assert.Equal("", app.Find<UIInput>(TalkWin + "/_bottom/_iptMessage").value);
@@ -185,15 +186,15 @@ namespace Market.Tests
 				// Bob reads mine; another one finds him offline.
 				bob.Send("{'Type':'12','CharacterName':'Bob','ToName':'Aria','MessageID':'" + mine._CurrentItem.MessageID + "'}");
 				app.Until(() => !Shown(mine, "_lbRead"), "the read mark");
-				Send(app, "there?");
+				Say(app, TalkWin, "there?");
 				app.Until(() => Bubble("there?") != null, "the second echo");
 				bob.Send("{'Type':'11','CharacterName':'Bob','ToName':'Aria','MessageID':'" + Bubble("there?")._CurrentItem.MessageID + "'}");
 				app.Until(() => Shown(Bubble("there?"), "_lbKind") && !Shown(Bubble("there?"), "_lbRead"), "the offline notice");
 				Assert.NotEmpty(App.Label(Bubble("there?"), "_lbKind"));
 
 				// An empty message is not sent; a forbidden word sends the notice in its place.
-				Send(app, "");
-				Send(app, "너 바보야");
+				Say(app, TalkWin, "");
+				Say(app, TalkWin, "너 바보야");
 				string notice = Localization.Get("system_whisper_forbidden");
 				app.Until(() => Bubble(notice) != null, "the masked message");
 				Assert.Single(bob.Got("Message", notice));
@@ -211,7 +212,7 @@ namespace Market.Tests
 				TalkFromHistory(app, "Bob");
 				// In the background the socket closes: a message waits with its resend button.
 				UnityEngine.Player.Pause(true);
-				Send(app, "later");
+				Say(app, TalkWin, "later");
 				TalkMessageItem later = Bubble("later");
 				Assert.True(Shown(later, "_spbtnResend"));
 				Assert.False(Shown(later, "_lbRead"));
@@ -225,7 +226,7 @@ namespace Market.Tests
 				Assert.Single(Talks("Bob"), t => t.Message == "later");
 
 				UnityEngine.Player.Pause(true);
-				Send(app, "drop");
+				Say(app, TalkWin, "drop");
 				app.Tap(Bubble("drop").transform.Find("_spbtnResend").gameObject);
 				app.Tap("StaticUI/Alret_TwoButton(Clone)/btnNegative");
 				app.Run(0.5f);
@@ -306,12 +307,6 @@ namespace Market.Tests
 			app.Tap("StaticUI/GuildPlace(Clone)/btnEnterChat");
 		}
 
-		static void GuildSay(App app, string text)
-		{
-			app.Type(GuildWin + "/_bottom/_iptMessage", text);
-			app.Tap(GuildWin + "/_bottom/_btnSend");
-		}
-
 		[Fact]
 		public void GuildPlaceShowsTheGuildAndItsChatTracksMembersAndMessages()
 		{
@@ -332,7 +327,7 @@ namespace Market.Tests
 					app.Until(() => GuildRow(string.Format(Localization.Get("chat_join"), "Bob")) != null, "Bob's join");
 					Assert.Equal("[666666]" + Localization.Get("guild_user") + " : [-][FF1F00FF]3[-][666666]/4", app.Find<UILabel>(GuildWin + "/_lbGuildUsers").text);
 
-					GuildSay(app, "hello guild");
+					Say(app, GuildWin, "hello guild");
 					app.Until(() => GuildRow("hello guild") != null, "one's own message");
 					Assert.Equal("APP", App.Label(GuildRow("hello guild"), "_lbKind"));
 					Assert.Single(bob.Got("status", "21", "CharacterName", "Aria", "Message", "hello guild"));
@@ -347,9 +342,9 @@ namespace Market.Tests
 					bob.Send("바보");
 					app.Until(() => GuildRow(Localization.Get("chat_filter_tip")) != null, "the filter notice");
 					Assert.Null(GuildRow("바보"));
-					GuildSay(app, "call 12 34 56");
+					Say(app, GuildWin, "call 12 34 56");
 					app.Until(() => GuildRow("call 12 34 56") != null && GuildRow(Localization.Get("chat_security_warning")) != null, "the security warning");
-					GuildSay(app, "");
+					Say(app, GuildWin, "");
 					app.Until(() => bob.Got("status", "21").Count >= 4, "Bob's copies");
 					app.Run(1f);
 					Assert.Equal(4, bob.Got("status", "21").Count);
