@@ -187,6 +187,7 @@ public class LoginAlret : MonoBehaviour
         else if (_GateWay.IsAuthCrashError(result.ErrorCode))
         {
             isLoging = false;
+            LoadingToast.Hide();
 
             if (Debug.isDebugBuild)
             {
@@ -211,6 +212,7 @@ public class LoginAlret : MonoBehaviour
         else
         {
             isLoging = false;
+            LoadingToast.Hide();
             Account.Clear();
 
             if (Debug.isDebugBuild)
@@ -266,6 +268,7 @@ public class LoginAlret : MonoBehaviour
             {
                 Account.Clear();
                 isLoging = false;
+                LoadingToast.Hide();
 
                 if (Debug.isDebugBuild)
                 {
@@ -276,6 +279,7 @@ public class LoginAlret : MonoBehaviour
             else
             {
                 isLoging = false;
+                LoadingToast.Hide();
                 Account.Clear();
 
                 if (Debug.isDebugBuild)
@@ -403,8 +407,8 @@ public class LoginAlret : MonoBehaviour
                 if (res.IsSuccess)
                 {
                     // Only a finished, successful HTTP reply reaches the game-level ErrorCode
-                    // check; transport errors and timeouts only show an alert and leave isLoging
-                    // set.
+                    // check; HTTP errors, transport errors and timeouts show an alert and end the
+                    // sign-in below.
                     DoResponse((RequestTag)req.Tag, res);
                     return;
                 }
@@ -417,6 +421,9 @@ public class LoginAlret : MonoBehaviour
                 CAlret.CreateAlretNetowrkNotGood(req.Uri.ToString(), null, string.Empty);
                 break;
         }
+        LoadingToast.Hide();
+        Account.Clear();
+        isLoging = false;
     }
 
     private void DoResponse(RequestTag tag, HTTPResponse res)

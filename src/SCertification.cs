@@ -69,12 +69,11 @@ public class SCertification : MonoBehaviour {
 
         Debug.Log("@@@4444" + npsn);
 
-        // The response is only logged. The request is posted to URL_BASE whatever its state.
+        // The response is only logged, when the request finished.
         BestHTTP.HTTPRequest request = new BestHTTP.HTTPRequest(new Uri(Context.Instance.URL_BASE), HTTPMethods.Post, (req, res) => {
           if (req.State == BestHTTP.HTTPRequestStates.Finished) {
+            Debug.Log(res.DataAsText);
           }
-
-          Debug.Log(res.DataAsText);
         });
         request.AddField("access_token", string.Format("{0},{1},{2}", token, npsn, cyletixSN));
         request.Send();

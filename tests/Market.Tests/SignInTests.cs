@@ -51,7 +51,19 @@ namespace Market.Tests
 				Assert.False(Account.IsLogin());
 				Assert.Null(app.Server.LastForm("api/CheckBlock"));
 
+				// The block check answers an HTTP error: its alert, the loading toast gone, signed out.
+				string checkBlock = System.IO.Path.Combine(app.Dir, "data/api/CheckBlock.json");
+				string reply = System.IO.File.ReadAllText(checkBlock);
+				System.IO.File.Delete(checkBlock);
 				app.Type(Login + "_iptPassWord", "secret");
+				app.Tap(Login + "btnLogin");
+				app.Until(() => app.Alert() != null, "the error alert");
+				Assert.False(LoadingToast.IsShowing);
+				Assert.False(Account.IsLogin());
+				CloseAlert(app);
+				System.IO.File.WriteAllText(checkBlock, reply);
+
+				// The login button works again.
 				app.Tap(Login + "btnLogin");
 				app.Until(() => DataStructs.Get<object>(RequestTag.LOGIN) != null, "the characters");
 				Assert.True(Account.IsLogin());
@@ -102,6 +114,18 @@ namespace Market.Tests
 				Assert.False(CharacterManager.Instance.IsBlock);
 				Assert.False(Account.IsLogin());
 				Assert.Null(DataStructs.Get<object>(RequestTag.LOGIN));
+
+				// The SDK's sign-in ends before the user info is asked: signed out, the loading toast gone.
+				CloseAlert(app);
+				app.Until(() => GameObject.Find("StaticUI/Login(Clone)") == null, "the popup to close");
+				OpenLogin(app);
+				app.Type(Login + "_iptID", "tester");
+				app.Type(Login + "_iptPassWord", "secret");
+				app.Find(Login + "btnLogin").SendMessage("OnClick");
+				MSDKGateWay.Instance.Logout((s, r) => { });
+				app.Run(0.5f);
+				Assert.False(Account.IsLogin());
+				Assert.False(LoadingToast.IsShowing);
 			}
 		}
 
@@ -182,6 +206,12 @@ namespace Market.Tests
 				string toast = app.Find("StaticUI/Toast").GetComponentInChildren<UILabel>().text;
 				Assert.Contains("token : " + Account.Get.AccessToken, toast);
 				Assert.Contains("cid" + CharacterManager.Instance.SeletedCharacter.CIDSTR, toast);
+
+				// The user info post fails (no server): no exception.
+				app.Server.Dispose();
+				cert.OnGetUserInfo();
+				Player.RunUntil(() => false, 1);
+				Assert.False(app.Logged("at SCertification"));
 			}
 		}
 
