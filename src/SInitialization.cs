@@ -33,6 +33,7 @@ public class SInitialization : MonoBehaviour
 	private bool						IsAppUpdate 						= false;
 
 	private S3DownLoader _S3DownLoader { get; set; }
+	private Coroutine _CheckTimeout;
 
 	#region PropertyInfo
 	private TextAssetsLoader 		_TextAssetLoder 	{ get { return TextAssetsLoader.Instance; } }
@@ -287,7 +288,7 @@ public class SInitialization : MonoBehaviour
 		SetState(States.CHECK_RESOURCE);
 		_S3DownLoader =  gameObject.AddComponent<S3DownLoader>() as S3DownLoader;
 		_S3DownLoader.CheckUpdateMetaData(OnCheckUpdateMetaData);
-		StartCoroutine(StartCheckTimeout());
+		_CheckTimeout = StartCoroutine(StartCheckTimeout());
 	}
 
 	public void OnRequestPermissionsError(System.Object sender, System.EventArgs e)
@@ -301,8 +302,8 @@ public class SInitialization : MonoBehaviour
 	{
 		yield return new WaitForSeconds(30f);
 
-		// The timeout only acts if the state is still CHECK_RESOURCE after 30 seconds. Any
-		// callback that has already moved the state on makes this coroutine do nothing.
+		// The timeout only acts if the state is still CHECK_RESOURCE after 30 seconds. It is
+		// stopped when the metadata check answers, so an open update prompt waits for the user.
 		if(_CurrentState == States.CHECK_RESOURCE)
 		{
 			// On Android, a stalled metadata check is abandoned and handled as "no update".
@@ -339,6 +340,7 @@ public class SInitialization : MonoBehaviour
 
 	private void OnCheckUpdateMetaData(System.Object sender, S3DownLoaderEventArgs.S3CheckUpdateMetaDataEventAgrs args)
 	{
+		StopCoroutine(_CheckTimeout);
 		if(Debug.isDebugBuild)
 			Debug.Log("OnCheckUpdateMetaData" + args.IsUpdate + (string)args.JsonResult);
 
@@ -496,6 +498,8 @@ public class SInitialization : MonoBehaviour
 		else
 		{
 			Debug.LogError(string.Format("Method : OnCopyAssetBundleTodataPath Error : File Down Load Fail Path is {0}", args.FileName));
+			// The scene reloads and offers the update again.
+			StartCoroutine(StartReloadScene());
 		}
 	}
 
@@ -515,8 +519,7 @@ public class SInitialization : MonoBehaviour
 			int nLen = _S3DownLoader.AssetBundleCashed.Count;
 			SetProgress(nLen, nLen -  nCompleteCount);
 
-			// If a copy fails, its entry is never set to COMPLETE, so this loop keeps polling
-			// every 0.1 seconds and never reaches asset init or sign-in.
+			// A failed copy reloads the scene, which ends this loop.
 			if (nCompleteCount <= 0) break;
 			yield return new WaitForSeconds(0.1f);
 		}
@@ -813,8 +816,9 @@ public class SInitialization : MonoBehaviour
 					if(Debug.isDebugBuild)
 						Debug.Log(string.Format("OnResponse nErrorCode : {0} req Uri : {1}", nErrorCode, req.Uri));
 
-					// The whisper URI is taken only when the server check is OK. Every non-OK code
-					// returns before the main page data is fetched.
+					// The whisper URI is taken only when the server check is OK. A session failure
+					// goes on as a guest; every other non-OK code returns before the main page data
+					// is fetched.
 					if(nErrorCode == BestHTTP.HTTPHelper.ERR_CODE_OK)
 					{
 						TalkChatManager.Instance.TalkChatUrl = node["WhisperURI"].Value;
@@ -838,6 +842,7 @@ public class SInitialization : MonoBehaviour
 						{
 							Account.Clear();
 							CharacterManager.Instance.UnSeletedCharaacter();
+							StartCoroutine(DoGetMainPageData());
 						}
 						else
 						{
@@ -848,8 +853,8 @@ public class SInitialization : MonoBehaviour
 						}
 						return;
 					}
-					// Main page data is fetched only after a successful server check, and this is
-					// the only place the check's response continues start-up.
+					// Main page data is fetched after a successful server check, or as a guest after a
+					// session failure above.
 					StartCoroutine(DoGetMainPageData());
 					break;
 

@@ -122,12 +122,12 @@ namespace MSDK
                 case _PermissionsCode:
                     if (Debug.isDebugBuild)
                     {
-                        Debug.Log("OnRequestPermissionsResult" + grantResults[0]);
+                        Debug.Log("OnRequestPermissionsResult" + string.Join(",", grantResults));
                     }
-                    // A non-zero result means not granted (Android's PERMISSION_GRANTED is 0). The
-                    // listener fires only on denial, after update info is reset. At least one
-                    // result is expected.
-                    if (grantResults[0] != 0)
+                    // A non-zero result means not granted (Android's PERMISSION_GRANTED is 0); no
+                    // result means the dialog was cancelled, a denial too. The listener fires only
+                    // on denial, after update info is reset.
+                    if (grantResults.Length == 0 || grantResults[0] != 0)
                     {
                         PrefsApplicationData.InitUpdateInfo();
                         OnRuntimePermission.Invoke(this, new EventArgs());
