@@ -14,8 +14,7 @@ public class AnalyticsBox
 
     public static void NormalAnalytics(RequestTag tag, int errorcode)
     {
-        // The event name is always CHECK_SERVER; the tag parameter is not used.
-        string eventName = RequestTag.CHECK_SERVER.ToString();
+        string eventName = tag.ToString();
         Dictionary<string, object> dic = new Dictionary<string, object>();
         dic.Add("Result", errorcode);
 
