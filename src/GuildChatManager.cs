@@ -203,6 +203,7 @@ public class GuildChatManager : MonoBehaviour
 
                 _Socket.InternalRequest.AddHeader("accesstoken", string.Format("{0},{1},{2}", account.AccessToken, account.NPID, account.CyletixSN));
                 _Socket.InternalRequest.AddHeader("servername", seleted.ServerName);
+                _CurrentCharacter = seleted;
             }
 
             if (Debug.isDebugBuild)
@@ -250,17 +251,17 @@ public class GuildChatManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Only clears an open socket; a closed but non-null socket is kept, so InitSocket will not
-    /// build a new one.
+    /// Drops the socket, open or not, and the cached messages, so InitSocket builds a new socket
+    /// for the next character.
     /// </summary>
     public void ChagedCharacterInit()
     {
-        if (_Socket != null && _Socket.IsOpen)
+        if (_Socket != null)
         {
             _Socket.Close();
-            _CachedMessage.Clear();
             _Socket = null;
         }
+        _CachedMessage.Clear();
     }
 
     public void CloseConnection()

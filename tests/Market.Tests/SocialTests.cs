@@ -394,6 +394,8 @@ namespace Market.Tests
 				app.Run(1f);
 				SeletedCharacterItem kyle = UnityEngine.Object.FindObjectsOfType<SeletedCharacterItem>().First(i => i.GetCharacter().Name == "Kyle");
 				app.Tap(kyle.transform.Find("_SeleteWidget").gameObject);
+				// Another character drops the refused socket, so the next guild chat builds its own.
+				Assert.True(GuildChatManager.Instance.IsNull());
 				app.Tap("StaticUI/SideMenu/tgGuild");
 				app.Until(() => app.Alert() == Localization.Get("not_join_guild"), "the no-guild alert");
 			}
