@@ -60,7 +60,7 @@ public class ForbiddenWordFilter : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Each line becomes one word exactly as read, with no trimming. A read error stops loading
+	/// Each non-empty line becomes one word exactly as read, with no trimming. A read error stops loading
 	/// silently and keeps the words already added.
 	/// </summary>
 	public void loadStream( TextAsset textAsset )
@@ -78,7 +78,9 @@ public class ForbiddenWordFilter : MonoBehaviour {
 
 	public void addForbidden( string word )
 	{
-		_forbiddenNode.Add( word );
+		// An empty word would match every message.
+		if( !string.IsNullOrEmpty(word) )
+			_forbiddenNode.Add( word );
 	}
 
 	/// <summary>

@@ -496,6 +496,7 @@ namespace Market.Tests
 		{
 			ForbiddenWordFilter filter = new GameObject("chat").AddComponent<ForbiddenWordFilter>();
 			filter.loadStream(Resources.Load("Text/forbidden") as TextAsset);
+			filter.addForbidden(""); // a blank line of the word file
 			string masked;
 			Assert.True(filter.hasForbidden("멍청이 바보 바보", out masked));
 			Assert.Equal("멍청이 ** **", masked);
