@@ -162,7 +162,7 @@ public class FriendList : DefaultList {
 			CAlret.CreateAlretNetowrkNotGood(req.Uri.ToString(), null, string.Empty);
 			break;	
 		}
-
+		LoadingToast.Hide();
 	}
 
 }

@@ -41,17 +41,22 @@ public class FriendListItem : BaseListItem {
 	{
 		base.OnSetItemData(index, obj);
 		_CurrentItem = (GameFriend)obj;
+		// Only offline friends show a last-seen time.
+		_lbLastConTime.text = string.Empty;
 		
-		// Padding rows have no name and are not titles; they show no line and cannot be pressed.
+		// Padding rows have no name and are not titles; they show no line, text or icon and cannot be pressed.
 		if ( string.IsNullOrEmpty(_CurrentItem.Name) && !_CurrentItem.IsTitle ) {
 			GetComponent<UIButton>().enabled = false;
 			_spLine.gameObject.SetActive(false);
+			_lbTitle.text = string.Empty;
+			_spOnOffline.gameObject.SetActive(false);
 
 			return;
 		}
 		_spLine.gameObject.SetActive(true);
 		// Rows are reused, so everything a padding row turned off must be turned back on here.
 		GetComponent<BoxCollider>().enabled = true;
+		GetComponent<UIButton>().enabled = true;
 
 		if ( _CurrentItem.IsTitle ) {
 			_spOnOffline.gameObject.SetActive(true);
@@ -72,8 +77,6 @@ public class FriendListItem : BaseListItem {
 			_lbTitle.text = string.Format("{0} Lv.{1}", _CurrentItem.Name, _CurrentItem.Level ); 
 			_lbTitle.transform.localPosition = new Vector3(-337f, 0f);
 			_lbTitle.color = Utils.GetVecterToColor(68, 68, 68);
-			// Online rows never set the last-seen label, so a reused row may still show an earlier
-			// value.
 			if (!_CurrentItem.IsConnection) {
 				_lbTitle.color = Utils.GetVecterToColor(153, 153, 153);
 				_lbLastConTime.text = _CurrentItem.LastConnectedTime;

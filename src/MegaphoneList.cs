@@ -134,7 +134,7 @@ public class MegaphoneList : DefaultList {
 		} else {
 			CAlret.CreateAlretSystemError(message);
 		}
-		// The toast is hidden on both success and server error codes.
+		// The toast is hidden on both success and server error codes; OnResponse hides it on HTTP failures.
 		LoadingToast.Hide();
 	}
 
@@ -146,14 +146,17 @@ public class MegaphoneList : DefaultList {
 					DoResponse((RequestTag)req.Tag, res);
 				} else {
 					CAlret.CreateAlretSystemError();
+					LoadingToast.Hide();
 				}
 				break;			
 			case HTTPRequestStates.Error:
 				CAlret.CreateAlretSystemError();
+				LoadingToast.Hide();
 				break;			
 			// A timeout gets its own network alert carrying the request URI.
 			case HTTPRequestStates.TimedOut:	
 			CAlret.CreateAlretNetowrkNotGood(req.Uri.ToString(), null);
+				LoadingToast.Hide();
 				break;
 		}
 	}

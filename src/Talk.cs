@@ -437,8 +437,8 @@ public class Talk : MonoBehaviour
 		{
 			CAlret.CreateAlretSystemError(strErrorMessage);
 		}			
-		// The toast is hidden on both success and error-code responses. HTTP failures in
-		// OnResponse do not hide it here.
+		// The toast is hidden on both success and error-code responses; OnResponse hides it on
+		// HTTP failures.
 		LoadingToast.Hide();
     }
 
@@ -454,13 +454,16 @@ public class Talk : MonoBehaviour
                 else
                 {
                     CAlret.CreateAlretSystemError();
+                    LoadingToast.Hide();
                 }
                 break;
             case HTTPRequestStates.Error:
                 CAlret.CreateAlretSystemError();
+                LoadingToast.Hide();
                 break;
             case HTTPRequestStates.TimedOut:
                 CAlret.CreateAlretNetowrkNotGood(req.Uri.ToString());
+                LoadingToast.Hide();
                 break;
         }
     }     

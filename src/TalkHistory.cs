@@ -98,6 +98,7 @@ public class TalkHistory : MonoBehaviour {
 			}
 
 		} else {
+			NGUITools.DestroyChildren(_Offset.transform);
 			_lbNoting.text = Localization.Get ("noting_talk");
 		}
 
@@ -216,7 +217,7 @@ public class TalkHistory : MonoBehaviour {
 			CAlret.CreateAlretSystemError (errString, OnArletCallback);
 		}
 		
-		// Hidden here, so a request that fails or times out leaves the loading toast showing.
+		// Hidden here on a reply; OnResponse hides it when the request fails or times out.
 		LoadingToast.Hide ();
 	}
 
@@ -236,13 +237,16 @@ public class TalkHistory : MonoBehaviour {
 				DoResponse (( RequestTag )req.Tag, res);
 			} else {
 				CAlret.CreateAlretSystemError (string.Empty, null);
+				LoadingToast.Hide ();
 			}
 			break;
 		case HTTPRequestStates.Error:
 			CAlret.CreateAlretSystemError (string.Empty, null);
+			LoadingToast.Hide ();
 			break;
 		case HTTPRequestStates.TimedOut:
 			CAlret.CreateAlretNetowrkNotGood (req.Uri.ToString (), null, string.Empty);
+			LoadingToast.Hide ();
 			break;
 		}
 	}

@@ -111,6 +111,14 @@ namespace Market.Tests
 			if (tab != null) app.Tap(Friends + "/" + tab);
 		}
 
+		/// <summary>Makes the server answer 404 on that path, then waits for the one-button alert after act.</summary>
+		static void Fails(App app, string path, Action act)
+		{
+			System.IO.File.Delete(System.IO.Path.Combine(app.Dir, "data", path + ".json"));
+			act();
+			app.Until(() => GameObject.Find("StaticUI/Alret_OneButton(Clone)") != null, "the alert of " + path);
+		}
+
 		static void TalkFromHistory(App app, string name)
 		{
 			OpenFriends(app, "toggleTalkList");
@@ -148,6 +156,21 @@ namespace Market.Tests
 				app.Until(() => OpenTalk() != null && OpenTalk()._CurrentToName == "Bob", "the talk window");
 				app.Until(() => Bubble("Hi Aria") != null, "the pending message");
 				Assert.Null(app.Alert());
+
+				// A reload reuses the rows: a title's row that now holds a friend can be pressed; a friend's row now blank shows nothing.
+				MainTitle.BackScene();
+				app.Run(1f);
+				app.Reply("api/FriendList", "{'ErrorCode':0,'Friends':{'Online':[],'Offline':[{'Name':'Eve','Level':'12','LastConnectTime':'3 days ago','Class':4}]}}");
+				app.Tap(Friends + "/toggleTalkList");
+				app.Tap(Friends + "/toggleMyFriends");
+				app.Until(() => App.Label(list.transform, "0002/_lbTitle") == "Eve Lv.12" && !LoadingToast.IsShowing, "the reloaded rows");
+				Assert.True(list.transform.Find("0002").GetComponent<UIButton>().enabled);
+				Assert.Equal(new[] { "", "" }, new[] { "0003/_lbTitle", "0003/_lbLastConTime" }.Select(l => App.Label(list.transform, l)));
+
+				// A reload that fails: its alert, and the loading toast goes.
+				app.Tap(Friends + "/toggleTalkList");
+				Fails(app, "api/FriendList", () => app.Tap(Friends + "/toggleMyFriends"));
+				Assert.False(LoadingToast.IsShowing);
 			}
 		}
 
@@ -242,6 +265,14 @@ namespace Market.Tests
 			using (App app = SignedIn())
 			{
 				TalkFromHistory(app, "Bob");
+				// A block that fails: its alert, no loading toast, and the talk stays.
+				app.Tap(TalkWin + "/_btnMenu");
+				app.Tap(TalkWin + "/ContextMenu/btnMenuBlock");
+				Fails(app, "api/AddWhisperBlock", () => app.Tap("StaticUI/Alret_TwoButton(Clone)/btnPositive"));
+				Assert.False(LoadingToast.IsShowing);
+				app.Tap("StaticUI/Alret_OneButton(Clone)/btnPositive");
+				Assert.Equal("Bob", OpenTalk()._CurrentToName);
+
 				app.Reply("api/AddWhisperBlock", "{'ErrorCode':0,'ErrorMessage':''}");
 				app.Tap(TalkWin + "/_btnMenu");
 				Assert.Equal("Bob", app.Find<UILabel>(TalkWin + "/ContextMenu/_lbMenuTitle").text);
@@ -269,6 +300,12 @@ namespace Market.Tests
 				Assert.Empty(Talks("Bob"));
 				Assert.Equal(Localization.Get("noting_talk"), app.Find<UILabel>(Friends + "/_TalkHistory/_lbNoting").text);
 				Assert.Null(Row<TalkHistoryItem>(Friends + "/_TalkHistory/_Offset", r => true));
+
+				// A name check that fails: its alert, no loading toast and no talk.
+				Fails(app, "api/GCM/CheckCharacterName", () => NewChat(app, "Carol"));
+				Assert.False(LoadingToast.IsShowing);
+				app.Tap("StaticUI/Alret_OneButton(Clone)/btnPositive");
+				Assert.Null(OpenTalk());
 
 				// One's own name passes the check but can't be whispered.
 				app.Reply("api/GCM/CheckCharacterName", "{'ErrorCode':0,'ErrorMessage':''}");
@@ -495,6 +532,10 @@ namespace Market.Tests
 				app.Tap("StaticUI/MegaPhone(Clone)/btnReflash");
 				app.Until(() => GameObject.Find(list + "0000") == null && !LoadingToast.IsShowing, "the empty refresh");
 				Assert.Equal(Localization.Get("not_megaphone_list"), app.Find<UILabel>("StaticUI/MegaPhone(Clone)/_megaphoneList/_lbError").text);
+
+				// A refresh that fails: its alert, and the loading toast goes.
+				Fails(app, "api/MegaPhoneList", () => app.Tap("StaticUI/MegaPhone(Clone)/btnReflash"));
+				Assert.False(LoadingToast.IsShowing);
 			}
 		}
 
