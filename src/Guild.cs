@@ -271,7 +271,7 @@ public class Guild : MonoBehaviour
 		{
 			// Snaps the list back to the origin so the sent message is visible; nothing happens if
 			// no SpringPanel is attached or it is already at y = 0.
-			if(_springPanel.target.y!=0f)
+			if(_springPanel.transform.localPosition.y!=0f)
 			{
 				_springPanel.strength = 15f;
 				_springPanel.target = Vector3.zero;

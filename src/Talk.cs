@@ -557,7 +557,7 @@ public class Talk : MonoBehaviour
 		_springPanel = _ScrollVeiw.GetComponent<SpringPanel>();
 
 		// A spring is started only when the panel is scrolled away from its origin.
-		if (_springPanel != null && _springPanel.target.y != 0f)
+		if (_springPanel != null && _springPanel.transform.localPosition.y != 0f)
 		{
 			_springPanel.strength = 15f;
 			_springPanel.target = Vector3.zero;

@@ -432,15 +432,21 @@ public class TalkChatManager : MonoBehaviour
             {
                 _Socket.Open();
             }
-            catch (Exception)
+            catch (Exception e)
             {
                 // If Open throws, the socket is closed and InitSocket builds a new one and tries
-                // again. A failure that keeps recurring repeats this.
+                // once more; a second failure in a row stops there.
+                Debug.LogException(e);
                 if(_Socket != null)
                 {
                 _Socket.Close();
                 }
-                InitSocket();
+                if (_nErrorReconnectionCnt == 0)
+                {
+                    _nErrorReconnectionCnt++;
+                    InitSocket();
+                    _nErrorReconnectionCnt = 0;
+                }
             }
         }
     }
