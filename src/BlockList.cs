@@ -250,6 +250,8 @@ public class BlockList : MonoBehaviour {
 					}
 					else
 					{
+						// No blocks left: the cache must not keep the old ones.
+						DataStructs.Add<Blocks>(blocks, RequestTag.WHISPER_BLOCK);
 						SetLabelForNotingBlockList();
 					}
 				}
@@ -307,6 +309,7 @@ public class BlockList : MonoBehaviour {
 			CAlret.CreateAlretNetowrkNotGood(req.Uri.ToString(), null, string.Empty);
 			break;	
 		}
+		LoadingToast.Hide();
 	}
 
 	void OnDestroy()

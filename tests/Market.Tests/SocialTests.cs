@@ -500,6 +500,18 @@ namespace Market.Tests
 				Assert.Equal("5", app.Server.LastForm("api/AddWhisperBlock")["rowID"]);
 				Assert.Equal(new[] { "Troll" }, names());
 				Assert.False(Blocks.Get().IsBlock(1001, "Spammer"));
+
+				// Unblocked elsewhere: a reload with no blocks lets Troll be whispered again.
+				app.Reply("api/GetWhisperBlock", "{'ErrorCode':0,'Blocks':[]}");
+				app.Tap(Friends + "/toggleTalkList");
+				app.Tap(Friends + "/toggleBlock");
+				app.Until(() => names().Length == 0 && !LoadingToast.IsShowing, "the empty list");
+				Assert.False(Blocks.Get().IsBlock(1001, "Troll"));
+
+				// A reload that fails: its alert, and the loading toast goes.
+				app.Tap(Friends + "/toggleTalkList");
+				Fails(app, "api/GetWhisperBlock", () => app.Tap(Friends + "/toggleBlock"));
+				Assert.False(LoadingToast.IsShowing);
 			}
 		}
 
