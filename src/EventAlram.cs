@@ -446,6 +446,11 @@ public class EventAlram : MonoBehaviour
 	List<HotSpringListItem> items = new List<HotSpringListItem>();	
 	List<object> objects = new List<object>();
 	
+	// The rows shown before this draw are queued for removal once the new rows are laid out.
+	foreach( Transform old in _NewsOffset.transform )
+	{
+		objects.Add(old.gameObject);
+	}
 	
 	foreach ( var g in groups )
 	{
@@ -453,7 +458,6 @@ public class EventAlram : MonoBehaviour
 		var realItem = item.GetComponent<HotSpringListItem>();
 		realItem.Summit = g.TownName;//──	오우거의숲	-[1채널]────────────────────────
 		items.Add( realItem );
-		objects.Add(item);
 
 		var sb = new StringBuilder();
 		var count = 0;
@@ -461,13 +465,6 @@ public class EventAlram : MonoBehaviour
 		foreach ( var s in g.Item )
 		{
 			var item2 = NGUITools.AddChild( _NewsOffset.gameObject , _pfHotSpringTitle );
-			
-			if( isReflash == true )
-			{
-				// Title rows are queued for removal only on a refresh. Group header rows are
-				// always queued at line 431, and both are destroyed one second later at line 489.
-				objects.Add(item2);
-			}
 			
 			var realItem2 = item2.GetComponent<HotSpringTitle>();
 			
@@ -670,7 +667,7 @@ public class EventAlram : MonoBehaviour
 				
 				p = DataStructs.Get<SimpleJSON.JSONNode>( RequestTag.HOT_SPRING );
 				
-				if( t.ToString().CompareTo(p.ToString()) != 0 )
+				if( p != null && t.ToString().CompareTo(p.ToString()) != 0 )
 				{
 				}
 				

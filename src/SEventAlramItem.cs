@@ -4,13 +4,11 @@ public struct SEventAlramItem {
 
 	public SEventAlramItem(string title, string content, string link, SEventAlram.Types type, bool finshed = false) {
 		Title = title;
-		// Removes the first space only. With no space, idx is -1 and the check passes, so
-		// Remove(-1, 1) throws.
+		// Removes the first space only; content with no space is kept as it is.
 		int idx = content.IndexOf(' ');
-		string sdesc = string.Empty;
-		// Content of "A B" becomes "AB"; a trailing space alone, as in "AB ", leaves Content
-		// empty.
-		if(idx+1 < content.Length) {
+		string sdesc = content;
+		// Content of "A B" becomes "AB", and "AB " becomes "AB".
+		if(idx >= 0) {
 			sdesc = content.Remove(idx, 1);
 		}
 		Content = sdesc ;

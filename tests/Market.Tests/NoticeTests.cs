@@ -151,6 +151,11 @@ namespace Market.Tests
 				Assert.Contains(groups, g => App.Label(g, "_lbPlace") == "North" && App.Label(g, "_lbitemnames") == "Egg,Leaf,");
 				Assert.Contains(groups, g => App.Label(g, "_lbPlace") == "North" && App.Label(g, "_lbitemnames") == "Rock,");
 				Assert.DoesNotContain(groups, g => App.Label(g, "_lbitemnames") == "Egg,Leaf,Rock,");
+				// Once laid out, the refreshed rows stay and the cached list's rows are gone.
+				app.Run(3f);
+				Transform news = app.Find(Panel + "/_newsScroll/_NewsOffset").transform;
+				Assert.Equal(new[] { "Egg,Leaf,", "Rock," }, news.GetComponentsInChildren<HotSpringListItem>().Select(g => App.Label(g, "_lbitemnames")).OrderBy(t => t));
+				Assert.Equal(3, news.GetComponentsInChildren<HotSpringTitle>().Length);
 
 				app.Tap(Panel + "/_scrollNewsSubMenu/toggleMission");
 				app.Run(1f);
@@ -215,13 +220,15 @@ namespace Market.Tests
 				Assert.True(app.Logged("Application.OpenURL: http://127.0.0.1/e/1"));
 
 				// Once read, the tab asks the server again for the selected character.
-				app.Reply("api/ServerNotice", "{'ErrorCode':0,'Messages':[{'type':2,'Name':'Guild war','lists':[{'Title':'Round 2','Content':' Tonight','Link':'','IsFinished':true}]}]}");
+				// Content with only a trailing space, or none, keeps its text.
+				app.Reply("api/ServerNotice", "{'ErrorCode':0,'Messages':[{'type':2,'Name':'Guild war','lists':[{'Title':'Round 2','Content':' Tonight','Link':'','IsFinished':true},"
+					+ "{'Title':'Round 3','Content':'Later ','Link':'','IsFinished':false},{'Title':'Round 4','Content':'Soon','Link':'','IsFinished':false}]}]}");
 				app.Tap(Panel + "/_toggleNews");
 				app.Tap(Panel + "/_toogleEventAlram");
 				app.Until(() => GameObject.Find(Panel + "/EventScroll/_Offset/_pfTitle(Clone)") != null
 					&& GameObject.Find(Panel + "/EventScroll/_Offset/_pfTitle(Clone)").GetComponent<UILabel>().text == "Guild war", "the fresh notices");
 				Assert.Equal("1002", app.Server.LastForm("api/ServerNotice")["cid"]);
-				Assert.Equal("Tonight\n", app.Find(Panel + "/EventScroll/_Offset").GetComponentInChildren<EventAlramItem>().transform.Find("_lbContent").GetComponent<UILabel>().text);
+				Assert.Equal(new[] { "Tonight\n", "Later\n", "Soon\n" }, app.Find(Panel + "/EventScroll/_Offset").GetComponentsInChildren<EventAlramItem>().Select(r => App.Label(r, "_lbContent")));
 			}
 		}
 
