@@ -93,10 +93,16 @@ public class LetterReader : MonoBehaviour
 		_lbTitle.text = _letter.Title;
 		
 		// Waits for the detail request, then one more frame, before reading _detail, which
-		// OnResponse sets.
+		// OnResponse sets; a failed request leaves it null and the reader empty.
+		_detail = null;
 		yield return StartCoroutine( DoGetLetterReader() );
 
 		yield return null;
+		
+		if( _detail == null )
+		{
+			yield break;
+		}
 		
 		_lbContent.text = _detail.Content ;
 		_lbFromTO.text = (_letter.Type == Letter.Types.Get ? _letter.FromName : _letter.ToName);

@@ -101,6 +101,13 @@ namespace Market.Tests
 				app.Tap(row);
 				app.Until(() => app.Text(reader + "_lbContent") == "Text", "the third mail");
 				Assert.False(app.Find(reader.TrimEnd('/')).transform.Find("_GoldGroup").gameObject.activeSelf);
+				// A failed detail shows its error and not the last mail's text.
+				app.Reply("api/Mail", "{'ErrorCode':7,'ErrorMessage':'No such mail'}");
+				app.Tap(reader + "_btnClose");
+				app.Tap("StaticUI/Letter(Clone)/_GetList/_List/0000");
+				app.Until(() => app.Alert() == "No such mail", "the error");
+				app.Run(0.5f);
+				Assert.Equal("", app.Text(reader + "_lbContent"));
 			}
 		}
 
