@@ -19,9 +19,9 @@ public class NoticeItem : MonoBehaviour {
 		_lbTitle.text = _notice.Category;
 
 		int catagory = 0;
-		if(!string.IsNullOrEmpty(notice.Category))
+		if(!string.IsNullOrEmpty(notice.Category) && notice.Category.LastIndexOf('[') >= 2)
 		{
-			// Searching starts at index 2 and throws if the category has no '[' after it.
+			// Searching starts at index 2; a category with no '[' from there keeps no indent.
 			int f = _notice.Category.IndexOf('[', 2);
 			int b = _notice.Category.IndexOf(']', _notice.Category.IndexOf('[', 2));
 			

@@ -30,11 +30,13 @@ namespace Market.Tests
 		{
 			using (App app = new App())
 			{
+				app.Reply("m/Notice", "{'result':true,'Response':[{'Title':'Server maintenance on Thursday','Link':'/Notice/1','Category':'[FF0000][공지][-]'},"
+					+ "{'Title':'New items in the market','Link':'/Notice/2','Category':'[00FF00][이벤트][-]'},{'Title':'Quiet week','Link':'/Notice/3','Category':'공지'}],'category':[{'Name':'All','Id':0}]}");
 				app.Start();
 				Transform ticker = app.Find(MainPanel + "/_NoticeWindow/_Panel/_Offset").transform;
 				string[] notices = ticker.GetComponentsInChildren<NoticeItem>().Select(n => n.transform.Find("lbNotice").GetComponent<UILabel>().text).OrderBy(t => t).ToArray();
-				// A title over 24 characters is cut.
-				Assert.Equal(new[] { "New items in the market", "Server maintenance on Th.." }, notices);
+				// A title over 24 characters is cut; a category with no colour tag still fills its row.
+				Assert.Equal(new[] { "New items in the market", "Quiet week", "Server maintenance on Th.." }, notices);
 				Assert.Equal(2, app.Find(MainPanel + "/_EventBanner/BannerPanel/_Offset").transform.childCount);
 				Assert.Equal(2, app.Find(MainPanel + "/_EventBanner/_DotOffset").transform.childCount);
 				Assert.False(Active(MainPanel, "_EventBanner/_spDefalultBanner"));
