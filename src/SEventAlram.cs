@@ -35,10 +35,10 @@ public struct SEventAlram {
 	}
 
 	/// <summary>
-	/// Throws if no item has been added yet, because the list is still null.
+	/// Empty until an item has been added.
 	/// </summary>
 	public IEnumerator GetItems() {
-		return (IEnumerator)_Items.GetEnumerator();
+		return (IEnumerator)(_Items ?? new List<SEventAlramItem>()).GetEnumerator();
 	}
 
 	public enum Types
