@@ -427,6 +427,8 @@ public class EventAlram : MonoBehaviour
 	
 	IEnumerator DoSetHotSpringList( SimpleJSON.JSONNode node , bool isReflash )
 	{
+		_NewsOffset.gameObject.SetActive(true);
+		_Offset.gameObject.SetActive(false);
 	List<HotSpring> hotSprings = PassingHotSpring(node);
 		var groups =
 			from hotspring in hotSprings

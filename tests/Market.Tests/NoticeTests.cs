@@ -219,6 +219,12 @@ namespace Market.Tests
 				app.Tap("StaticUI/Alret_TwoButton(Clone)/btnPositive");
 				Assert.True(app.Logged("Application.OpenURL: http://127.0.0.1/e/1"));
 
+				// The news tab shows the hot springs again in place of the notices.
+				app.Tap(Panel + "/_toggleNews");
+				app.Run(3f);
+				Assert.NotEmpty(app.Find(Panel + "/_newsScroll/_NewsOffset").GetComponentsInChildren<HotSpringListItem>());
+				Assert.Null(GameObject.Find(Panel + "/EventScroll/_Offset"));
+
 				// Once read, the tab asks the server again for the selected character.
 				// Content with only a trailing space, or none, keeps its text.
 				app.Reply("api/ServerNotice", "{'ErrorCode':0,'Messages':[{'type':2,'Name':'Guild war','lists':[{'Title':'Round 2','Content':' Tonight','Link':'','IsFinished':true},"
