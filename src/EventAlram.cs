@@ -151,6 +151,8 @@ public class EventAlram : MonoBehaviour
 		if( finished == false )
 		{
 			_lberror.gameObject.SetActive(true);
+			_NewsOffset.gameObject.SetActive(true);
+			_Offset.gameObject.SetActive(false);
 			if( _toogleHotspring.value == false )
 			{
 				_toogleHotspring.Set(true);
@@ -427,8 +429,6 @@ public class EventAlram : MonoBehaviour
 	
 	IEnumerator DoSetHotSpringList( SimpleJSON.JSONNode node , bool isReflash )
 	{
-		_NewsOffset.gameObject.SetActive(true);
-		_Offset.gameObject.SetActive(false);
 	List<HotSpring> hotSprings = PassingHotSpring(node);
 		var groups =
 			from hotspring in hotSprings
