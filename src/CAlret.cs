@@ -211,8 +211,8 @@ public class CAlret : MonoBehaviour
     #region UnityCallback
     public void Update()
     {
-        // The back key closes the alert as a negative answer, the same as cancel.
-        if (Current && Input.GetKeyUp(MainTitle.BACK_KEY))
+        // The back key closes the newest alert as a negative answer, the same as cancel.
+        if (Current == this && Input.GetKeyUp(MainTitle.BACK_KEY))
         {
             OnClickNegative();
         }

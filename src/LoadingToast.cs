@@ -158,7 +158,7 @@ public class LoadingToast : MonoBehaviour {
 			_RotationAnimOut.enabled = false;
 			_isShow = false;
 			
-			DoShow();
+			DoShow(action);
 		}
 	}	
 }

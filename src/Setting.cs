@@ -231,7 +231,13 @@ public class Setting : MonoBehaviour {
     /// <param name="toggle">Toggle.</param>
     public void OnToggleWhisperAll(UIToggle toggle)
     {
-        DoWhisper(toggle.value);
+        // Skips the first call, as OnToggle does, so the master's first event keeps the saved
+        // whisper preferences.
+        if (isFirstsub)
+        {
+            DoWhisper(toggle.value);
+        }
+        isFirstsub = true;
     }
 
     public void OnToyTermsSetting()

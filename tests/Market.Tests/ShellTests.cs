@@ -64,6 +64,7 @@ namespace Market.Tests
 				Assert.All(on, t => Assert.True(On(app, t), t));
 				Assert.All(off, t => Assert.False(On(app, t), t));
 				Assert.True(PrefsApplicationData.GetIsLetterAlram() && PrefsApplicationData.GetIsEventAlram() && !PrefsApplicationData.GetIsTradeAlram());
+				Assert.True(PrefsApplicationData.GetIsWhisperOnlyFriend() && !PrefsApplicationData.GetIsWhisperAlram());
 
 				// Low quality takes effect at the next start: 30 frames a second.
 				Assert.Equal(45, Application.targetFrameRate);
@@ -156,13 +157,17 @@ namespace Market.Tests
 				show(PrefabTypes.Alret_TwoButton);
 				app.Tap("StaticUI/Alret_TwoButton(Clone)/btnPositive");
 				Assert.Equal(true, answer);
+				// The back key closes only the newest of two alerts.
+				CAlret first = show(PrefabTypes.Alret_TwoButton);
 				CAlret one = show(PrefabTypes.Alret_OneButton);
 				answer = null;
 				Player.PressKey(KeyCode.Escape);
 				app.Run(0.1f);
 				Assert.Equal(false, answer);
 				Assert.False(one);
+				Assert.True(first);
 				Assert.False(CAlret.Current);
+				app.Tap("StaticUI/Alret_TwoButton(Clone)/btnPositive");
 				CAlret.CreateAlretDefalut("Saved");
 				Assert.Equal(Localization.Get("Notice"), app.Find<UILabel>("StaticUI/Alret_OneButton(Clone)/_lbTitle").text);
 				app.Tap("StaticUI/Alret_OneButton(Clone)/btnPositive");
@@ -178,14 +183,15 @@ namespace Market.Tests
 				app.Run(1f);
 				Assert.True(app.Find<TweenAlpha>("StaticUI/Toast").to == 0f);
 
-				// Loading toast: the back key closes it and runs its action; the blocking one stays 10 s.
-				bool hidden = false;
+				// Loading toast: the back key closes it and runs the newest action; the blocking one stays 10 s.
+				bool hidden = false, old = false;
+				LoadingToast.Show(() => old = true);
 				LoadingToast.Show(() => hidden = true);
 				Assert.True(LoadingToast.IsShowing);
 				Player.PressKey(KeyCode.Escape);
 				app.Run(0.1f);
 				Assert.False(LoadingToast.IsShowing);
-				Assert.True(hidden);
+				Assert.True(hidden && !old);
 				LoadingToast.ShowOnCollider();
 				Player.PressKey(KeyCode.Escape);
 				app.Run(9f);
