@@ -63,11 +63,11 @@ public class AlretInput : CAlret
     {
         if (EventListener != null)
         {
-            // The label text is read, not _ipt.value, so what is submitted is the text as shown.
-            string changeName = _ipt.label.text;
+            // The value is read, not the label, which shows the placeholder while the input is empty.
+            string changeName = _ipt.value;
             if (!string.IsNullOrEmpty(changeName) && changeName.Length > 0)
             {
-                    PostString = _ipt.label.text;
+                    PostString = changeName;
                     EventListener(this.gameObject, true);
             }
             else

@@ -90,12 +90,14 @@ public class InputGold : MonoBehaviour
     UIEventListener.FloatDelegate _OnRecevierListener = null;
 
     /// <summary>
-    /// Resets the running total to the amount already entered, so repeated opens continue from it.
+    /// Resets the running total and its label to the amount already entered, so repeated opens
+    /// continue from it.
     /// </summary>
     public void SetSeletedCharacter(GameCharacter character, long currentipted, UIEventListener.FloatDelegate listener)
     {
         _nHaveGold = character.Gold;
         _nTotGold = currentipted;
+        _lbDisplayGold.text = _nTotGold.ToString("n0");
         _OnRecevierListener = listener;
     }
 

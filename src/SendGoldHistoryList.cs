@@ -133,5 +133,6 @@ public class SendGoldHistoryList : DefaultList
 				CAlret.CreateAlretNetowrkNotGood(req.Uri.ToString());
 				break;
 		}
+		LoadingToast.Hide();
 	}
 }

@@ -166,6 +166,12 @@ namespace Market.Tests
 				Assert.Equal("1,100,000", app.Text("StaticUI/SendGold(Clone)/InputGold(Clone)/_lbDisplayGold"));
 				Confirm(app);
 				Assert.Equal("1,100,000", app.Text("StaticUI/SendGold(Clone)/_lbTotGold"));
+				// Closed without confirming, the picker opens again on the confirmed total.
+				PickGold(app, "10");
+				app.Tap("StaticUI/SendGold(Clone)/InputGold(Clone)/_btnClose");
+				PickGold(app);
+				Assert.Equal("1,100,000", app.Text("StaticUI/SendGold(Clone)/InputGold(Clone)/_lbDisplayGold"));
+				Confirm(app);
 				Assert.Equal("Aria", app.Text("StaticUI/SendGold(Clone)/_RecevierCharacters/MyCharacterListItem(Clone)/_lbName"));
 				SendAndCheck(app, "1100000");
 				var check = app.Server.LastForm("api/GoldTransferCheck");
@@ -264,6 +270,12 @@ namespace Market.Tests
 				Assert.Equal(new[] { "Aria", "[205174]" + Localization.Get("sent_gold"), "2024-01-02 10:00", Localization.Get("balance") + " 900,000", "100,000" }, Row("0000"));
 				Assert.Equal(new[] { "Aria", "[d73939]" + Localization.Get("got_gold"), "2024-01-01 10:00", Localization.Get("balance") + " 1,000,000", "2,500,000" }, Row("0001"));
 				Assert.Equal("05_gold_plus", app.Find<UISprite>(list + "_List/0001/_spTypeIcon").spriteName);
+
+				// A failed request takes the loading toast down with its alert.
+				File.Delete(Path.Combine(app.Dir, "data/api/GoldTransferHistory.json"));
+				app.Tap("StaticUI/SendGold(Clone)/btnHistory");
+				app.Until(() => app.Alert() != null, "the error");
+				Assert.False(LoadingToast.IsShowing);
 			}
 		}
 	}

@@ -440,6 +440,12 @@ namespace Market.Tests
 				app.Reply("api/GetWhisperBlock", "{'ErrorCode':0,'Blocks':[" + block + ",{'ServerCode':1,'FromCID':'1001','rowID':7,'Name':'Troll','Level':1,'Class':1}]}");
 				app.Tap(Friends + "/_BlockList/btnAddBlock");
 				Assert.Equal(Localization.Get("add_block_tip"), app.Alert());
+				// An empty input sends nothing, though its label shows a placeholder.
+				app.Find<UIInput>("StaticUI/Alret_Input(Clone)/_ipt").defaultText = "Name";
+				app.Tap("StaticUI/Alret_Input(Clone)/btnPositive");
+				Assert.Equal(Localization.Get("input_target"), app.ToastText());
+				Assert.Null(app.Server.LastForm("api/AddWhisperBlock"));
+				app.Tap(Friends + "/_BlockList/btnAddBlock");
 				app.Type("StaticUI/Alret_Input(Clone)/_ipt", "Troll");
 				app.Tap("StaticUI/Alret_Input(Clone)/btnPositive");
 				app.Until(() => names().Length == 2 && !LoadingToast.IsShowing, "the reloaded list");
