@@ -203,16 +203,12 @@ namespace ObtaTra {
 					JSONObject o = (JSONObject)obj;
 					sb.Append ( o.ToString () );
 				} else if ( obj is string ) {
-					// Strings are wrapped in quotes but not escaped, so a value containing a quote
-					// or backslash is written out as-is.
 					sb.Append ( "\"" );
-					sb.Append ( (string)obj );
+					sb.Append ( JSONObject.escape((string)obj) );
 					sb.Append ( "\"" );
 				} else if ( obj != null ) {
-					// Numbers and booleans go through Convert.ToString, which follows the current
-					// culture; a comma decimal separator or "True" would not read back as the same
-					// JSON.
-					sb.Append ( Convert.ToString(obj) );
+					// Booleans are lowered to JSON's true or false; numbers are written with a point.
+					sb.Append ( obj is bool ? obj.ToString().ToLower() : Convert.ToString(obj, System.Globalization.CultureInfo.InvariantCulture) );
 				} else {
 					// One null entry makes the whole result null rather than writing a JSON null,
 					// so callers must handle a null string here. Use isNull to find such entries

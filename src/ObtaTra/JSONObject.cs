@@ -270,7 +270,7 @@ namespace ObtaTra
 				System.Object tmpValue = this [key];
 
 				strBuilder.Append("\"");
-                strBuilder.Append(key);
+                strBuilder.Append(escape(key));
                 strBuilder.Append("\":");
 
                 if (tmpValue is JSONArray)
@@ -293,7 +293,7 @@ namespace ObtaTra
                 else if (tmpValue is string)
                 {
                     strBuilder.Append("\"");
-                    strBuilder.Append(tmpValue.ToString());
+                    strBuilder.Append(escape(tmpValue.ToString()));
                     strBuilder.Append("\"");
                 }
                 else if (tmpValue is Boolean)
@@ -304,7 +304,7 @@ namespace ObtaTra
                 }
                 else if (tmpValue != null)
                 {
-                    strBuilder.Append(Convert.ToString(tmpValue));
+                    strBuilder.Append(Convert.ToString(tmpValue, System.Globalization.CultureInfo.InvariantCulture));
                 }
                 else if (tmpValue == null)
                 {
@@ -322,6 +322,21 @@ namespace ObtaTra
         public override string ToString()
         {
             return convertToString();
+        }
+
+        /// <summary>
+        /// A quote, backslash or control character in a key or string, escaped as JSON writes it.
+        /// </summary>
+        internal static string escape(string s)
+        {
+            System.Text.StringBuilder sb = new System.Text.StringBuilder();
+            foreach (char c in s)
+            {
+                if (c == '"' || c == '\\') sb.Append('\\').Append(c);
+                else if (c < ' ') sb.AppendFormat("\\u{0:x4}", (int)c);
+                else sb.Append(c);
+            }
+            return sb.ToString();
         }
 
         /// <summary>
