@@ -49,6 +49,9 @@ public abstract class DefaultList : MonoBehaviour {
     _ReflashStartPostion = goReflash.transform.localPosition;
     DoSetScroll();
 
+    _nNextUpdateIndex = 0;
+    _nCurrentPage = 1;
+    _didResponsePageIndex.Clear();
     _container.Clear();
     _List.index = 0;
     yield return StartCoroutine(DoGetAPIData());
@@ -57,6 +60,10 @@ public abstract class DefaultList : MonoBehaviour {
   void DoSetScroll() {
 
     _Scroll = gameObject.GetComponent<UIScrollView>();
+    // Removed first, so a second init does not subscribe the handlers twice.
+    _Scroll.onMomentumMove -= OnListMomentumMove;
+    _Scroll.onDragStarted -= OnDragStart;
+    _Scroll.onDragFinished -= OnDragStop;
     _Scroll.onMomentumMove += OnListMomentumMove;
     _Scroll.onDragStarted += OnDragStart;
     _Scroll.onDragFinished += OnDragStop;

@@ -111,6 +111,15 @@ namespace Market.Tests
 				Assert.False(LoadingToast.IsShowing);
 				Assert.Equal("1", app.Server.LastForm("m/NoticeList")["page"]);
 				Assert.EndsWith("[000000]N100", Texts(app, Notices, "_lbNotice")[0]);
+
+				// Shown again, the lists load from page 1 and page 2 follows a scroll as before.
+				app.Reply("m/NoticeList", Rows(0, 20));
+				app.Find<EventNNotice>(Window).OnShowNotify(true);
+				app.Until(() => app.Server.LastForm("m/PacthNote") != null && Texts(app, Notices, "_lbDate").Length == 20, "the reload");
+				app.Reply("m/NoticeList", Rows(20, 5));
+				MarketPlayer.Program.Command("drag " + Notices + " 0 1200");
+				app.Until(() => Texts(app, Notices, "_lbDate").Length == 25, "page 2 after the reload");
+				Assert.Equal("2", app.Server.LastForm("m/NoticeList")["page"]);
 			}
 		}
 
