@@ -69,8 +69,13 @@ public class SideMenu : MonoBehaviour
         _DicUidByToggle.Add(UIDS.UccPlace, _SideToggles[10]);
         _DicUidByToggle.Add(UIDS.TradeBoard, _SideToggles[11]);
         _DicUidByToggle.Add(UIDS.MegaPhone, _SideToggles[12]);
-        // The battery and clock coroutine starts once here and is tied to this MonoBehaviour. It
-        // stops when the object is disabled and is not restarted by showing the menu again.
+    }
+
+    /// <summary>
+    /// Disabling the object stops the battery and clock coroutine, so each enable starts it again.
+    /// </summary>
+    void OnEnable()
+    {
         StartCoroutine(OnScheduleBattery());
     }
 
@@ -158,8 +163,8 @@ public class SideMenu : MonoBehaviour
     }
 
     /// <summary>
-    /// Runs once per second for as long as this component lives. The first update comes one second
-    /// after Awake, so the labels keep their scene values until then.
+    /// Runs once per second while the object is active. The first update comes one second after it
+    /// is enabled, so the labels keep their values until then.
     /// </summary>
     IEnumerator OnScheduleBattery()
     {

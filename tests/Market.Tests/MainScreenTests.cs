@@ -154,6 +154,14 @@ namespace Market.Tests
 				app.Tap("StaticUI/SideMenu/btnFaceBook");
 				app.Tap("StaticUI/SideMenu/btnTwitter");
 				Assert.True(app.Logged("ON_SIDE_FACEBOOK_CLICK") && app.Logged("ON_SIDE_TWITTER_CLICK"));
+
+				// Disabled and enabled again, the menu's clock goes on ticking.
+				GameObject side = app.Find("StaticUI/SideMenu");
+				side.SetActive(false);
+				side.SetActive(true);
+				app.Find<UILabel>("StaticUI/SideMenu/_lbClock").text = "";
+				app.Run(1.5f);
+				Assert.NotEqual("", app.Text("StaticUI/SideMenu/_lbClock"));
 			}
 		}
 
