@@ -9,6 +9,8 @@ public class Tooltip : MonoBehaviour {
 
 	private bool IsVisible = false;
 
+	private Coroutine _ShowDuration;
+
 	[SerializeField]
 	private UIWidget _lbWidget;
 
@@ -48,9 +50,10 @@ public class Tooltip : MonoBehaviour {
 		transform.localPosition = new Vector3 (position.x, position.y + 80f, 0);
 		_lbWidget.pivot = pivot;
 		_lbText.text = text;
-		// Fades in over 0.3 s; the hide starts 0.8 s after this call.
+		// Fades in over 0.3 s; the hide starts 0.8 s after this call, the earlier show's hide dropped.
 		TweenAlpha.Begin (this.gameObject, 0.3f, 1f);
-		StartCoroutine (ShowDuration ());
+		if (_ShowDuration != null) StopCoroutine (_ShowDuration);
+		_ShowDuration = StartCoroutine (ShowDuration ());
 	}
 
 	IEnumerator ShowDuration()
