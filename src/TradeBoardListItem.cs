@@ -168,11 +168,13 @@ public class TradeBoardListItem : BaseListItem
 		else if(req.State == BestHTTP.HTTPRequestStates.TimedOut
 		        || req.State == BestHTTP.HTTPRequestStates.ConnectionTimedOut)
 		{
-
+			LoadingToast.Hide();
+			CAlret.CreateAlretNetowrkNotGood(req.Uri.ToString(), null, string.Empty);
 		}
 		else if(req.State == BestHTTP.HTTPRequestStates.Error)
 		{
-			
+			LoadingToast.Hide();
+			CAlret.CreateAlretSystemError(string.Empty, null);
 		}
 	}
 	 
@@ -213,6 +215,13 @@ public class TradeBoardListItem : BaseListItem
 		request.Send();
 		// Waits for the request to complete before its Response is read below.
 		yield return StartCoroutine(request);
+
+		if(request.State != BestHTTP.HTTPRequestStates.Finished || !request.Response.IsSuccess)
+		{
+			LoadingToast.Hide();
+			CAlret.CreateAlretSystemError();
+			yield break;
+		}
 		
 		string strValue = request.Response.DataAsText;
 		JSONNode node = JSONNode.Parse( strValue);
@@ -350,6 +359,10 @@ public class TradeBoardListItem : BaseListItem
 				if(_CurrentItem.CategoryNo == 2)
 				{
 					_btnComplte.gameObject.SetActive(false);
+				}
+				else
+				{
+					_btnComplte.gameObject.SetActive(true);
 				}
 
 				_btnWhisper.enabled = false;

@@ -447,23 +447,40 @@ namespace Market.Tests
 			{
 				app.Start();
 				app.SignIn();
-				OpenBoard(app, "{'ErrorCode':0,'Response':[" + Mine + "," + Alice + "]}");
+				// A category 2 post of the player's own has no completion button.
+				OpenBoard(app, "{'ErrorCode':0,'Response':[" + Mine.Replace("'PostNo':8", "'PostNo':9").Replace("'CategoryNo':1", "'CategoryNo':2") + "," + Mine + "," + Alice + "]}");
+				Assert.Null(GameObject.Find(BoardRows + "0000/_MyBoardGroup/_btnComplte"));
 				app.Reply("m/TradeBoardCompletion", "{'result':true}");
-				var done = After(app, "m/TradeBoardCompletion", () => app.Tap(BoardRows + "0000/_MyBoardGroup/_btnComplte"));
+				var done = After(app, "m/TradeBoardCompletion", () => app.Tap(BoardRows + "0001/_MyBoardGroup/_btnComplte"));
 				Assert.Equal(new[] { "43", "8" }, new[] { done["bbsno"], done["postno"] });
-				Assert.Equal(Loc("board_complete"), app.Text(BoardRows + "0000/_lbCategoryName"));
+				Assert.Equal(Loc("board_complete"), app.Text(BoardRows + "0001/_lbCategoryName"));
 
 				app.Reply("m/TradeBoardDelete", "{'result':false,'ErrorCode':-1}");
 				After(app, "m/TradeBoardDelete", () => app.Tap(BoardRows + "0000/_MyBoardGroup/btnRemove"));
 				Assert.Equal(Loc("web_error"), app.Alert());
 				app.Tap("StaticUI/Alret_OneButton(Clone)/btnPositive");
 				app.Reply("m/TradeBoardDelete", "{'result':true}");
-				Assert.Equal("8", After(app, "m/TradeBoardDelete", () => app.Tap(BoardRows + "0000/_MyBoardGroup/btnRemove"), () => GameObject.Find(BoardRows + "0001") == null)["postno"]);
+				Assert.Equal("9", After(app, "m/TradeBoardDelete", () => app.Tap(BoardRows + "0000/_MyBoardGroup/btnRemove"), () => GameObject.Find(BoardRows + "0002") == null)["postno"]);
 
-				// The row now shows the other poster's post, who can be whispered.
-				Assert.Equal("Alice", app.Text(BoardRows + "0000/_lbUpLoader"));
-				Assert.Null(GameObject.Find(BoardRows + "0000/_MyBoardGroup"));
-				Assert.True(app.Find<UIButton>(BoardRows + "0000/_btnWhisper").enabled);
+				// The rows move up: the first shows the completion button again, the second the other poster, who can be whispered.
+				Assert.NotNull(GameObject.Find(BoardRows + "0000/_MyBoardGroup/_btnComplte"));
+				Assert.Equal("Alice", app.Text(BoardRows + "0001/_lbUpLoader"));
+				Assert.Null(GameObject.Find(BoardRows + "0001/_MyBoardGroup"));
+				Assert.True(app.Find<UIButton>(BoardRows + "0001/_btnWhisper").enabled);
+
+				// With the server gone, completing and the whisper's name check end in an error and hide the loading toast.
+				app.Server.Dispose();
+				app.Tap(BoardRows + "0000/_MyBoardGroup/_btnComplte");
+				app.Until(() => app.Alert() != null, "the completion error");
+				Assert.Equal(Loc("system_error"), app.Alert());
+				Assert.False(LoadingToast.IsShowing);
+				app.Tap("StaticUI/Alret_OneButton(Clone)/btnPositive");
+				app.Tap(BoardRows + "0001/_btnWhisper");
+				app.Tap("StaticUI/Alret_Input(Clone)/btnPositive");
+				app.Until(() => app.Alert() != null, "the name check error");
+				Assert.Equal(Loc("system_error"), app.Alert());
+				Assert.False(LoadingToast.IsShowing);
+				Assert.Null(CWindow.Get(UIDS.Talk));
 			}
 		}
 
@@ -475,6 +492,15 @@ namespace Market.Tests
 				app.Start();
 				app.SignIn();
 				OpenBoard(app);
+
+				// A name check the server does not answer opens no chat.
+				System.IO.File.Delete(System.IO.Path.Combine(app.Dir, "data/api/GCM/CheckCharacterName.json"));
+				app.Tap(BoardRows + "0000/_btnWhisper");
+				After(app, "api/GCM/CheckCharacterName", () => app.Tap("StaticUI/Alret_Input(Clone)/btnPositive"));
+				Assert.Equal(Loc("system_error"), app.Alert());
+				Assert.Null(CWindow.Get(UIDS.Talk));
+				app.Tap("StaticUI/Alret_OneButton(Clone)/btnPositive");
+
 				app.Tap(BoardRows + "0000/_btnWhisper");
 				TargetWisperItem[] targets = All<TargetWisperItem>("StaticUI/Alret_Input(Clone)");
 				Assert.Equal(new[] { "[999999]@Alice", "[999999]@Bob" }, targets.Select(t => t.GetComponentInChildren<UILabel>().text));
