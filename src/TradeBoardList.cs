@@ -69,6 +69,8 @@ public class TradeBoardList : DefaultList{
 
     protected override IEnumerator DoGetAPIData(int page = 1, bool isReflash = false)
     {
+        // A request still running is cancelled, so its late reply adds no rows for an old filter.
+        CloseRequest();
         // Refresh loads skip the toast, so DoResponse's Hide has no toast to close.
         if (!isReflash) LoadingToast.Show(OnLoadingToastHide);
         StringBuilder builder = new StringBuilder(Context.Instance.URL_TRADEBOARD);
@@ -149,7 +151,7 @@ public class TradeBoardList : DefaultList{
     }
 
     /// <summary>
-    /// Only Finished, Error and TimedOut are handled; other states such as aborted do nothing.
+    /// Only Finished, Error and TimedOut are handled; every state hides the loading toast.
     /// </summary>
     void OnResponse(HTTPRequest req, HTTPResponse res)
     {
@@ -168,5 +170,6 @@ public class TradeBoardList : DefaultList{
                 CAlret.CreateAlretNetowrkNotGood(req.Uri.ToString(), null, string.Empty);
                 break;
         }
+        LoadingToast.Hide();
     }
 }

@@ -430,6 +430,10 @@ namespace Market.Tests
 
 				app.Reply("m/TradeBoard", Board);
 				Assert.Equal("44", After(app, "m/TradeBoard", () => app.Tap("StaticUI/TradeBoard(Clone)/toggleBuy"))["bbsno"]);
+				// A tab switched before the last tab's reply came lists the new tab's page alone.
+				app.Find("StaticUI/TradeBoard(Clone)/toggleSell").SendMessage("OnClick");
+				Assert.Equal("44", After(app, "m/TradeBoard", () => app.Tap("StaticUI/TradeBoard(Clone)/toggleBuy"))["bbsno"]);
+				Assert.Equal(2, All<TradeBoardListItem>(BoardRows.TrimEnd('/')).Length);
 
 				Account acc = Account.Get;
 				string post = string.Format(" post access_token={0},{1},{2}&cid=1002", acc.AccessToken, acc.NPID, acc.CyletixSN);
@@ -437,6 +441,12 @@ namespace Market.Tests
 				Assert.True(app.Logged("web page \"" + Loc("buy_write") + "\": " + Context.Instance.URL_TBOARD_BUY_WRITE + post));
 				app.Tap(BoardRows + "0000");
 				Assert.True(app.Logged("web page \"Sword /귓속말 Bob\": " + Context.Instance.MobileWebPage + WWW.EscapeURL("/Board/View?no=7") + post));
+
+				// A page the server does not answer shows an error and hides the loading toast.
+				System.IO.File.Delete(System.IO.Path.Combine(app.Dir, "data/m/TradeBoard.json"));
+				After(app, "m/TradeBoard", () => app.Tap("StaticUI/TradeBoard(Clone)/toggleSell"), () => app.Alert() != null);
+				Assert.Equal(Loc("system_error"), app.Alert());
+				Assert.False(LoadingToast.IsShowing);
 			}
 		}
 
