@@ -404,6 +404,7 @@ public class ItemBuyStand : MonoBehaviour {
 			}
 			break;
 		}
+		LoadingToast.Hide();
 	}
 
 	public void SetLabels()

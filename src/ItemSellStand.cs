@@ -309,6 +309,7 @@ public class ItemSellStand: MonoBehaviour
 			break;
 			
 		}
+		LoadingToast.Hide();
 	}
 
     IEnumerator GetPrice(string itemclass)

@@ -308,5 +308,6 @@ public class TradeItemListItems : DefaultList
 			CAlret.CreateAlretNetowrkNotGood(req.Uri.ToString(), null, string.Empty);
 			break;
 		}
+		LoadingToast.Hide();
 	}
 }

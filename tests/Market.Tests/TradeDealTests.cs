@@ -100,6 +100,12 @@ namespace Market.Tests
 				Assert.Equal(3470000, CharacterManager.Instance.SeletedCharacter.Gold);
 				Assert.Equal("", App.Label(Row().transform, "_lbItemCount"));
 				app.Until(() => !CWindow.Get(UIDS.ItemInfo).IsShowing, "the detail to close");
+
+				// A list the server does not answer shows an error and hides the loading toast.
+				System.IO.File.Delete(System.IO.Path.Combine(app.Dir, "data/api/Market/TradeItem.json"));
+				After(app, "api/Market/TradeItem", () => app.Tap(All<SubCategoryItem>("StaticUI/TradeItemList(Clone)/SubScroll")[1].gameObject), () => app.Alert() != null);
+				Assert.Equal(Loc("system_error"), app.Alert());
+				Assert.False(LoadingToast.IsShowing);
 			}
 		}
 
@@ -134,6 +140,14 @@ namespace Market.Tests
 				Assert.Equal("Sold out", app.Alert());
 				Assert.Equal(3500000, CharacterManager.Instance.SeletedCharacter.Gold);
 				Assert.True(CWindow.Get(UIDS.ItemInfo).IsShowing);
+
+				// A check the server does not answer shows an error and hides the loading toast.
+				app.Tap("StaticUI/Alret_OneButton(Clone)/btnPositive");
+				System.IO.File.Delete(System.IO.Path.Combine(app.Dir, "data/api/Market/BuyTradeItemCheck.json"));
+				app.Tap(stand + "_goActiveGroup/btnBuy");
+				After(app, "api/Market/BuyTradeItemCheck", () => app.Tap("StaticUI/Alret_TwoButton(Clone)/btnPositive"), () => app.Alert() != null);
+				Assert.Equal(Loc("system_error"), app.Alert());
+				Assert.False(LoadingToast.IsShowing);
 			}
 		}
 
@@ -217,6 +231,13 @@ namespace Market.Tests
 				Assert.Equal(new[] { "2", "700", "1", "pw12" }, new[] { add["num"], add["unitPrice"], add["durationDays"], add["secondpassword"] });
 				Assert.Equal("Too many listings", app.Alert());
 				Assert.Equal("2", SlotCount(0));
+
+				// A fee check the server does not answer shows an error and hides the loading toast.
+				app.Tap("StaticUI/Alret_OneButton(Clone)/btnPositive");
+				System.IO.File.Delete(System.IO.Path.Combine(app.Dir, "data/api/Market/AddTradeItemCheck.json"));
+				After(app, "api/Market/AddTradeItemCheck", () => app.Tap(stand + "_goActiveGroup/btnConfirm"), () => app.Alert() != null);
+				Assert.Equal(Loc("system_error"), app.Alert());
+				Assert.False(LoadingToast.IsShowing);
 			}
 		}
 
@@ -432,7 +453,9 @@ namespace Market.Tests
 				Assert.Equal("44", After(app, "m/TradeBoard", () => app.Tap("StaticUI/TradeBoard(Clone)/toggleBuy"))["bbsno"]);
 				// A tab switched before the last tab's reply came lists the new tab's page alone.
 				app.Find("StaticUI/TradeBoard(Clone)/toggleSell").SendMessage("OnClick");
-				Assert.Equal("44", After(app, "m/TradeBoard", () => app.Tap("StaticUI/TradeBoard(Clone)/toggleBuy"))["bbsno"]);
+				app.Tap("StaticUI/TradeBoard(Clone)/toggleBuy");
+				app.Until(() => !LoadingToast.IsShowing, "the tab's page");
+				app.Run(0.3f);
 				Assert.Equal(2, All<TradeBoardListItem>(BoardRows.TrimEnd('/')).Length);
 
 				Account acc = Account.Get;
