@@ -282,6 +282,8 @@ public class TradeBoardListItem : BaseListItem
 				// stops right after "@", giving 1.
 				int appendIndex = title.IndexOf(tag) + tag.Length;
 				if(tag.CompareTo ("@") != 0 ) appendIndex++;
+				// A marker at the title's end names no one.
+				if(appendIndex >= title.Length) continue;
 
 				string strUserName = title.Substring(appendIndex);
 

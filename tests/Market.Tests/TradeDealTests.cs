@@ -524,16 +524,18 @@ namespace Market.Tests
 			{
 				app.Start();
 				app.SignIn();
-				OpenBoard(app);
-
-				// A name check the server does not answer opens no chat.
+				// A title that ends in a marker names only the poster; a name check the server does not answer opens no chat.
+				OpenBoard(app, Board.Replace("/귓속말 Bob", "/w"));
 				System.IO.File.Delete(System.IO.Path.Combine(app.Dir, "data/api/GCM/CheckCharacterName.json"));
 				app.Tap(BoardRows + "0000/_btnWhisper");
-				After(app, "api/GCM/CheckCharacterName", () => app.Tap("StaticUI/Alret_Input(Clone)/btnPositive"));
+				Assert.Equal(string.Format(Loc("do_you_whisper"), "Alice"), app.Alert());
+				After(app, "api/GCM/CheckCharacterName", () => app.Tap("StaticUI/Alret_TwoButton(Clone)/btnPositive"));
 				Assert.Equal(Loc("system_error"), app.Alert());
 				Assert.Null(CWindow.Get(UIDS.Talk));
 				app.Tap("StaticUI/Alret_OneButton(Clone)/btnPositive");
 
+				app.Reply("m/TradeBoard", Board);
+				After(app, "m/TradeBoard", () => app.Tap("StaticUI/TradeBoard(Clone)/toggleBuy"));
 				app.Tap(BoardRows + "0000/_btnWhisper");
 				TargetWisperItem[] targets = All<TargetWisperItem>("StaticUI/Alret_Input(Clone)");
 				Assert.Equal(new[] { "[999999]@Alice", "[999999]@Bob" }, targets.Select(t => t.GetComponentInChildren<UILabel>().text));
