@@ -100,6 +100,12 @@ namespace Market.Tests
 				Assert.Equal(3470000, CharacterManager.Instance.SeletedCharacter.Gold);
 				Assert.Equal("", App.Label(Row().transform, "_lbItemCount"));
 				app.Until(() => !CWindow.Get(UIDS.ItemInfo).IsShowing, "the detail to close");
+
+				// A list the server does not answer shows an error and hides the loading toast.
+				System.IO.File.Delete(System.IO.Path.Combine(app.Dir, "data/api/Market/TradeItem.json"));
+				After(app, "api/Market/TradeItem", () => app.Tap(All<SubCategoryItem>("StaticUI/TradeItemList(Clone)/SubScroll")[1].gameObject), () => app.Alert() != null);
+				Assert.Equal(Loc("system_error"), app.Alert());
+				Assert.False(LoadingToast.IsShowing);
 			}
 		}
 
@@ -134,6 +140,14 @@ namespace Market.Tests
 				Assert.Equal("Sold out", app.Alert());
 				Assert.Equal(3500000, CharacterManager.Instance.SeletedCharacter.Gold);
 				Assert.True(CWindow.Get(UIDS.ItemInfo).IsShowing);
+
+				// A check the server does not answer shows an error and hides the loading toast.
+				app.Tap("StaticUI/Alret_OneButton(Clone)/btnPositive");
+				System.IO.File.Delete(System.IO.Path.Combine(app.Dir, "data/api/Market/BuyTradeItemCheck.json"));
+				app.Tap(stand + "_goActiveGroup/btnBuy");
+				After(app, "api/Market/BuyTradeItemCheck", () => app.Tap("StaticUI/Alret_TwoButton(Clone)/btnPositive"), () => app.Alert() != null);
+				Assert.Equal(Loc("system_error"), app.Alert());
+				Assert.False(LoadingToast.IsShowing);
 			}
 		}
 
@@ -217,6 +231,13 @@ namespace Market.Tests
 				Assert.Equal(new[] { "2", "700", "1", "pw12" }, new[] { add["num"], add["unitPrice"], add["durationDays"], add["secondpassword"] });
 				Assert.Equal("Too many listings", app.Alert());
 				Assert.Equal("2", SlotCount(0));
+
+				// A fee check the server does not answer shows an error and hides the loading toast.
+				app.Tap("StaticUI/Alret_OneButton(Clone)/btnPositive");
+				System.IO.File.Delete(System.IO.Path.Combine(app.Dir, "data/api/Market/AddTradeItemCheck.json"));
+				After(app, "api/Market/AddTradeItemCheck", () => app.Tap(stand + "_goActiveGroup/btnConfirm"), () => app.Alert() != null);
+				Assert.Equal(Loc("system_error"), app.Alert());
+				Assert.False(LoadingToast.IsShowing);
 			}
 		}
 
@@ -430,6 +451,12 @@ namespace Market.Tests
 
 				app.Reply("m/TradeBoard", Board);
 				Assert.Equal("44", After(app, "m/TradeBoard", () => app.Tap("StaticUI/TradeBoard(Clone)/toggleBuy"))["bbsno"]);
+				// A tab switched before the last tab's reply came lists the new tab's page alone.
+				app.Find("StaticUI/TradeBoard(Clone)/toggleSell").SendMessage("OnClick");
+				app.Tap("StaticUI/TradeBoard(Clone)/toggleBuy");
+				app.Until(() => !LoadingToast.IsShowing, "the tab's page");
+				app.Run(0.3f);
+				Assert.Equal(2, All<TradeBoardListItem>(BoardRows.TrimEnd('/')).Length);
 
 				Account acc = Account.Get;
 				string post = string.Format(" post access_token={0},{1},{2}&cid=1002", acc.AccessToken, acc.NPID, acc.CyletixSN);
@@ -437,6 +464,12 @@ namespace Market.Tests
 				Assert.True(app.Logged("web page \"" + Loc("buy_write") + "\": " + Context.Instance.URL_TBOARD_BUY_WRITE + post));
 				app.Tap(BoardRows + "0000");
 				Assert.True(app.Logged("web page \"Sword /귓속말 Bob\": " + Context.Instance.MobileWebPage + WWW.EscapeURL("/Board/View?no=7") + post));
+
+				// A page the server does not answer shows an error and hides the loading toast.
+				System.IO.File.Delete(System.IO.Path.Combine(app.Dir, "data/m/TradeBoard.json"));
+				After(app, "m/TradeBoard", () => app.Tap("StaticUI/TradeBoard(Clone)/toggleSell"), () => app.Alert() != null);
+				Assert.Equal(Loc("system_error"), app.Alert());
+				Assert.False(LoadingToast.IsShowing);
 			}
 		}
 
@@ -447,23 +480,40 @@ namespace Market.Tests
 			{
 				app.Start();
 				app.SignIn();
-				OpenBoard(app, "{'ErrorCode':0,'Response':[" + Mine + "," + Alice + "]}");
+				// A category 2 post of the player's own has no completion button.
+				OpenBoard(app, "{'ErrorCode':0,'Response':[" + Mine.Replace("'PostNo':8", "'PostNo':9").Replace("'CategoryNo':1", "'CategoryNo':2") + "," + Mine + "," + Alice + "]}");
+				Assert.Null(GameObject.Find(BoardRows + "0000/_MyBoardGroup/_btnComplte"));
 				app.Reply("m/TradeBoardCompletion", "{'result':true}");
-				var done = After(app, "m/TradeBoardCompletion", () => app.Tap(BoardRows + "0000/_MyBoardGroup/_btnComplte"));
+				var done = After(app, "m/TradeBoardCompletion", () => app.Tap(BoardRows + "0001/_MyBoardGroup/_btnComplte"));
 				Assert.Equal(new[] { "43", "8" }, new[] { done["bbsno"], done["postno"] });
-				Assert.Equal(Loc("board_complete"), app.Text(BoardRows + "0000/_lbCategoryName"));
+				Assert.Equal(Loc("board_complete"), app.Text(BoardRows + "0001/_lbCategoryName"));
 
 				app.Reply("m/TradeBoardDelete", "{'result':false,'ErrorCode':-1}");
 				After(app, "m/TradeBoardDelete", () => app.Tap(BoardRows + "0000/_MyBoardGroup/btnRemove"));
 				Assert.Equal(Loc("web_error"), app.Alert());
 				app.Tap("StaticUI/Alret_OneButton(Clone)/btnPositive");
 				app.Reply("m/TradeBoardDelete", "{'result':true}");
-				Assert.Equal("8", After(app, "m/TradeBoardDelete", () => app.Tap(BoardRows + "0000/_MyBoardGroup/btnRemove"), () => GameObject.Find(BoardRows + "0001") == null)["postno"]);
+				Assert.Equal("9", After(app, "m/TradeBoardDelete", () => app.Tap(BoardRows + "0000/_MyBoardGroup/btnRemove"), () => GameObject.Find(BoardRows + "0002") == null)["postno"]);
 
-				// The row now shows the other poster's post, who can be whispered.
-				Assert.Equal("Alice", app.Text(BoardRows + "0000/_lbUpLoader"));
-				Assert.Null(GameObject.Find(BoardRows + "0000/_MyBoardGroup"));
-				Assert.True(app.Find<UIButton>(BoardRows + "0000/_btnWhisper").enabled);
+				// The rows move up: the first shows the completion button again, the second the other poster, who can be whispered.
+				Assert.NotNull(GameObject.Find(BoardRows + "0000/_MyBoardGroup/_btnComplte"));
+				Assert.Equal("Alice", app.Text(BoardRows + "0001/_lbUpLoader"));
+				Assert.Null(GameObject.Find(BoardRows + "0001/_MyBoardGroup"));
+				Assert.True(app.Find<UIButton>(BoardRows + "0001/_btnWhisper").enabled);
+
+				// With the server gone, completing and the whisper's name check end in an error and hide the loading toast.
+				app.Server.Dispose();
+				app.Tap(BoardRows + "0000/_MyBoardGroup/_btnComplte");
+				app.Until(() => app.Alert() != null, "the completion error");
+				Assert.Equal(Loc("system_error"), app.Alert());
+				Assert.False(LoadingToast.IsShowing);
+				app.Tap("StaticUI/Alret_OneButton(Clone)/btnPositive");
+				app.Tap(BoardRows + "0001/_btnWhisper");
+				app.Tap("StaticUI/Alret_Input(Clone)/btnPositive");
+				app.Until(() => app.Alert() != null, "the name check error");
+				Assert.Equal(Loc("system_error"), app.Alert());
+				Assert.False(LoadingToast.IsShowing);
+				Assert.Null(CWindow.Get(UIDS.Talk));
 			}
 		}
 
@@ -474,7 +524,18 @@ namespace Market.Tests
 			{
 				app.Start();
 				app.SignIn();
-				OpenBoard(app);
+				// A title that ends in a marker names only the poster; a name check the server does not answer opens no chat.
+				OpenBoard(app, Board.Replace("/귓속말 Bob", "/w"));
+				System.IO.File.Delete(System.IO.Path.Combine(app.Dir, "data/api/GCM/CheckCharacterName.json"));
+				app.Tap(BoardRows + "0000/_btnWhisper");
+				Assert.Equal(string.Format(Loc("do_you_whisper"), "Alice"), app.Alert());
+				After(app, "api/GCM/CheckCharacterName", () => app.Tap("StaticUI/Alret_TwoButton(Clone)/btnPositive"));
+				Assert.Equal(Loc("system_error"), app.Alert());
+				Assert.Null(CWindow.Get(UIDS.Talk));
+				app.Tap("StaticUI/Alret_OneButton(Clone)/btnPositive");
+
+				app.Reply("m/TradeBoard", Board);
+				After(app, "m/TradeBoard", () => app.Tap("StaticUI/TradeBoard(Clone)/toggleBuy"));
 				app.Tap(BoardRows + "0000/_btnWhisper");
 				TargetWisperItem[] targets = All<TargetWisperItem>("StaticUI/Alret_Input(Clone)");
 				Assert.Equal(new[] { "[999999]@Alice", "[999999]@Bob" }, targets.Select(t => t.GetComponentInChildren<UILabel>().text));
