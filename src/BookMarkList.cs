@@ -243,5 +243,6 @@ public class BookMarkList : MonoBehaviour {
 			}
 			break;
 		}
+		LoadingToast.Hide();
 	}
 }

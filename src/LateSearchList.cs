@@ -190,5 +190,6 @@ public class LateSearchList: MonoBehaviour
 			break;
 			
 		}
+		LoadingToast.Hide();
 	}
 }

@@ -181,8 +181,7 @@ public class SmartSearchResultGrid : DefaultList
             CAlret.CreateAlretSystemError(errorMessage, null);
         }
 
-        // Runs on server errors too, but a failed or timed-out request never gets here, so the
-        // toast stays up.
+        // Runs on server errors too; OnResponse hides the toast for a failed or timed-out request.
         LoadingToast.Hide();
     }
 
@@ -219,6 +218,7 @@ public class SmartSearchResultGrid : DefaultList
                 CAlret.CreateAlretNetowrkNotGood(req.Uri.ToString(), null, string.Empty );
                 break;
         }
+        LoadingToast.Hide();
     }
     #endregion
 }

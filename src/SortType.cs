@@ -249,7 +249,7 @@ public class SortType : MonoBehaviour {
         {
             CAlret.CreateAlretSystemError(errorMessage, null);
         }
-        // Hides the toast on both branches; failures handled in OnResponse do not reach this line.
+        // Hides the toast on both branches; OnResponse hides it for a failed request.
         LoadingToast.Hide();
     }
 
@@ -273,6 +273,7 @@ public class SortType : MonoBehaviour {
                 CAlret.CreateAlretNetowrkNotGood(req.Uri.ToString(), null, string.Empty);
                 break;
         }
+        LoadingToast.Hide();
     }
 
     #endregion

@@ -68,8 +68,12 @@ public class ToolTipsItem : MonoBehaviour
         request.Send();
         yield return StartCoroutine(request);
 
-        // The response body is read with no check of the request state, so a failed request
-        // reaches this line too.
+        if (request.State != HTTPRequestStates.Finished || !request.Response.IsSuccess)
+        {
+            CAlret.CreateAlretSystemError(string.Empty);
+            LoadingToast.Hide();
+            yield break;
+        }
         string strValue = request.Response.DataAsText;
         Debug.Log(strValue);
         var node = SimpleJSON.JSONNode.Parse(strValue);

@@ -294,6 +294,7 @@ namespace Market.Tests
 			{
 				app.Start();
 				app.SignIn();
+				app.Run(10); // past the ten seconds after which the sign-in's blocking toast hides any toast
 				app.Tap("StaticUI/SideMenu/tgShop");
 				app.Tap("StaticUI/TradePlace(Clone)/btnSmartSearch");
 				string w = "StaticUI/SmartSearch(Clone)";
@@ -308,12 +309,20 @@ namespace Market.Tests
 				Assert.Equal("Sw", Sent(app, "api/Market/WordByItemInfos")["Word"]);
 				Assert.Equal("30Lv.", app.Text(w + "/_Offset/SmartSearchListItem(Clone)/_lbLv"));
 
+				// A failed option request hides the loading toast.
+				string sort = w + "/SortType(Clone)";
+				System.IO.File.Delete(System.IO.Path.Combine(app.Dir, "data/api/Market/DetailOption.json"));
+				app.Tap(w + "/_Offset/SmartSearchListItem(Clone)");
+				app.Until(() => app.Alert() == Localization.Get("system_error"), "the failed sort options");
+				Assert.False(LoadingToast.IsShowing);
+				Dismiss(app);
+				app.Tap(sort + "/_btnClose");
+
 				// Refining (4) and total (10) options and untitled ones are not offered.
 				string[] stats = { "ATK", "DEF", "HP", "MP", "STR", "DEX" };
 				app.Reply("api/Market/DetailOption", "{'ErrorCode':0,'TradeCategory':'weapon','DetailOptions':[" + string.Join(",", stats.Select(x => "{'StatType':'" + x + "','TypeTitle':'" + x + "!','OperatorType':2}"))
 					+ ",{'StatType':'REF','TypeTitle':'Refine','OperatorType':4},{'StatType':'TOT','TypeTitle':'Total','OperatorType':10},{'StatType':'NO','TypeTitle':'','OperatorType':2}]}");
 				app.Tap(w + "/_Offset/SmartSearchListItem(Clone)");
-				string sort = w + "/SortType(Clone)";
 				app.Until(() => app.Find(sort + "/_Offset").transform.childCount == 6 && !LoadingToast.IsShowing, "the sort options");
 				Assert.Equal("weapon", Sent(app, "api/Market/DetailOption")["TradeCategory"]);
 				UIToggle[] options = app.Find(sort + "/_Offset").GetComponentsInChildren<UIToggle>();
@@ -331,11 +340,18 @@ namespace Market.Tests
 				Assert.Equal(stats.Take(5), Enumerable.Range(0, op.Count).Select(i => op[i]["Title"].Value));
 
 				// Scrolling down asks for the next page, which is appended.
-				app.Reply("api/Market/SmartSearch", Items(new[] { Ti(200, "sword_01", "Sword 20", 30, 1, 1000, 1) }));
+				app.Reply("api/Market/SmartSearch", Items(Enumerable.Range(20, 20).Select(i => Ti(100 + i, "sword_01", "Sword " + i, 30, 1, 1000, 1))));
 				ScrollTo(app, grid, 10);
 				app.Until(() => GameObject.Find(grid + "/0020") != null, "the second page");
 				Assert.Equal("2", Sent(app, "api/Market/SmartSearch")["pageNo"]);
 				Assert.Equal("Sword 20", app.Text(grid + "/0020/_lbItemName"));
+
+				// A failed page hides the loading toast.
+				System.IO.File.Delete(System.IO.Path.Combine(app.Dir, "data/api/Market/SmartSearch.json"));
+				ScrollTo(app, grid, 30);
+				app.Until(() => app.Alert() == Localization.Get("system_error"), "the failed third page");
+				Assert.Equal("3", Sent(app, "api/Market/SmartSearch")["pageNo"]);
+				Assert.False(LoadingToast.IsShowing);
 			}
 		}
 		[Fact]
@@ -373,6 +389,24 @@ namespace Market.Tests
 				Assert.Equal(2, info.Find("_Starts").childCount);
 				Assert.False(info.Find("_lbSeller").gameObject.activeSelf);
 				Assert.Equal(new[] { "Bow", "Sword" }, PrefsUserData.GetLateSearchList().Select(c => c.ItemName).OrderBy(n => n));
+
+				// In my trades, a failed bookmark or price (recent searches) request hides the loading toast.
+				app.Back();
+				app.Back();
+				app.Back();
+				System.IO.File.Delete(System.IO.Path.Combine(app.Dir, "data/api/Market/GetPrice.json"));
+				System.IO.File.Delete(System.IO.Path.Combine(app.Dir, "data/api/Market/FavoritesItem.json"));
+				app.Run(10); // past the ten seconds after which the sign-in's blocking toast hides any toast
+				app.Tap("StaticUI/TradePlace(Clone)/btnMyTrade");
+				Searched(app, "tradeCategory", "MYITEM");
+				foreach (string tab in new[] { "toggleBookmark", "toggleSearched" })
+				{
+					app.Tap("StaticUI/MyTrade(Clone)/" + tab);
+					app.Until(() => app.Alert() == Localization.Get("system_error"), "the failed " + tab);
+					app.Run(0.5f);
+					Assert.False(LoadingToast.IsShowing);
+					Dismiss(app);
+				}
 			}
 		}
 
@@ -391,6 +425,13 @@ namespace Market.Tests
 				AlretItemToolTips tips = (AlretItemToolTips)Object.FindObjectOfType(typeof(AlretItemToolTips));
 				ToolTipsItem link = tips.GetComponentInChildren<ToolTipsItem>();
 				Assert.Equal("Sword", link.ItemName);
+
+				// No tooltip reply yet (404): an error, and the loading toast goes.
+				app.Tap(link.gameObject);
+				app.Until(() => Sent(app, "api/ItemToolTip") != null, "the tooltip request");
+				app.Run(1);
+				Assert.False(LoadingToast.IsShowing);
+				Assert.Contains(Object.FindObjectsOfType<CAlret>(), a => App.Label(a, "_lbMessage") == Localization.Get("system_error"));
 
 				app.Reply("api/ItemToolTip", "{'ErrorCode':0,'Items':[" + Ti(0, "sword_01", "Sword", 30, 2, 0, 1)[..^1] + ",'itemToolTip':{'Tradable':1,'Expirable':0,'ExpireDesc':'7 days left'}}]}");
 				app.Tap(link.gameObject);
