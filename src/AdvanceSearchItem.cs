@@ -122,12 +122,15 @@ public class AdvanceSearchItem :MonoBehaviour
                _iptWord.gameObject.SetActive(true);
                 DetailOption selectedOption = (DetailOption) pl.data;
                 _iptWord.defaultText = string.Format("{0}{1}", selectedOption.OperatorTypeTitle, Localization.Get("ask_ipnut"));
-                // The number pad and integer validation are never undone, so they stay in effect
-                // if a non-numeric option is chosen afterward.
                 if (selectedOption.IsNumber)
                 {
                     _iptWord.keyboardType = UIInput.KeyboardType.NumberPad;
                     _iptWord.validation = UIInput.Validation.Integer;
+                }
+                else
+                {
+                    _iptWord.keyboardType = UIInput.KeyboardType.Default;
+                    _iptWord.validation = UIInput.Validation.None;
                 }
             }
             else

@@ -100,7 +100,7 @@ public class UIToggle : MonoBehaviour
 
 public class UIInput : MonoBehaviour
 {
-    public enum KeyboardType { NumberPad = 4, EmailAddress = 7 }
+    public enum KeyboardType { Default = 0, NumberPad = 4, EmailAddress = 7 }
     public enum Validation { None, Integer }
 
     public UILabel label;

@@ -205,7 +205,7 @@ namespace Market.Tests
 				Assert.Equal(Localization.Get("err_trade_search"), app.Alert());
 				Dismiss(app);
 
-				app.Reply("api/Market/DetailOption", "{'ErrorCode':0,'TradeCategory':'weapon','DetailOptions':[{'StatType':'ATK','TypeTitle':'Attack','OperatorType':2,'OperatorTypeTitle':'>=','IsNumber':true},{'StatType':'COLOR','TypeTitle':'Colour','OperatorType':10,'OperatorTypeTitle':'','IsNumber':true}]}");
+				app.Reply("api/Market/DetailOption", "{'ErrorCode':0,'TradeCategory':'weapon','DetailOptions':[{'StatType':'ATK','TypeTitle':'Attack','OperatorType':2,'OperatorTypeTitle':'>=','IsNumber':true},{'StatType':'COLOR','TypeTitle':'Colour','OperatorType':10,'OperatorTypeTitle':'','IsNumber':true},{'StatType':'NAME','TypeTitle':'Name','OperatorType':3,'OperatorTypeTitle':'=','IsNumber':false}]}");
 				app.Find<UIScrollablePopupList>(w + "/_plMainCategory").value = "Weapon";
 				app.Until(() => Sent(app, "api/Market/DetailOption")["TradeCategory"] == "weapon", "the detail options");
 				app.Run(0.5f);
@@ -213,8 +213,13 @@ namespace Market.Tests
 
 				app.Tap(w + "/sc/_OptionOffset/QStandardPlus");
 				AdvanceSearchItem row1 = app.Find(w + "/sc/_OptionOffset").GetComponentsInChildren<AdvanceSearchItem>().Single();
-				Assert.Equal(new[] { Localization.Get("noting"), "Attack", "Colour" }, row1.transform.Find("_plList").GetComponent<UIScrollablePopupList>().items);
+				Assert.Equal(new[] { Localization.Get("noting"), "Attack", "Colour", "Name" }, row1.transform.Find("_plList").GetComponent<UIScrollablePopupList>().items);
+				// A text option after a numeric one takes text again.
 				row1.transform.Find("_plList").GetComponent<UIScrollablePopupList>().value = "Attack";
+				row1.transform.Find("_plList").GetComponent<UIScrollablePopupList>().value = "Name";
+				Assert.Equal(UIInput.Validation.None, row1.transform.Find("_iptWord").GetComponent<UIInput>().validation);
+				row1.transform.Find("_plList").GetComponent<UIScrollablePopupList>().value = "Attack";
+				Assert.Equal(UIInput.Validation.Integer, row1.transform.Find("_iptWord").GetComponent<UIInput>().validation);
 				row1.transform.Find("_iptWord").GetComponent<UIInput>().value = "100";
 				app.Tap(w + "/sc/_OptionOffset/QStandardPlus");
 				AdvanceSearchItem row2 = app.Find(w + "/sc/_OptionOffset").GetComponentsInChildren<AdvanceSearchItem>().Single(r => r.Index == 2);
