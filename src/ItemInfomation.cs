@@ -916,7 +916,7 @@ public class ItemInfomation : MonoBehaviour
         }
         else
         {
-            // Unlike other sections, this branch sets the text without calling SetActive(true).
+            _Growth.gameObject.SetActive(true);
             _Growth.GetComponentInChildren<UILabel>().text = item.ItemGrowth.GetTextEnumerate();
         }
 
@@ -927,8 +927,9 @@ public class ItemInfomation : MonoBehaviour
         }
 
         // The label shows only with a valid count (Antibind not below 0, not above a positive
-        // maximum) and no trade restriction. The remaining count is MaxAntibind minus Antibind,
-        // for example 5 - 3 = 2, and 0 shows the "none left" text.
+        // maximum) and no trade restriction, and is hidden otherwise. The remaining count is
+        // MaxAntibind minus Antibind, for example 5 - 3 = 2, and 0 shows the "none left" text.
+        _lbAntibind.gameObject.SetActive(false);
         if (item.Antibind > -1 && item.MaxAntibind >= item.Antibind && item.MaxAntibind > 0)
         {
             int value = item.MaxAntibind - item.Antibind;
@@ -950,6 +951,7 @@ public class ItemInfomation : MonoBehaviour
 
         if (inventory == null)
         {
+            _tgBookmark.gameObject.SetActive(true);
             var containers = DataStructs.Get<List<Itemcontainer>>(RequestTag.FAVORITE_GET_ITEM);
 
             if(containers != null)

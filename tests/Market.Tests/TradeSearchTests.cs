@@ -393,6 +393,8 @@ namespace Market.Tests
 					new[] { "_lbItemName", "_lbLevel", "_lbItemCount", "_lbSellPrice", "_lbTotalStat", "_lbCreator", "_Offset/_ItemDetail", "_Offset/_Required" }.Select(label));
 				Assert.Equal(2, info.Find("_Starts").childCount);
 				Assert.False(info.Find("_lbSeller").gameObject.activeSelf);
+				// No antibind count: no antibind line.
+				Assert.False(info.Find("_lbAntibind").gameObject.activeSelf);
 				Assert.Equal(new[] { "Bow", "Sword" }, PrefsUserData.GetLateSearchList().Select(c => c.ItemName).OrderBy(n => n));
 
 				// In my trades, a failed bookmark or price (recent searches) request hides the loading toast.
