@@ -203,7 +203,7 @@ public class AdvanceSearch : MonoBehaviour
                 _plSubCategory.value = _plSubCategory.items[0];
             }
             // Requests options only once per category; the response fills the cache entry, and a
-            // second request sent before that arrives would add a duplicate key.
+            // second request sent before that arrives replaces it.
             if (!_Detailoptions.ContainsKey(seleted.Name))
             {
                 StartCoroutine(DoGetDetailOption(seleted.Name));
@@ -456,8 +456,8 @@ public class AdvanceSearch : MonoBehaviour
                         to_do.Add(new DetailOption(n["StatType"].Value, n["TypeTitle"].Value, n["OperatorType"].AsInt, n["OperatorTypeTitle"].Value, n["IsNumber"].AsBool));
                         
                     }
-                    // Add throws if that category key is already cached.
-                    _Detailoptions.Add(rootNode["TradeCategory"].Value, to_do);
+                    // A second reply for the same category replaces the cached options.
+                    _Detailoptions[rootNode["TradeCategory"].Value] = to_do;
                     break;
             }
 

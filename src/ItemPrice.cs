@@ -44,8 +44,9 @@ public class ItemPrice
                 sb.AppendFormat("{0},", item.Value.Replace("\"", string.Empty));
             }
 
-            // Throws when there are no attributes, because the length would become -1.
-            sb.Length -= 1;
+            // Drops the trailing comma; with no attributes the brackets stay empty.
+            if (sb.Length > 0)
+                sb.Length -= 1;
             return string.Format("{0}[{1}]", ItemClass, sb.ToString());
         }
     }

@@ -20,6 +20,8 @@ public class SmartSearch : MonoBehaviour
 
     private List<ItemAutoComplete> _CurrentItemAutoCoplete;
 
+    private HTTPRequest _CurrentRequest;
+
     private GameObject _AtComplItemPrefab;
 
     private bool isStarting = false;
@@ -41,8 +43,8 @@ public class SmartSearch : MonoBehaviour
             // Only words of two or more characters after trimming send a request.
             if (word.Length > 1)
             {
-                // Each input starts its own coroutine; replies that arrive out of order each
-                // rebuild the list.
+                // Each input starts its own coroutine; only the reply to the latest request fills
+                // the list.
                 StartCoroutine(DoWordByItem(word));
             }
         }
@@ -52,7 +54,7 @@ public class SmartSearch : MonoBehaviour
     {
         _Progress.gameObject.SetActive(true);
 
-		HTTPRequest _CurrentRequest = new HTTPRequest(new System.Uri(Context.Instance.URL_AUTO_COMPLETE),
+		_CurrentRequest = new HTTPRequest(new System.Uri(Context.Instance.URL_AUTO_COMPLETE),
 						HTTPMethods.Post, OnResponse);
 		_CurrentRequest.DisableCache = true;
 		_CurrentRequest.Tag = RequestTag.WORD_BY_ITEM_NAME;
@@ -140,6 +142,8 @@ public class SmartSearch : MonoBehaviour
     /// <param name="res">Response data</param>
     void OnResponse(HTTPRequest req, HTTPResponse res)
     {
+        if (req != _CurrentRequest)
+            return;
         // Check the request's state
         switch (req.State)
         {

@@ -175,7 +175,7 @@ public struct TradeItem
                 // drop.
                 sb.Length = sb.Length - 1;
 
-                return string.Format("{0}[{1}]", this.ItemContainer.ItemClass, sb.ToString());
+                return string.Format("{0}[{1}]", itemClass, sb.ToString());
             }
 
             return itemClass;

@@ -644,7 +644,7 @@ public class Itemcontainers
 
 public struct Itemcontainer
 {
-    public Itemcontainer(string itemclass, string itemname, string url)
+    public Itemcontainer(string itemclass, string itemname, string url) : this()
     {
 
         ItemClass = itemclass;
