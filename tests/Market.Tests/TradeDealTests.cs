@@ -299,9 +299,9 @@ namespace Market.Tests
 				app.SignIn();
 				OpenMyTrade(app, "");
 				app.Reply("api/Market/FavoritesItem", "{'ErrorCode':0,'Favorites':[{'ItemClass':'sword_01','ItemName':'Sword','IconUrl':'icon/sword.png'},{'ItemClass':'bow_01','ItemName':'Bow','IconUrl':'icon/bow.png'}]}");
-				After(app, "api/Market/GetPrice", () => app.Tap("StaticUI/MyTrade(Clone)/toggleBookmark"));
-				Assert.Equal("1", Sent(app, "api/Market/FavoritesItem")["Type"]);
 				const string list = "StaticUI/MyTrade(Clone)/_BookmarkList/Offset";
+				After(app, "api/Market/GetPrice", () => app.Tap("StaticUI/MyTrade(Clone)/toggleBookmark"), () => All<BookMarkItem>(list).Count(r => App.Label(r, "_lbPrice") != "") == 2);
+				Assert.Equal("1", Sent(app, "api/Market/FavoritesItem")["Type"]);
 				BookMarkItem[] rows = All<BookMarkItem>(list);
 				Assert.Equal(new[] { "Bow", "Sword" }, rows.Select(r => App.Label(r, "_lbName")));
 				Assert.Equal(string.Format("[ff1e00]{0}▲[-] [1774b7]{0}▼[-]", Loc("dontknow")), App.Label(rows[0], "_lbPrice"));
@@ -350,8 +350,9 @@ namespace Market.Tests
 				app.Back();
 				app.Back();
 				OpenMyTrade(app, "");
-				After(app, "api/Market/GetPrice", () => app.Tap("StaticUI/MyTrade(Clone)/toggleSearched"));
-				LateSearchListItem[] rows = All<LateSearchListItem>("StaticUI/MyTrade(Clone)/_LateSearchList/Offset");
+				const string list = "StaticUI/MyTrade(Clone)/_LateSearchList/Offset";
+				After(app, "api/Market/GetPrice", () => app.Tap("StaticUI/MyTrade(Clone)/toggleSearched"), () => All<LateSearchListItem>(list).Count(r => App.Label(r, "_lbPrice") != "") == 2);
+				LateSearchListItem[] rows = All<LateSearchListItem>(list);
 				Assert.Equal(new[] { "Bow", "Sword" }, rows.Select(r => App.Label(r, "_lbName")));
 				Assert.Equal("[ff1e00]300▲[-] [1774b7]100▼[-]", App.Label(rows[1], "_lbPrice"));
 				app.Reply("api/Market/TradeItem", "{'ErrorCode':0,'Items':[" + Ti(502, "Bow", 900, 1, "bow_01", "Bow") + "]}");
