@@ -61,6 +61,9 @@ namespace Market.Tests
 			File.WriteAllText(file, json.Replace('\'', '"'));
 		}
 
+		/// <summary>Removes the server's reply for a path (as Reply names it), so it answers 404.</summary>
+		public void NoReply(string path) { File.Delete(Path.Combine(Dir, "data", path + ".json")); }
+
 		/// <summary>Steps frames until done holds (an object it looks for may not be there yet), or fails.</summary>
 		public void Until(Func<bool> done, string what)
 		{

@@ -279,7 +279,7 @@ namespace Market.Tests
 				Assert.Equal("05_gold_plus", app.Find<UISprite>(list + "_List/0001/_spTypeIcon").spriteName);
 
 				// A failed request takes the loading toast down with its alert.
-				File.Delete(Path.Combine(app.Dir, "data/api/GoldTransferHistory.json"));
+				app.NoReply("api/GoldTransferHistory");
 				app.Tap("StaticUI/SendGold(Clone)/btnHistory");
 				app.Until(() => app.Alert() != null, "the error");
 				Assert.False(LoadingToast.IsShowing);

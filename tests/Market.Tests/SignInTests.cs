@@ -259,7 +259,7 @@ namespace Market.Tests
 			using (App app = new App())
 			{
 				// No pending whispers on connect, so only the pushes show toasts.
-				System.IO.File.Delete(System.IO.Path.Combine(app.Dir, "data/whisper.json"));
+				app.NoReply("whisper");
 				app.Start();
 				app.SignIn();
 				app.Until(() => !TalkChatManager.Instance.IsNullOrClose(), "the whisper socket");

@@ -114,7 +114,7 @@ namespace Market.Tests
 		/// <summary>Makes the server answer 404 on that path, then waits for the one-button alert after act.</summary>
 		static void Fails(App app, string path, Action act)
 		{
-			System.IO.File.Delete(System.IO.Path.Combine(app.Dir, "data", path + ".json"));
+			app.NoReply(path);
 			act();
 			app.Until(() => GameObject.Find("StaticUI/Alret_OneButton(Clone)") != null, "the alert of " + path);
 		}

@@ -102,7 +102,7 @@ namespace Market.Tests
 				app.Until(() => !CWindow.Get(UIDS.ItemInfo).IsShowing, "the detail to close");
 
 				// A list the server does not answer shows an error and hides the loading toast.
-				System.IO.File.Delete(System.IO.Path.Combine(app.Dir, "data/api/Market/TradeItem.json"));
+				app.NoReply("api/Market/TradeItem");
 				After(app, "api/Market/TradeItem", () => app.Tap(All<SubCategoryItem>("StaticUI/TradeItemList(Clone)/SubScroll")[1].gameObject), () => app.Alert() != null);
 				Assert.Equal(Loc("system_error"), app.Alert());
 				Assert.False(LoadingToast.IsShowing);
@@ -143,7 +143,7 @@ namespace Market.Tests
 
 				// A check the server does not answer shows an error and hides the loading toast.
 				app.Tap("StaticUI/Alret_OneButton(Clone)/btnPositive");
-				System.IO.File.Delete(System.IO.Path.Combine(app.Dir, "data/api/Market/BuyTradeItemCheck.json"));
+				app.NoReply("api/Market/BuyTradeItemCheck");
 				app.Tap(stand + "_goActiveGroup/btnBuy");
 				After(app, "api/Market/BuyTradeItemCheck", () => app.Tap("StaticUI/Alret_TwoButton(Clone)/btnPositive"), () => app.Alert() != null);
 				Assert.Equal(Loc("system_error"), app.Alert());
@@ -234,7 +234,7 @@ namespace Market.Tests
 
 				// A fee check the server does not answer shows an error and hides the loading toast.
 				app.Tap("StaticUI/Alret_OneButton(Clone)/btnPositive");
-				System.IO.File.Delete(System.IO.Path.Combine(app.Dir, "data/api/Market/AddTradeItemCheck.json"));
+				app.NoReply("api/Market/AddTradeItemCheck");
 				After(app, "api/Market/AddTradeItemCheck", () => app.Tap(stand + "_goActiveGroup/btnConfirm"), () => app.Alert() != null);
 				Assert.Equal(Loc("system_error"), app.Alert());
 				Assert.False(LoadingToast.IsShowing);
@@ -467,7 +467,7 @@ namespace Market.Tests
 				Assert.True(app.Logged("web page \"Sword /귓속말 Bob\": " + Context.Instance.MobileWebPage + WWW.EscapeURL("/Board/View?no=7") + post));
 
 				// A page the server does not answer shows an error and hides the loading toast.
-				System.IO.File.Delete(System.IO.Path.Combine(app.Dir, "data/m/TradeBoard.json"));
+				app.NoReply("m/TradeBoard");
 				After(app, "m/TradeBoard", () => app.Tap("StaticUI/TradeBoard(Clone)/toggleSell"), () => app.Alert() != null);
 				Assert.Equal(Loc("system_error"), app.Alert());
 				Assert.False(LoadingToast.IsShowing);
@@ -527,7 +527,7 @@ namespace Market.Tests
 				app.SignIn();
 				// A title that ends in a marker names only the poster; a name check the server does not answer opens no chat.
 				OpenBoard(app, Board.Replace("/귓속말 Bob", "/w"));
-				System.IO.File.Delete(System.IO.Path.Combine(app.Dir, "data/api/GCM/CheckCharacterName.json"));
+				app.NoReply("api/GCM/CheckCharacterName");
 				app.Tap(BoardRows + "0000/_btnWhisper");
 				Assert.Equal(string.Format(Loc("do_you_whisper"), "Alice"), app.Alert());
 				After(app, "api/GCM/CheckCharacterName", () => app.Tap("StaticUI/Alret_TwoButton(Clone)/btnPositive"));

@@ -316,7 +316,7 @@ namespace Market.Tests
 
 				// A failed option request hides the loading toast.
 				string sort = w + "/SortType(Clone)";
-				System.IO.File.Delete(System.IO.Path.Combine(app.Dir, "data/api/Market/DetailOption.json"));
+				app.NoReply("api/Market/DetailOption");
 				app.Tap(w + "/_Offset/SmartSearchListItem(Clone)");
 				app.Until(() => app.Alert() == Localization.Get("system_error"), "the failed sort options");
 				Assert.False(LoadingToast.IsShowing);
@@ -352,7 +352,7 @@ namespace Market.Tests
 				Assert.Equal("Sword 20", app.Text(grid + "/0020/_lbItemName"));
 
 				// A failed page hides the loading toast.
-				System.IO.File.Delete(System.IO.Path.Combine(app.Dir, "data/api/Market/SmartSearch.json"));
+				app.NoReply("api/Market/SmartSearch");
 				ScrollTo(app, grid, 30);
 				app.Until(() => app.Alert() == Localization.Get("system_error"), "the failed third page");
 				Assert.Equal("3", Sent(app, "api/Market/SmartSearch")["pageNo"]);
@@ -401,8 +401,8 @@ namespace Market.Tests
 				app.Back();
 				app.Back();
 				app.Back();
-				System.IO.File.Delete(System.IO.Path.Combine(app.Dir, "data/api/Market/GetPrice.json"));
-				System.IO.File.Delete(System.IO.Path.Combine(app.Dir, "data/api/Market/FavoritesItem.json"));
+				app.NoReply("api/Market/GetPrice");
+				app.NoReply("api/Market/FavoritesItem");
 				app.Run(10); // past the ten seconds after which the sign-in's blocking toast hides any toast
 				app.Tap("StaticUI/TradePlace(Clone)/btnMyTrade");
 				Searched(app, "tradeCategory", "MYITEM");
