@@ -29,13 +29,13 @@ namespace MSDK
             switch(type)
             {
                 case AccountType.None:
-                    _account.Login((INPListener)_relay);
+                    _account.Login(_relay);
                     break;
                 case AccountType.Cyletix:
-                    _account.Login(NPLoginType.NPLoginTypeNXCom, (INPListener)_relay);
+                    _account.Login(NPLoginType.NPLoginTypeNXCom, _relay);
                     break;
                 case AccountType.NaverChanneling:
-                    _account.Login(NPLoginType.NPLoginTypeNaverChannel, (INPListener)_relay);
+                    _account.Login(NPLoginType.NPLoginTypeNaverChannel, _relay);
                     break;
             }
         }
