@@ -59,7 +59,7 @@ namespace MSDK
             if(this.ErrorCode == 0)
                 this.ResultJson = data["result"];
             else
-                this.ErrorMessge = this.ErrorMessge = (string)data["errorText"];
+                this.ErrorMessge = (string)data["errorText"];
             
             return this;
         }
