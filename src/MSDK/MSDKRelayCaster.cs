@@ -25,9 +25,9 @@ namespace MSDK
             this.OnLogin = login;
         }
 
-        public void SetLogoutCallback(EventHandler<MSDKResult> lgout)
+        public void SetLogoutCallback(EventHandler<MSDKResult> logout)
         {
-            this.OnLogout = lgout;
+            this.OnLogout = logout;
         }
 
         public void SetUserInfoCallback(EventHandler<MSDKResult> info)
