@@ -65,7 +65,7 @@ public class PushNotificationRecevier : MonoBehaviour, WELVIVIK.INPListenerType,
                         Debug.Log("OnRecvNotification - >>" + data.ToString());
                     }
 
-                    var fromName = (string)data["FromName"].Value;
+                    var fromName = data["FromName"].Value;
                     // A toast appears only when both the message and the sender name are
                     // non-empty.
                     if (!string.IsNullOrEmpty(message) && !string.IsNullOrEmpty(fromName))
