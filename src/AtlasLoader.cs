@@ -16,10 +16,9 @@ public class AtlasLoader : MonoBehaviour {
 				_instance = FindObjectOfType (typeof(AtlasLoader)) as AtlasLoader;
 				if (!_instance)
 				{
-					GameObject Linstance = new GameObject("AtlasLoader");
-					Linstance.name = "AtlasLoader";
+					GameObject host = new GameObject("AtlasLoader");
 					
-					_instance = Linstance.AddComponent(typeof(AtlasLoader)) as AtlasLoader;
+					_instance = host.AddComponent(typeof(AtlasLoader)) as AtlasLoader;
 					DontDestroyOnLoad(_instance);
 
 					

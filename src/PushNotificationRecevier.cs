@@ -20,8 +20,8 @@ public class PushNotificationRecevier : MonoBehaviour, WELVIVIK.INPListenerType,
                 _instance = FindObjectOfType(typeof(PushNotificationRecevier)) as PushNotificationRecevier;
                 if (!_instance)
                 {
-                    var obj = new GameObject { name = typeof(PushNotificationRecevier).Name };
-                    _instance = obj.AddComponent(typeof(PushNotificationRecevier)) as PushNotificationRecevier;
+                    var host = new GameObject { name = typeof(PushNotificationRecevier).Name };
+                    _instance = host.AddComponent(typeof(PushNotificationRecevier)) as PushNotificationRecevier;
                     DontDestroyOnLoad(_instance);
                 }
             }

@@ -20,8 +20,8 @@ public class TextAssetsLoader : MonoBehaviour {
 				_instance = FindObjectOfType (typeof(TextAssetsLoader)) as TextAssetsLoader;
 				if (!_instance)
 				{
-					GameObject Linstance = new GameObject("TextAssetsLoader");
-					_instance = Linstance.AddComponent(typeof(TextAssetsLoader)) as TextAssetsLoader;
+					GameObject host = new GameObject("TextAssetsLoader");
+					_instance = host.AddComponent(typeof(TextAssetsLoader)) as TextAssetsLoader;
 					DontDestroyOnLoad(_instance);
 				}
 			}

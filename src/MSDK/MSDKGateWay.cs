@@ -43,8 +43,8 @@ namespace MSDK
                     _instance = FindObjectOfType(typeof(MSDKManager)) as MSDKManager;
                     if (!_instance)
                     {
-                        var obj = new GameObject { name = "MSDKBase" };
-                        _instance = obj.AddComponent(typeof(MSDKManager)) as MSDKManager;
+                        var host = new GameObject { name = "MSDKBase" };
+                        _instance = host.AddComponent(typeof(MSDKManager)) as MSDKManager;
                         DontDestroyOnLoad(_instance);
                     }
                 }
