@@ -39,13 +39,13 @@ public class AtlasLoader : MonoBehaviour {
 	}
 
 
-	private Dictionary<AtlasAssets,GameObject> _cachedTextAsset;
+	private Dictionary<AtlasAssets,GameObject> _cachedAtlas;
 
 
 	//functions
 	public IEnumerator Initialize(){
-		if(_cachedTextAsset == null){
-			_cachedTextAsset = new Dictionary<AtlasAssets, GameObject>();
+		if(_cachedAtlas == null){
+			_cachedAtlas = new Dictionary<AtlasAssets, GameObject>();
 		}
 
 		// The bundle manifest must be loaded before OnLoad requests assets.
@@ -64,8 +64,8 @@ public class AtlasLoader : MonoBehaviour {
 	}
 
 	public GameObject GetTextAsset(AtlasAssets assetName){
-		if (_cachedTextAsset != null && _cachedTextAsset.ContainsKey (assetName)) {
-			return _cachedTextAsset [assetName];
+		if (_cachedAtlas != null && _cachedAtlas.ContainsKey (assetName)) {
+			return _cachedAtlas [assetName];
 		} else {
             
 			Debug.LogError("Not Text Assets");
@@ -98,7 +98,7 @@ public class AtlasLoader : MonoBehaviour {
 			if (asset != null) {
 				// Add throws on a name already cached, so a second OnLoad on the same instance
 				// fails.
-				_cachedTextAsset.Add (name, asset);
+				_cachedAtlas.Add (name, asset);
 			}
 		}
         
