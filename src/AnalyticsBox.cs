@@ -28,11 +28,11 @@ public class AnalyticsBox
 
     public static void EnterAnalytics()
     {
-        Account ac = Account.Get;
-        if (ac != null)
+        Account account = Account.Get;
+        if (account != null)
         {
             // If there is an account its CyletixSN is the user id, otherwise "Guest" is used.
-            Analytics.SetUserId(ac.CyletixSN);
+            Analytics.SetUserId(account.CyletixSN);
         }
         else
         {
