@@ -1,4 +1,3 @@
-using MSDK;
 using SimpleJSON;
 using System;
 
