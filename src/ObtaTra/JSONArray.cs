@@ -85,8 +85,7 @@ namespace ObtaTra {
 		public float getFloat(int index) {
 			if(index < this.Count) {
 				object val = this[index];
-				double f = Convert.ToDouble(val.ToString());
-				return (float)f;
+				return (float)Convert.ToDouble(val.ToString());
 			}
 			throw new InvalidOperationException("Value for Index:" + index + " does not exists");
 		}
@@ -101,8 +100,7 @@ namespace ObtaTra {
 				object val = this[index];
 				// Text with a fractional part, for example "2.5", throws a FormatException here
 				// instead of being truncated.
-				int i = Convert.ToInt32(val.ToString());
-				return i;
+				return Convert.ToInt32(val.ToString());
 			}
 			throw new InvalidOperationException("Value for Index:" + index + " does not exists");
 		}

@@ -108,8 +108,7 @@ namespace ObtaTra
                 object value = this[key];
                 // Parsing goes through the value's text with the current culture. Text that does
                 // not parse throws FormatException.
-                double d = Convert.ToDouble(value.ToString());
-                return (float)d;
+                return (float)Convert.ToDouble(value.ToString());
             }
             else
                 throw new System.InvalidOperationException("Value for Key:" + key + " does not exists");
@@ -122,8 +121,7 @@ namespace ObtaTra
                 object value = this[key];
                 // Text with a fraction, such as "1.5", throws FormatException instead of
                 // truncating.
-                int i = Convert.ToInt32(value.ToString());
-                return i;
+                return Convert.ToInt32(value.ToString());
             }
             else
                 throw new System.InvalidOperationException("Value for Key:" + key + " does not exists");
@@ -134,8 +132,7 @@ namespace ObtaTra
             if (ContainsKey(key))
             {
                 object value = this[key];
-                double d = Convert.ToDouble(value.ToString());
-                return d;
+                return Convert.ToDouble(value.ToString());
             }
             else
                 throw new System.InvalidOperationException("Value for Key:" + key + " does not exists");
@@ -148,8 +145,7 @@ namespace ObtaTra
                 object value = this[key];
                 // Only "true" or "false" in any letter case is accepted, which matches how a
                 // stored bool prints.
-                Boolean b = Convert.ToBoolean(value.ToString());
-                return b;
+                return Convert.ToBoolean(value.ToString());
             }
             else
                 throw new System.InvalidOperationException("Value for Key:" + key + " does not exists");
@@ -266,7 +262,6 @@ namespace ObtaTra
 					strBuilder.Append (",");
 				}
 
-				JSONArray JA = null;
 				System.Object tmpValue = this [key];
 
 				strBuilder.Append("\"");
@@ -275,19 +270,17 @@ namespace ObtaTra
 
                 if (tmpValue is JSONArray)
                 {
-                    JA = getJSONArray(key);
+                    JSONArray JA = getJSONArray(key);
                     strBuilder.Append(JA.ToString());
                 }
                 else if (tmpValue is JSONObject)
                 {
-                    JSONObject JS = null;
-                    JS = getJSONObject(key);
+                    JSONObject JS = getJSONObject(key);
                     strBuilder.Append(JS.ToString());
                 }
                 else if (tmpValue is System.Collections.IDictionary)
                 {
-                    JSONObject JS = null;
-                    JS = new JSONObject(this[key] as Dictionary<string, object>);
+                    JSONObject JS = new JSONObject(this[key] as Dictionary<string, object>);
                     strBuilder.Append(JS.ToString());
                 }
                 else if (tmpValue is string)
@@ -299,8 +292,7 @@ namespace ObtaTra
                 else if (tmpValue is Boolean)
                 {
                     // Boolean prints "True" or "False", so it is lowered to JSON's true or false.
-                    string lower = Convert.ToString(tmpValue);
-                    strBuilder.Append(lower.ToLower());
+                    strBuilder.Append(Convert.ToString(tmpValue).ToLower());
                 }
                 else if (tmpValue != null)
                 {
