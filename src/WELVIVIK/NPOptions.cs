@@ -137,12 +137,12 @@ namespace WELVIVIK
 		internal static NPOptions FromJson(String jsonRaw)
 		{
 			NPAccount.ToyDebugLog("getOptions jsonRaw:" + jsonRaw);
-			NPOptions solidOptions = new NPOptions();
+			NPOptions options = new NPOptions();
 
 			JSONNode rootJSONNode = JSON.Parse(jsonRaw);
 			// A null root yields every option NOT_INITIALIZED and a null list.
 			if (rootJSONNode == null) {
-				return solidOptions;
+				return options;
 			}
 
 			// Each field has its own try so one bad value does not stop the others from being
@@ -154,7 +154,7 @@ namespace WELVIVIK
 					// Only 1 counts as true. Any other number sets false, so a written -1 comes
 					// back as an explicit false, not NOT_INITIALIZED.
 					bool boolVal = ((intVal == 1) ? true : false);
-					solidOptions.setSkipPushAgree(boolVal);
+					options.setSkipPushAgree(boolVal);
 				}
 			}
 			catch (Exception e) {
@@ -166,7 +166,7 @@ namespace WELVIVIK
 				int intVal;
 				if (int.TryParse((string)rootJSONNode["googleSignInInsteadOfGcidLogin"], out intVal)) {
 					bool boolVal = ((intVal == 1) ? true : false);
-					solidOptions.setGoogleSignInInsteadOfGcidLogin(boolVal);
+					options.setGoogleSignInInsteadOfGcidLogin(boolVal);
 				}
 			}
 			catch (Exception e) {
@@ -178,7 +178,7 @@ namespace WELVIVIK
 				int intVal;
 				if (int.TryParse((string)rootJSONNode["useNgsm"], out intVal)) {
 					bool boolVal = ((intVal == 1) ? true : false);
-					solidOptions.setNgsmEnabled(boolVal);
+					options.setNgsmEnabled(boolVal);
 				}
 			}
 			catch (Exception e) {
@@ -202,13 +202,13 @@ namespace WELVIVIK
 						NPAccount.ToyDebugLog("item type is not int");
 					}
 				}
-				solidOptions.DefaultLoginTypeList = defaultLoginTypeList;
+				options.DefaultLoginTypeList = defaultLoginTypeList;
 			}
 			catch (Exception e) {
 				NPAccount.ToyDebugLog("JsonToObject Exception:" + e);
 			}
 
-			return solidOptions;
+			return options;
 		}
 	}
 }
