@@ -91,8 +91,8 @@ public class EventDelegate
             if (t.IsInstanceOfType(sender)) return sender;
             if (t == typeof(GameObject)) return sender.gameObject;
             // A value parameter reads the sender's own value (a toggle's state), else a string its name.
-            System.Reflection.PropertyInfo v = sender.GetType().GetProperty("value");
-            if (v != null && v.PropertyType == t) return v.GetValue(sender);
+            PropertyInfo valueProperty = sender.GetType().GetProperty("value");
+            if (valueProperty != null && valueProperty.PropertyType == t) return valueProperty.GetValue(sender);
             if (t == typeof(string)) return sender.name;
             if (typeof(Component).IsAssignableFrom(t))
                 for (Transform x = sender.transform; x != null; x = x.parent)
