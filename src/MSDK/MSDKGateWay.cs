@@ -27,7 +27,7 @@ namespace MSDK
         public abstract void PushSetting(EventHandler<MSDKResult> recevier);
         public abstract void SetLocale(NPLocale locale);
         public abstract void ResetBadgeCount();
-        public abstract void RequestPermissions(List<string> pers, int rcode, string message, EventHandler listener);
+        public abstract void RequestPermissions(List<string> permissions, int requestCode, string message, EventHandler listener);
 
         protected static MSDKGateWay _instance;
         /// <summary>

@@ -124,12 +124,12 @@ namespace MSDK
             _account.ResetBadgeCount(0);
         }
 
-        public override void RequestPermissions(List<string> pers, int rcode, string message, EventHandler listener)
+        public override void RequestPermissions(List<string> permissions, int requestCode, string message, EventHandler listener)
         {
-            // The relay reacts only to request code 12, so any other rcode never reaches the
+            // The relay reacts only to request code 12, so any other request code never reaches the
             // listener.
             _relay.SetOnRuntimePermission(listener);
-            _account.RequestPermissions(pers, rcode, message, _relay);
+            _account.RequestPermissions(permissions, requestCode, message, _relay);
         }
     }
 }
