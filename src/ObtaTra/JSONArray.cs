@@ -17,9 +17,9 @@ namespace ObtaTra {
 			// Only a top-level JSON array fills this list; any other parsed value (an object or a
 			// scalar) leaves it empty without an error. The check is an exact type match, so a
 			// subclass of JSONArray would also be ignored.
-			object obj = readFrom.nextValue();
-			if(obj.GetType()==typeof(JSONArray)) {
-				foreach(var i in (JSONArray)obj){
+			object parsed = readFrom.nextValue();
+			if(parsed.GetType()==typeof(JSONArray)) {
+				foreach(var i in (JSONArray)parsed){
 					this.Add(i);
 				}
 			}

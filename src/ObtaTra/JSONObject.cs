@@ -45,8 +45,8 @@ namespace ObtaTra
 
         }
 
-        public JSONObject(Dictionary<string, object> temp)
-            : base(temp)
+        public JSONObject(Dictionary<string, object> dictionary)
+            : base(dictionary)
         {
 
         }
@@ -57,10 +57,10 @@ namespace ObtaTra
         /// </summary>
         private JSONObject(JSONTokener readFrom) : this()
         {
-            System.Object tmpObject = readFrom.nextValue();
-            if (tmpObject.GetType() == typeof(JSONObject))
+            System.Object parsed = readFrom.nextValue();
+            if (parsed.GetType() == typeof(JSONObject))
             {
-                foreach (KeyValuePair<string, object> kvp in (JSONObject)tmpObject)
+                foreach (KeyValuePair<string, object> kvp in (JSONObject)parsed)
                 {
                     this.Add(kvp.Key, kvp.Value);
                 }
@@ -262,45 +262,45 @@ namespace ObtaTra
 					strBuilder.Append (",");
 				}
 
-				System.Object tmpValue = this [key];
+				System.Object value = this [key];
 
 				strBuilder.Append("\"");
                 strBuilder.Append(escape(key));
                 strBuilder.Append("\":");
 
-                if (tmpValue is JSONArray)
+                if (value is JSONArray)
                 {
                     JSONArray JA = getJSONArray(key);
                     strBuilder.Append(JA.ToString());
                 }
-                else if (tmpValue is JSONObject)
+                else if (value is JSONObject)
                 {
                     JSONObject JS = getJSONObject(key);
                     strBuilder.Append(JS.ToString());
                 }
-                else if (tmpValue is System.Collections.IDictionary)
+                else if (value is System.Collections.IDictionary)
                 {
                     JSONObject JS = new JSONObject(this[key] as Dictionary<string, object>);
                     strBuilder.Append(JS.ToString());
                 }
-                else if (tmpValue is string)
+                else if (value is string)
                 {
                     strBuilder.Append("\"");
-                    strBuilder.Append(escape(tmpValue.ToString()));
+                    strBuilder.Append(escape(value.ToString()));
                     strBuilder.Append("\"");
                 }
-                else if (tmpValue is Boolean)
+                else if (value is Boolean)
                 {
                     // Boolean prints "True" or "False", so it is lowered to JSON's true or false.
-                    strBuilder.Append(Convert.ToString(tmpValue).ToLower());
+                    strBuilder.Append(Convert.ToString(value).ToLower());
                 }
-                else if (tmpValue != null)
+                else if (value != null)
                 {
-                    strBuilder.Append(Convert.ToString(tmpValue, System.Globalization.CultureInfo.InvariantCulture));
+                    strBuilder.Append(Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture));
                 }
-                else if (tmpValue == null)
+                else if (value == null)
                 {
-                    UnityEngine.Debug.Log((tmpValue is string) + " NULL CASE " + tmpValue);
+                    UnityEngine.Debug.Log((value is string) + " NULL CASE " + value);
                     return null;
                 }
 
@@ -337,21 +337,21 @@ namespace ObtaTra
         /// </summary>
         public static string convertToString(Dictionary<string, string> dic)
         {
-            JSONObject temp = new JSONObject();
+            JSONObject json = new JSONObject();
 
             foreach (KeyValuePair<string, string> kv in dic)
             {
                 if (kv.Value == null)
                 {
-                    temp[kv.Key] = string.Empty;
+                    json[kv.Key] = string.Empty;
                 }
                 else
                 {
-                    temp[kv.Key] = kv.Value;
+                    json[kv.Key] = kv.Value;
                 }
             }
 
-            return temp.ToString();
+            return json.ToString();
         }
 
 
