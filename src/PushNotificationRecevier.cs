@@ -20,8 +20,8 @@ public class PushNotificationRecevier : MonoBehaviour, WELVIVIK.INPListenerType,
                 _instance = FindObjectOfType(typeof(PushNotificationRecevier)) as PushNotificationRecevier;
                 if (!_instance)
                 {
-                    var obj = new GameObject { name = typeof(PushNotificationRecevier).Name };
-                    _instance = obj.AddComponent(typeof(PushNotificationRecevier)) as PushNotificationRecevier;
+                    var host = new GameObject { name = typeof(PushNotificationRecevier).Name };
+                    _instance = host.AddComponent(typeof(PushNotificationRecevier)) as PushNotificationRecevier;
                     DontDestroyOnLoad(_instance);
                 }
             }
@@ -65,7 +65,7 @@ public class PushNotificationRecevier : MonoBehaviour, WELVIVIK.INPListenerType,
                         Debug.Log("OnRecvNotification - >>" + data.ToString());
                     }
 
-                    var fromName = (string)data["FromName"].Value;
+                    var fromName = data["FromName"].Value;
                     // A toast appears only when both the message and the sender name are
                     // non-empty.
                     if (!string.IsNullOrEmpty(message) && !string.IsNullOrEmpty(fromName))

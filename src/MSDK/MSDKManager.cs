@@ -29,13 +29,13 @@ namespace MSDK
             switch(type)
             {
                 case AccountType.None:
-                    _account.Login((INPListener)_relay);
+                    _account.Login(_relay);
                     break;
                 case AccountType.Cyletix:
-                    _account.Login(NPLoginType.NPLoginTypeNXCom, (INPListener)_relay);
+                    _account.Login(NPLoginType.NPLoginTypeNXCom, _relay);
                     break;
                 case AccountType.NaverChanneling:
-                    _account.Login(NPLoginType.NPLoginTypeNaverChannel, (INPListener)_relay);
+                    _account.Login(NPLoginType.NPLoginTypeNaverChannel, _relay);
                     break;
             }
         }
@@ -124,12 +124,12 @@ namespace MSDK
             _account.ResetBadgeCount(0);
         }
 
-        public override void RequestPermissions(List<string> pers, int rcode, string message, EventHandler listener)
+        public override void RequestPermissions(List<string> permissions, int requestCode, string message, EventHandler listener)
         {
-            // The relay reacts only to request code 12, so any other rcode never reaches the
+            // The relay reacts only to request code 12, so any other request code never reaches the
             // listener.
             _relay.SetOnRuntimePermission(listener);
-            _account.RequestPermissions(pers, rcode, message, _relay);
+            _account.RequestPermissions(permissions, requestCode, message, _relay);
         }
     }
 }

@@ -1,4 +1,3 @@
-using MSDK;
 using SimpleJSON;
 using System;
 
@@ -59,7 +58,7 @@ namespace MSDK
             if(this.ErrorCode == 0)
                 this.ResultJson = data["result"];
             else
-                this.ErrorMessge = this.ErrorMessge = (string)data["errorText"];
+                this.ErrorMessge = (string)data["errorText"];
             
             return this;
         }

@@ -17,9 +17,9 @@ namespace ObtaTra {
 			// Only a top-level JSON array fills this list; any other parsed value (an object or a
 			// scalar) leaves it empty without an error. The check is an exact type match, so a
 			// subclass of JSONArray would also be ignored.
-			object obj = readFrom.nextValue();
-			if(obj.GetType()==typeof(JSONArray)) {
-				foreach(var i in (JSONArray)obj){
+			object parsed = readFrom.nextValue();
+			if(parsed.GetType()==typeof(JSONArray)) {
+				foreach(var i in (JSONArray)parsed){
 					this.Add(i);
 				}
 			}
@@ -85,8 +85,7 @@ namespace ObtaTra {
 		public float getFloat(int index) {
 			if(index < this.Count) {
 				object val = this[index];
-				double f = Convert.ToDouble(val.ToString());
-				return (float)f;
+				return (float)Convert.ToDouble(val.ToString());
 			}
 			throw new InvalidOperationException("Value for Index:" + index + " does not exists");
 		}
@@ -101,8 +100,7 @@ namespace ObtaTra {
 				object val = this[index];
 				// Text with a fractional part, for example "2.5", throws a FormatException here
 				// instead of being truncated.
-				int i = Convert.ToInt32(val.ToString());
-				return i;
+				return Convert.ToInt32(val.ToString());
 			}
 			throw new InvalidOperationException("Value for Index:" + index + " does not exists");
 		}

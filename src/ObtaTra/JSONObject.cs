@@ -45,8 +45,8 @@ namespace ObtaTra
 
         }
 
-        public JSONObject(Dictionary<string, object> temp)
-            : base(temp)
+        public JSONObject(Dictionary<string, object> dictionary)
+            : base(dictionary)
         {
 
         }
@@ -57,10 +57,10 @@ namespace ObtaTra
         /// </summary>
         private JSONObject(JSONTokener readFrom) : this()
         {
-            System.Object tmpObject = readFrom.nextValue();
-            if (tmpObject.GetType() == typeof(JSONObject))
+            System.Object parsed = readFrom.nextValue();
+            if (parsed.GetType() == typeof(JSONObject))
             {
-                foreach (KeyValuePair<string, object> kvp in (JSONObject)tmpObject)
+                foreach (KeyValuePair<string, object> kvp in (JSONObject)parsed)
                 {
                     this.Add(kvp.Key, kvp.Value);
                 }
@@ -108,8 +108,7 @@ namespace ObtaTra
                 object value = this[key];
                 // Parsing goes through the value's text with the current culture. Text that does
                 // not parse throws FormatException.
-                double d = Convert.ToDouble(value.ToString());
-                return (float)d;
+                return (float)Convert.ToDouble(value.ToString());
             }
             else
                 throw new System.InvalidOperationException("Value for Key:" + key + " does not exists");
@@ -122,8 +121,7 @@ namespace ObtaTra
                 object value = this[key];
                 // Text with a fraction, such as "1.5", throws FormatException instead of
                 // truncating.
-                int i = Convert.ToInt32(value.ToString());
-                return i;
+                return Convert.ToInt32(value.ToString());
             }
             else
                 throw new System.InvalidOperationException("Value for Key:" + key + " does not exists");
@@ -134,8 +132,7 @@ namespace ObtaTra
             if (ContainsKey(key))
             {
                 object value = this[key];
-                double d = Convert.ToDouble(value.ToString());
-                return d;
+                return Convert.ToDouble(value.ToString());
             }
             else
                 throw new System.InvalidOperationException("Value for Key:" + key + " does not exists");
@@ -148,8 +145,7 @@ namespace ObtaTra
                 object value = this[key];
                 // Only "true" or "false" in any letter case is accepted, which matches how a
                 // stored bool prints.
-                Boolean b = Convert.ToBoolean(value.ToString());
-                return b;
+                return Convert.ToBoolean(value.ToString());
             }
             else
                 throw new System.InvalidOperationException("Value for Key:" + key + " does not exists");
@@ -266,49 +262,45 @@ namespace ObtaTra
 					strBuilder.Append (",");
 				}
 
-				JSONArray JA = null;
-				System.Object tmpValue = this [key];
+				System.Object value = this [key];
 
 				strBuilder.Append("\"");
                 strBuilder.Append(escape(key));
                 strBuilder.Append("\":");
 
-                if (tmpValue is JSONArray)
+                if (value is JSONArray)
                 {
-                    JA = getJSONArray(key);
+                    JSONArray JA = getJSONArray(key);
                     strBuilder.Append(JA.ToString());
                 }
-                else if (tmpValue is JSONObject)
+                else if (value is JSONObject)
                 {
-                    JSONObject JS = null;
-                    JS = getJSONObject(key);
+                    JSONObject JS = getJSONObject(key);
                     strBuilder.Append(JS.ToString());
                 }
-                else if (tmpValue is System.Collections.IDictionary)
+                else if (value is System.Collections.IDictionary)
                 {
-                    JSONObject JS = null;
-                    JS = new JSONObject(this[key] as Dictionary<string, object>);
+                    JSONObject JS = new JSONObject(this[key] as Dictionary<string, object>);
                     strBuilder.Append(JS.ToString());
                 }
-                else if (tmpValue is string)
+                else if (value is string)
                 {
                     strBuilder.Append("\"");
-                    strBuilder.Append(escape(tmpValue.ToString()));
+                    strBuilder.Append(escape(value.ToString()));
                     strBuilder.Append("\"");
                 }
-                else if (tmpValue is Boolean)
+                else if (value is Boolean)
                 {
                     // Boolean prints "True" or "False", so it is lowered to JSON's true or false.
-                    string lower = Convert.ToString(tmpValue);
-                    strBuilder.Append(lower.ToLower());
+                    strBuilder.Append(Convert.ToString(value).ToLower());
                 }
-                else if (tmpValue != null)
+                else if (value != null)
                 {
-                    strBuilder.Append(Convert.ToString(tmpValue, System.Globalization.CultureInfo.InvariantCulture));
+                    strBuilder.Append(Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture));
                 }
-                else if (tmpValue == null)
+                else if (value == null)
                 {
-                    UnityEngine.Debug.Log((tmpValue is string) + " NULL CASE " + tmpValue);
+                    UnityEngine.Debug.Log((value is string) + " NULL CASE " + value);
                     return null;
                 }
 
@@ -345,21 +337,21 @@ namespace ObtaTra
         /// </summary>
         public static string convertToString(Dictionary<string, string> dic)
         {
-            JSONObject temp = new JSONObject();
+            JSONObject json = new JSONObject();
 
             foreach (KeyValuePair<string, string> kv in dic)
             {
                 if (kv.Value == null)
                 {
-                    temp[kv.Key] = string.Empty;
+                    json[kv.Key] = string.Empty;
                 }
                 else
                 {
-                    temp[kv.Key] = kv.Value;
+                    json[kv.Key] = kv.Value;
                 }
             }
 
-            return temp.ToString();
+            return json.ToString();
         }
 
 
