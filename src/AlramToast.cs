@@ -12,7 +12,7 @@ public class AlramToast : MonoBehaviour
     UILabel _lbText;
     bool _isShow;
     float _fDuration;
-    Transform _localPosition;
+    Transform _body;
 
     static AlramToast _CurrentToast;
 
@@ -21,7 +21,7 @@ public class AlramToast : MonoBehaviour
         _instance = this;
 
         _lbText = GetComponentInChildren<UILabel>();
-        _localPosition = transform.GetChild(0);
+        _body = transform.GetChild(0);
     }
 
     /// <summary>
@@ -52,11 +52,11 @@ public class AlramToast : MonoBehaviour
             {
                 if (AndroidKeyboard.TouchScreenKeyboard.instance.active)
                 {
-                    _localPosition.localPosition = new Vector3(0, 80, 0f);
+                    _body.localPosition = new Vector3(0, 80, 0f);
                 }
                 else
                 {
-                    _localPosition.localPosition = new Vector3(0, 488, 0f);
+                    _body.localPosition = new Vector3(0, 488, 0f);
                 }
             }
 
