@@ -219,8 +219,7 @@ public class CWindow : MonoBehaviour {
         go = NGUITools.AddChild(parent, PrefabManager.Instance.GetPrefab(PrefabTypes.SendGoldHistory));
         break;
       case UIDS.Setting:
-        PrefabTypes type = PrefabTypes.Setting;
-        go = NGUITools.AddChild(parent, PrefabManager.Instance.GetPrefab(type));
+        go = NGUITools.AddChild(parent, PrefabManager.Instance.GetPrefab(PrefabTypes.Setting));
         break;
       case UIDS.TradePlace:
         go = NGUITools.AddChild(parent, PrefabManager.Instance.GetPrefab(PrefabTypes.TradePlace));
