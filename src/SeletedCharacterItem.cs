@@ -143,7 +143,7 @@ public class SeletedCharacterItem : MonoBehaviour, IPageChildren {
 	/// Sprite names are 1-based, so class 0 maps to "01_main_character_1".
 	/// </summary>
 	public string GetClassSprite(byte cls) {
-		int test = cls + 1;
-		return string.Format("{0}{1}", "01_main_character_", test);
+		int id = cls + 1;
+		return string.Format("{0}{1}", "01_main_character_", id);
 	}
 }
