@@ -63,7 +63,7 @@ public class SeletedCharacterPage : LobbyManager {
 			go.name = i.ToString("00");						
 			Transform trans = go.transform;
 			// Centres pages around zero, e.g. with 3 pages they sit at -pbWidth, 0 and pbWidth.
-			trans.localPosition = new Vector3(((float)i - (float)pageTotal / 2f + 0.5f) * (pbWidth ), 0f, 0f);
+			trans.localPosition = new Vector3((i - pageTotal / 2f + 0.5f) * pbWidth, 0f, 0f);
 			
 			IPageChildren child = go.GetComponent<IPageChildren>();
 			child.SetIndex(i);
