@@ -160,7 +160,7 @@ public abstract class DefaultList : MonoBehaviour {
   /// appended.
   /// </summary>
   protected void SetListData(List<object> datas) {
-    bool isFirstPage = _nCurrentPage == 1 ? true : false;
+    bool isFirstPage = _nCurrentPage == 1;
 
     if(isFirstPage) _container.Clear();
     _container.AddRange(datas);
