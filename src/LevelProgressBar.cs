@@ -81,7 +81,7 @@ public class LevelProgressBar : MonoBehaviour {
 	{
 		// Target fill is level / max level; level 30 of 60 gives 0.5. The *100 then /100 cancels
 		// out.
-		float nMax = ( (float)_level / (float)Context.Instance.TradeItemMaxLevel * 100.0f ) / 100.0f;
+		float nMax = ( (float)_level / Context.Instance.TradeItemMaxLevel * 100.0f ) / 100.0f;
 		// Each step adds 6% of the target, so the fill takes about 17 fixed-update steps whatever
 		// the level.
 		float nUpvalue = nMax * 0.06f;
