@@ -31,7 +31,7 @@ public class SideMenu : MonoBehaviour
 
     public bool HideCalledByLogin = false;
 
-	private bool isFirst = false;
+	private bool isInitialized = false;
     /// <summary>
     /// Returns false when no side menu window is registered, so callers can ask before the menu has
     /// been created.
@@ -244,7 +244,7 @@ public class SideMenu : MonoBehaviour
 	{
 		// The very first notification, which NGUI sends as the toggles initialise, is skipped so
 		// that no screen opens at startup. After that, every change is handled.
-		if(isFirst)
+		if(isInitialized)
 		{
 			// A loading toast left over from the previous screen is closed first, together with
 			// its hide callback, so it does not cover the screen being opened.
@@ -307,7 +307,7 @@ public class SideMenu : MonoBehaviour
 				OnMegaPhone(toggle.value);	
 			}
 		}
-		isFirst = true;
+		isInitialized = true;
 	}
 
     public void OnTradeBoard(bool toggle)
