@@ -34,17 +34,16 @@ public class EventBanner : MonoBehaviour {
         // int.Parse to choose the dot.
         go.name = (i++).ToString("00");
 
-        BannerItem _BannerItem = go.GetComponent<BannerItem>();
+        BannerItem bannerItem = go.GetComponent<BannerItem>();
 
         // Every dot starts with the first sprite name; the centered banner's dot is switched to
         // the second one.
-        string name = SPIRTE_NAME[0];
-        UISprite sprite = NGUITools.AddSprite(_DotOffset.gameObject, _DotAtlas, name, 10);
+        UISprite sprite = NGUITools.AddSprite(_DotOffset.gameObject, _DotAtlas, SPIRTE_NAME[0], 10);
         sprite.MakePixelPerfect();
         sprite.name = go.name;
         _sprites.Add(sprite);
 
-        _BannerItem.SetData(sEvent, new EventDelegate(this, "OnClickLeft"), new EventDelegate(this, "OnClickRight"));
+        bannerItem.SetData(sEvent, new EventDelegate(this, "OnClickLeft"), new EventDelegate(this, "OnClickRight"));
       }
       _spDefalultBanner.gameObject.SetActive(false);
       _Offset.GetComponent<UIWrapContent>().enabled = true;
@@ -61,7 +60,7 @@ public class EventBanner : MonoBehaviour {
       _sprites[0].MakePixelPerfect();
     }
 
-    _DotOffset.GetComponent<UITable>().Reposition();
+    _DotOffset.Reposition();
     _Offset.GetComponent<UIWrapContent>().onInitializeItem = new UIWrapContent.OnInitializeItem(OnInitializeItem);
 
   }
