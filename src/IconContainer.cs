@@ -132,7 +132,7 @@ public class IconContainer : MonoBehaviour
         }
         else
         {
-            HTTPRequest www = new HTTPRequest(uri, HTTPMethods.Get, false, (req, res) =>
+            HTTPRequest request = new HTTPRequest(uri, HTTPMethods.Get, false, (req, res) =>
             {
                 if (req.State == HTTPRequestStates.Finished)
                 {
@@ -146,8 +146,8 @@ public class IconContainer : MonoBehaviour
                     texture.MarkAsChanged();
                 }
             });
-            www.AddHeader(HTTPHelper.HEADER_USER_AGENT, HTTPHelper.UserAgent);
-            www.Send();
+            request.AddHeader(HTTPHelper.HEADER_USER_AGENT, HTTPHelper.UserAgent);
+            request.Send();
         }
     }
 }
