@@ -44,12 +44,11 @@ public class BannerItem : MonoBehaviour
 
     public void OnClickItem()
     {
-		string analyticTag = AnalyticsBox.ON_BANNER;
         var analyticDic = new System.Collections.Generic.Dictionary<string, object>();
         analyticDic.Add("Index", _CurrentEvet.Index);
         // Title is the link followed by the index, for example "abc" and 3 give "abc3".
         analyticDic.Add("Title", _CurrentEvet.Link + _CurrentEvet.Index);
-        AnalyticsBox.Put(analyticTag, analyticDic);
+        AnalyticsBox.Put(AnalyticsBox.ON_BANNER, analyticDic);
 
         if (_CurrentEvet.IsMobile)
         {
