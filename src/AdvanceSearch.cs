@@ -76,19 +76,19 @@ public class AdvanceSearch : MonoBehaviour
     /// </summary>
     private IEnumerator AddChild(TradeCategory seleted)
     {
-        var i = NGUITools.AddChild(_OptionOffset.gameObject, _OptionPrefab).GetComponent<AdvanceSearchItem>();
-        i.name = string.Format("{0}{1}", i.name, _nOptionItemCount);
+        var row = NGUITools.AddChild(_OptionOffset.gameObject, _OptionPrefab).GetComponent<AdvanceSearchItem>();
+        row.name = string.Format("{0}{1}", row.name, _nOptionItemCount);
         if (_Detailoptions.ContainsKey(seleted.Name))
         {
             List<DetailOption> options = _Detailoptions[seleted.Name];
-            i.SetItem(options, _nOptionItemCount, sc);
+            row.SetItem(options, _nOptionItemCount, sc);
             _nOptionItemCount++;
         }
         // Waits one frame so the new row is laid out before Reposition and the scroll spring read
         // its position.
         yield return null;
         _OptionOffset.Reposition();
-        SpringPanel.Begin(sc.gameObject, new Vector3(0, -i.transform.localPosition.y + 280, 0), 8F);
+        SpringPanel.Begin(sc.gameObject, new Vector3(0, -row.transform.localPosition.y + 280, 0), 8F);
     }
     /// <summary>
     /// A new row is allowed only while the count is within OPTIONCOUNT and a real main category
@@ -272,13 +272,13 @@ public class AdvanceSearch : MonoBehaviour
         
         List<AdvanceSearchItem> chils = _OptionOffset.GetComponentsInChildren<AdvanceSearchItem>().ToList();
         chils = chils.FindAll(c => c.IsNoting() == false).ToList();
-        var maco = (TradeCategory)_plMainCategory.data;
-        string mainCategory = maco != null ? maco.Name : null;
+        var selectedMainCategory = (TradeCategory)_plMainCategory.data;
+        string mainCategory = selectedMainCategory != null ? selectedMainCategory.Name : null;
         var subCategory = (TradeCategory) _plSubCategory.data;
-        string scSting = SearchOption.ALL_KEYWORD;
+        string subCategoryName = SearchOption.ALL_KEYWORD;
         if (subCategory != null)
         {
-            scSting = subCategory.Name;
+            subCategoryName = subCategory.Name;
         }
 
         if (string.IsNullOrEmpty(mainCategory) || mainCategory.CompareTo(SearchOption.ALL_KEYWORD)==0)
@@ -290,7 +290,7 @@ public class AdvanceSearch : MonoBehaviour
         // For COMBINE_PART a specific subcategory is required as well.
         if (mainCategory.CompareTo("COMBINE_PART")==0)
         {
-            if (string.IsNullOrEmpty(scSting) || scSting.CompareTo(SearchOption.ALL_KEYWORD)==0)
+            if (string.IsNullOrEmpty(subCategoryName) || subCategoryName.CompareTo(SearchOption.ALL_KEYWORD)==0)
             {
                 CAlret.CreateAlretDefalut(Localization.Get("err_trade_search"), string.Empty);
                 return;
@@ -331,9 +331,7 @@ public class AdvanceSearch : MonoBehaviour
                             JSONClass o = new JSONClass();
                             o.Add("Key", new JSONData(c.StatType));
                             o.Add("Value", new JSONData(c.OperatorTypeTitle));
-                            // The color entries send the numeric operator as SearchType, whereas
-                            // plain entries pass OperatorType straight into JSONData.
-                            o.Add("SearchType", new JSONData((int)c.OperatorType));
+                            o.Add("SearchType", new JSONData(c.OperatorType));
                             array.Add(o);
 
                         }
@@ -356,7 +354,7 @@ public class AdvanceSearch : MonoBehaviour
                 
             }
             options.Add("Attributes", array);
-            SearchOption option = new SearchOption(SearchOption.Types.FromAdvanceSearch, mainCategory, scSting, minlv, maxlv, itemName, options);
+            SearchOption option = new SearchOption(SearchOption.Types.FromAdvanceSearch, mainCategory, subCategoryName, minlv, maxlv, itemName, options);
             // The window is closed before the search coroutine starts, and the coroutine keeps
             // running on this component.
             OnClickClose();
@@ -364,7 +362,7 @@ public class AdvanceSearch : MonoBehaviour
         }
         else
         {
-            SearchOption option = new SearchOption(SearchOption.Types.FromNormalSearch, mainCategory, scSting, minlv, maxlv, itemName, null);
+            SearchOption option = new SearchOption(SearchOption.Types.FromNormalSearch, mainCategory, subCategoryName, minlv, maxlv, itemName, null);
             OnClickClose();
             StartCoroutine(StartSearch(option));
         }
@@ -448,16 +446,16 @@ public class AdvanceSearch : MonoBehaviour
             switch (tag)
             {
                 case RequestTag.GET_DETAIL_OPTION:
-                    List<DetailOption> to_do = new List<DetailOption>();
+                    List<DetailOption> options = new List<DetailOption>();
                     JSONNode optionsNode = rootNode["DetailOptions"];
                     foreach (JSONNode n in optionsNode.Childs)
                     {
                         Debug.Log(n["TypeTitle"].Value);
-                        to_do.Add(new DetailOption(n["StatType"].Value, n["TypeTitle"].Value, n["OperatorType"].AsInt, n["OperatorTypeTitle"].Value, n["IsNumber"].AsBool));
+                        options.Add(new DetailOption(n["StatType"].Value, n["TypeTitle"].Value, n["OperatorType"].AsInt, n["OperatorTypeTitle"].Value, n["IsNumber"].AsBool));
                         
                     }
                     // A second reply for the same category replaces the cached options.
-                    _Detailoptions[rootNode["TradeCategory"].Value] = to_do;
+                    _Detailoptions[rootNode["TradeCategory"].Value] = options;
                     break;
             }
 
@@ -519,7 +517,7 @@ public class AdvanceSearch : MonoBehaviour
         request.AddHeader(HTTPHelper.HEADER_USER_AGENT, HTTPHelper.UserAgent);
         WWWForm form = CharacterManager.Instance.GetSelectedCharatectParams();
         form.AddField("searchString", _iptItemName.value);
-        form.AddField("methodType", (int)0);
+        form.AddField("methodType", 0);
         request.SetFields(form);
         request.Send();
         yield return StartCoroutine(request);
