@@ -44,7 +44,7 @@ public class AdvanceSearchItem :MonoBehaviour
     
     private Vector3 _cashedLocalPostion;
 
-    private UIScrollView _v;
+    private UIScrollView _ScrollView;
     /// <summary>
     /// Set from the cache in SetItem; null or empty leaves the picker unpopulated.
     /// </summary>
@@ -60,19 +60,19 @@ public class AdvanceSearchItem :MonoBehaviour
         private set;
     }
 
-    public void SetItem(List<DetailOption> option,int index,UIScrollView v)
+    public void SetItem(List<DetailOption> option,int index,UIScrollView scrollView)
     {
         _CurrentOptions = option;
         Index = index;
-        _v = v;
+        _ScrollView = scrollView;
         StartInit();
         
     }
     public void ViewWarring()
     {
-      TweenAlpha a =  TweenAlpha.Begin(_spBack.gameObject, 0.3F, 1);
-        a.style = UITweener.Style.PingPong;
-        StartCoroutine(DelayEnable(a));
+      TweenAlpha tween =  TweenAlpha.Begin(_spBack.gameObject, 0.3F, 1);
+        tween.style = UITweener.Style.PingPong;
+        StartCoroutine(DelayEnable(tween));
     }
 
     public IEnumerator DelayEnable(TweenAlpha t)
@@ -85,7 +85,7 @@ public class AdvanceSearchItem :MonoBehaviour
 
     public void OnClickList()
     {
-        SpringPanel.Begin(_v.gameObject, new Vector3(0, -transform.localPosition.y + 280, 0), 8);
+        SpringPanel.Begin(_ScrollView.gameObject, new Vector3(0, -transform.localPosition.y + 280, 0), 8);
     }
     private void SetColorsGroup(bool active)
     {
@@ -115,8 +115,8 @@ public class AdvanceSearchItem :MonoBehaviour
         }
         else
         {
-            var to_do = (DetailOption)pl.data;
-            if (to_do.OperatorType != (int)OperatorTypes.COLOR)
+            var option = (DetailOption)pl.data;
+            if (option.OperatorType != (int)OperatorTypes.COLOR)
             {
                SetColorsGroup(false);
                _iptWord.gameObject.SetActive(true);
@@ -187,8 +187,7 @@ public class AdvanceSearchItem :MonoBehaviour
 
     public DetailOption GetDetailOption()
     {
-        DetailOption result = (DetailOption)_plList.data;
-        return result;
+        return (DetailOption)_plList.data;
     }
     public bool IsActiveColors()
     {
@@ -217,17 +216,17 @@ public class AdvanceSearchItem :MonoBehaviour
 
     public List<DetailOption> GetColorsDetailoption()
     {
-        List<DetailOption> to_do = new List<DetailOption>();
+        List<DetailOption> options = new List<DetailOption>();
         DetailOption selectedOption = (DetailOption)_plList.data;
         // Low bounds use OperatorType +0/+2/+4 and high bounds +1/+3/+5, taken from the COLOR
         // base; the server tells the six apart by SearchType, since the Key is repeated.
-        to_do.Add(new DetailOption("Color1R", selectedOption.TypeTitle, selectedOption.OperatorType, _iptColor1_1.value, selectedOption.IsNumber));
-        to_do.Add(new DetailOption("Color1G", selectedOption.TypeTitle, selectedOption.OperatorType + 2, _iptColor2_1.value, selectedOption.IsNumber));
-        to_do.Add(new DetailOption("Color1B", selectedOption.TypeTitle, selectedOption.OperatorType + 4, _iptColor3_1.value, selectedOption.IsNumber));
-        to_do.Add(new DetailOption("Color1R", selectedOption.TypeTitle, selectedOption.OperatorType+1, _iptColor1_2.value, selectedOption.IsNumber));
-        to_do.Add(new DetailOption("Color1G", selectedOption.TypeTitle, selectedOption.OperatorType+3, _iptColor2_2.value, selectedOption.IsNumber));
-        to_do.Add(new DetailOption("Color1B", selectedOption.TypeTitle, selectedOption.OperatorType+5, _iptColor3_2.value, selectedOption.IsNumber));
-        return to_do;
+        options.Add(new DetailOption("Color1R", selectedOption.TypeTitle, selectedOption.OperatorType, _iptColor1_1.value, selectedOption.IsNumber));
+        options.Add(new DetailOption("Color1G", selectedOption.TypeTitle, selectedOption.OperatorType + 2, _iptColor2_1.value, selectedOption.IsNumber));
+        options.Add(new DetailOption("Color1B", selectedOption.TypeTitle, selectedOption.OperatorType + 4, _iptColor3_1.value, selectedOption.IsNumber));
+        options.Add(new DetailOption("Color1R", selectedOption.TypeTitle, selectedOption.OperatorType+1, _iptColor1_2.value, selectedOption.IsNumber));
+        options.Add(new DetailOption("Color1G", selectedOption.TypeTitle, selectedOption.OperatorType+3, _iptColor2_2.value, selectedOption.IsNumber));
+        options.Add(new DetailOption("Color1B", selectedOption.TypeTitle, selectedOption.OperatorType+5, _iptColor3_2.value, selectedOption.IsNumber));
+        return options;
     }
 
     private bool DoCheckCompareSize(string str1,string str2)
