@@ -20,8 +20,8 @@ public class BookMarkItem :ItemContainerListItem
     {
         // Level bounds of 0,0 together with ALL category and subcategory rely on FromMyTrade
         // searches interpreting them.
-        SearchOption o = new SearchOption(SearchOption.Types.FromMyTrade,SearchOption.ALL_KEYWORD,SearchOption.ALL_KEYWORD,0,0,_CurrentItem.ItemName,null);
-        StartCoroutine(TradeItemList.OnViewWithMyTrade(o));
+        SearchOption option = new SearchOption(SearchOption.Types.FromMyTrade,SearchOption.ALL_KEYWORD,SearchOption.ALL_KEYWORD,0,0,_CurrentItem.ItemName,null);
+        StartCoroutine(TradeItemList.OnViewWithMyTrade(option));
     }
 
     public void OnToggle(UIToggle toggle)
@@ -46,8 +46,7 @@ public class BookMarkItem :ItemContainerListItem
         HTTPRequest request = new HTTPRequest(new System.Uri(Context.Instance.URL_FAVORITES_ITEM), HTTPMethods.Post, OnResponse);
         request.DisableCache = true;
         // The tag carries add or remove through to DoResponse, so the right toast is picked.
-        RequestTag tag = (type == Heroes.Favorites.ADD) ? RequestTag.FAVORITE_ADD_ITEM : RequestTag.FAVORITE_REMOVE_ITME;
-        request.Tag = tag;
+        request.Tag = (type == Heroes.Favorites.ADD) ? RequestTag.FAVORITE_ADD_ITEM : RequestTag.FAVORITE_REMOVE_ITME;
         request.AddHeader(HTTPHelper.HEADER_USER_AGENT, HTTPHelper.UserAgent);
         WWWForm form = CharacterManager.Instance.GetSelectedCharatectParams();
         form.AddField("ItemClass", _CurrentItem.ItemClass);
