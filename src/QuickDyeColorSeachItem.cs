@@ -28,8 +28,7 @@ public class QuickDyeColorSeachItem : MonoBehaviour {
 		// ColorValue must hold three dot-separated integers such as "255.0.128", or the
 		// conversions throw.
 		string[] values = color.ColorValue.Split('.');
-		Color colorterial = Utils.GetVecterToColor(System.Convert.ToInt32(values [0]), System.Convert.ToInt32(values [1]), System.Convert.ToInt32(values [2]));
-		_spColor.color = colorterial;
+		_spColor.color = Utils.GetVecterToColor(System.Convert.ToInt32(values [0]), System.Convert.ToInt32(values [1]), System.Convert.ToInt32(values [2]));
 	}
 
 	public void OnChangedChecked ()
