@@ -34,12 +34,12 @@ public class QuickDyeColor{
         // and B on 14 and 15.
         return new List<DetailOption>
         {
-            new DetailOption("Color1R", string.Empty, 10 , values[0], false),
-            new DetailOption("Color1G", string.Empty, 12 , values[1], false),
-            new DetailOption("Color1B", string.Empty, 14 , values[2], false),
-             new DetailOption("Color1R", string.Empty, 11 , values[0], false),
-            new DetailOption("Color1G", string.Empty, 13 , values[1], false),
-            new DetailOption("Color1B", string.Empty, 15 , values[2], false),
+            new DetailOption("Color1R", string.Empty, (int)OperatorTypes.COLOR, values[0], false),
+            new DetailOption("Color1G", string.Empty, (int)OperatorTypes.COLOR + 2, values[1], false),
+            new DetailOption("Color1B", string.Empty, (int)OperatorTypes.COLOR + 4, values[2], false),
+             new DetailOption("Color1R", string.Empty, (int)OperatorTypes.COLOR + 1, values[0], false),
+            new DetailOption("Color1G", string.Empty, (int)OperatorTypes.COLOR + 3, values[1], false),
+            new DetailOption("Color1B", string.Empty, (int)OperatorTypes.COLOR + 5, values[2], false),
         };
     }
 
