@@ -42,22 +42,22 @@ public class SearchHistory : MonoBehaviour
         if (Debug.isDebugBuild)
             Debug.Log("DoGetSearchHistory Request ->>" + Context.Instance.URL_SEARCH_HISTORY);
 		
-		var _CurrentRequest = new HTTPRequest(new Uri(Context.Instance.URL_SEARCH_HISTORY),
+		var request = new HTTPRequest(new Uri(Context.Instance.URL_SEARCH_HISTORY),
 							HTTPMethods.Post, OnResponse);
-		_CurrentRequest.DisableCache = true;
-		_CurrentRequest.Tag = RequestTag.SEARCH_HISTORY;
-		_CurrentRequest.AddHeader(HTTPHelper.HEADER_USER_AGENT, HTTPHelper.UserAgent);        
+		request.DisableCache = true;
+		request.Tag = RequestTag.SEARCH_HISTORY;
+		request.AddHeader(HTTPHelper.HEADER_USER_AGENT, HTTPHelper.UserAgent);        
 
 		WWWForm form = CharacterManager.Instance.GetSelectedCharatectParams();
 		// An empty searchString with methodType 1 asks for the stored list.
 		form.AddField("searchString", string.Empty);
 		form.AddField("methodType", 1);
-		_CurrentRequest.SetFields(form);
-		_CurrentRequest.Send();
+		request.SetFields(form);
+		request.Send();
 		
 		// By the time this resumes the callback has run, so _CurrentSearchHistorys is filled or
 		// left as it was.
-		yield return StartCoroutine(_CurrentRequest);
+		yield return StartCoroutine(request);
 
         // Old rows are cleared even when the reply brought no items.
         NGUITools.DestroyChildren(_Offset.transform);
