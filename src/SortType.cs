@@ -26,9 +26,9 @@ public class SortType : MonoBehaviour {
 		_Window = GetComponentInChildren<CWindow> ();
 	}
 
-    public void SetAutoCompleteItem(ItemAutoComplete at)
+    public void SetAutoCompleteItem(ItemAutoComplete item)
     {
-        _CurrentItem = at;
+        _CurrentItem = item;
     }
 
 	#region closes
@@ -96,7 +96,7 @@ public class SortType : MonoBehaviour {
 	public void OnClickSearch(){
 		// Collects only ticked toggles; if the list has not been built yet, _CurrentToggle is the
 		// serialized list.
-		List<Transform> searches = _CurrentToggle.FindAll(t => {bool val = true; return t.GetComponent<UIToggle>().value == val;});
+		List<Transform> searches = _CurrentToggle.FindAll(t => t.GetComponent<UIToggle>().value);
 		List<DetailOption> options = new List<DetailOption>();
 		foreach(Transform t in searches){
 			options.Add(t.GetComponent<SortTypeItem>()._CurrentOption);
@@ -150,11 +150,11 @@ public class SortType : MonoBehaviour {
         _CurrentRequest.DisableCache = true;
         _CurrentRequest.Tag = RequestTag.GET_DETAIL_OPTION;
         _CurrentRequest.AddHeader(HTTPHelper.HEADER_USER_AGENT, HTTPHelper.UserAgent);
-        WWWForm field = CharacterManager.Instance.GetSelectedCharatectParams();
+        WWWForm form = CharacterManager.Instance.GetSelectedCharatectParams();
 		// Adds the trade category to the selected character's parameters so the server returns
 		// options for that category.
-		field.AddField("TradeCategory", _CurrentItem.Category);
-        _CurrentRequest.SetFields(field);
+		form.AddField("TradeCategory", _CurrentItem.Category);
+        _CurrentRequest.SetFields(form);
         if (Debug.isDebugBuild) Debug.Log("URL : " + _CurrentRequest.Uri + "Request Field : TradeCategory " + _CurrentItem.Category);
         _CurrentRequest.Send();
         yield return StartCoroutine(_CurrentRequest);
@@ -197,7 +197,7 @@ public class SortType : MonoBehaviour {
     {
         if (_CurrentToggle != null && _CurrentToggle.Count > 0)
         {
-            int trueCount = _CurrentToggle.Count(c => { bool b = true; return c.GetComponent<UIToggle>().value == b; });
+            int trueCount = _CurrentToggle.Count(c => c.GetComponent<UIToggle>().value);
             if (trueCount >= 5)
             {
                 foreach (Transform obj in _CurrentToggle)
