@@ -58,7 +58,7 @@ public class LateSearchList: MonoBehaviour
     }
     IEnumerator DoGetAPIData()
     {
-        GameObject go = PrefabManager.Instance.GetPrefab(PrefabTypes.LateSearchListItem);
+        GameObject prefab = PrefabManager.Instance.GetPrefab(PrefabTypes.LateSearchListItem);
         
         List<Itemcontainer> containers = PrefsUserData.GetLateSearchList();
 
@@ -73,7 +73,7 @@ public class LateSearchList: MonoBehaviour
             containers.Reverse();
             foreach(Itemcontainer item in containers)
             {
-                ItemContainerListItem containerItem = NGUITools.AddChild(Offset.gameObject, go).GetComponent<ItemContainerListItem>();
+                ItemContainerListItem containerItem = NGUITools.AddChild(Offset.gameObject, prefab).GetComponent<ItemContainerListItem>();
                 // Each row loads its display on its own, without waiting for the price request.
                 StartCoroutine(containerItem.SetItem(item));
 
@@ -137,7 +137,7 @@ public class LateSearchList: MonoBehaviour
 
         if(ErrorCode == HTTPHelper.ERR_CODE_OK)
         {
-            switch((RequestTag)tag)
+            switch(tag)
             {
                 case  RequestTag.ITEMCLASS_BY_CURRENT_PRICE:
                     JSONNode items = root["Items"];
