@@ -24,8 +24,8 @@ public class TradePlace : MonoBehaviour {
 		// The tab is set before navigating so the inventory opens on its inventory tab.
 		Inventory.MoveTab = Inventory.TAB.INVENTORY;
 		sm.Set1DepthGoBack (UIDS.MyInventory, true);
-		CWindow window2 = CWindow.Get (UIDS.TradePlace);
-		window2.OnHideAnimateMove (true, 10f);
+		CWindow tradePlaceWindow = CWindow.Get (UIDS.TradePlace);
+		tradePlaceWindow.OnHideAnimateMove (true, 10f);
 	}
 
 	public void OnClickSmartSearch() {
