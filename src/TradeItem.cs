@@ -458,14 +458,12 @@ public struct TradeItem
         // throws ArgumentNullException.
         if (attributeEx != string.Empty)
         {
-            Regex regex = new Regex(@"(\w+):([^,\[\]]+)");
+            MatchCollection matches = Regex.Matches(attributeEx, @"(\w+):([^,\[\]]+)");
 
-            MatchCollection matchc = Regex.Matches(attributeEx, @"(\w+):([^,\[\]]+)");
-
-            for (int i = 0; i < matchc.Count; i++)
+            for (int i = 0; i < matches.Count; i++)
             {
                 // Add throws ArgumentException if the same key appears twice in the text.
-                kvStore.Add(matchc[i].Groups[1].Value, matchc[i].Groups[2].Value);
+                kvStore.Add(matches[i].Groups[1].Value, matches[i].Groups[2].Value);
             }
         }
 
@@ -510,11 +508,11 @@ public struct TradeItem
             int enchantInfoArrCount = enchantInfoArr.Count;
             for (int i = 0; i < enchantInfoArrCount; i++)
             {
-                var tempNode = enchantInfoArr[i];
+                var statNode = enchantInfoArr[i];
 
-                enchant.AddEnchantStat(new ItemOptional.EnchantStat(tempNode["StatName"].Value,
-                                                          tempNode["StatValue"].Value,
-                                                          tempNode["StatDesc"].Value));
+                enchant.AddEnchantStat(new ItemOptional.EnchantStat(statNode["StatName"].Value,
+                                                          statNode["StatValue"].Value,
+                                                          statNode["StatDesc"].Value));
             }
 
             return enchant;
