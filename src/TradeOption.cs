@@ -257,7 +257,7 @@ public class DataStructs
                 return _dataStructs[tag] as T;
             }
 
-            return null as T;
+            return null;
         }
     }
 
