@@ -511,14 +511,14 @@ public class APIInterface
 						{
                             // "Category" is the key name and "CategoryLocal" is its display text.
                             // Sub entries use "NAME" and "LOCAL" in the same roles.
-                            TradeCategory tmpTradeCategory = new TradeCategory(itm["Category"].Value, itm["CategoryLocal"].Value);
+                            TradeCategory category = new TradeCategory(itm["Category"].Value, itm["CategoryLocal"].Value);
 
 							JSONNode categoryNode = itm["CategorySub"];
 							foreach (JSONNode sub in categoryNode.Childs)
 							{
-								tmpTradeCategory.AddSubTradeCategory(sub["NAME"].Value, sub["LOCAL"].Value);
+								category.AddSubTradeCategory(sub["NAME"].Value, sub["LOCAL"].Value);
 							}
-							ret.Add(tmpTradeCategory);
+							ret.Add(category);
 						}
 					}
 					break;
