@@ -225,7 +225,7 @@ public class ItemSellStand: MonoBehaviour
 
         if(ErrorCode == HTTPHelper.ERR_CODE_OK)
         {
-            switch((RequestTag)tag)
+            switch(tag)
             {
                 case RequestTag.ITEMCLASS_BY_CURRENT_PRICE:
                     JSONNode items = root["Items"];
@@ -410,7 +410,7 @@ public class ItemSellStand: MonoBehaviour
             Debug.Log(
                 "collection" + _CurrentInventory.Collection.ToString() + 
                 "itemID" + _CurrentInventory.ItemID.ToString()+ 
-                "unitPrice" + _iptAtPrice.value.ToString()+ 
+                "unitPrice" + _iptAtPrice.value+ 
                 "num" + _nItemCount.ToString()+
                 "@@durationDays" + nDay
             );
@@ -481,7 +481,7 @@ public class ItemSellStand: MonoBehaviour
     {
         if(isPressMinner && !isPressPlus)
         {
-            _pressWeighting = (_pressWeighting += 0.01f);
+            _pressWeighting += 0.01f;
             _lastPress += ( 0.2f + _pressWeighting);
             if(_lastPress >= 1.0f)
             {
@@ -491,7 +491,7 @@ public class ItemSellStand: MonoBehaviour
         }
         if(isPressPlus && !isPressMinner)
         {
-            _pressWeighting = (_pressWeighting += 0.01f);
+            _pressWeighting += 0.01f;
             _lastPress += ( 0.2f + _pressWeighting);
             if(_lastPress >= 1.0f)
             {

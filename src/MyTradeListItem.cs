@@ -55,7 +55,7 @@ public class MyTradeListItem : MonoBehaviour {
 		_lbItemName.text = _CurrentItem.ItemContainer.ItemName;
 		_lbItemCount.text = _CurrentItem.ItemCount > 1 ? _CurrentItem.ItemCount.ToString() : string.Empty;
 		if (_CurrentItem.ItemContainer.Icon != null) {
-    		_IconTextrue.mainTexture = _CurrentItem.ItemContainer.Icon as Texture2D;
+    		_IconTextrue.mainTexture = _CurrentItem.ItemContainer.Icon;
 		} else {
 			StartCoroutine(_CurrentItem.ItemContainer.StartItemIconTextureDownload(_IconTextrue));
 		}

@@ -185,9 +185,7 @@ public class TradeItemListItems : DefaultList
 		
 		if(nErrorCode == HTTPHelper.ERR_CODE_OK)
 		{
-			RequestTag _tag = (RequestTag)tag;
-			
-			switch(_tag)
+			switch(tag)
 			{
 			
 			case RequestTag.TRADE_ITEM: 
