@@ -503,9 +503,7 @@ public class ItemBuyStand : MonoBehaviour {
 			AuthAlret auth = go.GetComponent<AuthAlret>();
 			if(auth.IsPost)
 			{
-				string s = auth.PostString;
-				bool posticketbool = auth.PostBool;
-				StartCoroutine(BuyTradeitem(s , posticketbool));
+				StartCoroutine(BuyTradeitem(auth.PostString , auth.PostBool));
 			}
 		}
 	}

@@ -271,7 +271,7 @@ public class ItemSellStand: MonoBehaviour
                     Inventory inventory = CWindow.Get(UIDS.MyInventory).transform.parent.GetComponent<Inventory>();
                     // Removes the listed quantity from the inventory, then shows the gold balance
                     // the server returned.
-                    TradeItem item = inventory.DeleteInventoryItem(_CurrentInventory, _nItemCount);
+                    inventory.DeleteInventoryItem(_CurrentInventory, _nItemCount);
                     inventory.SetGold(gameCharacter.Gold);
                     ItemInfomation infomation = CWindow.Get(UIDS.ItemInfo).transform.parent.GetComponent<ItemInfomation>();
                     infomation.OnClickClose();

@@ -63,8 +63,7 @@ public class MyTradeListItem : MonoBehaviour {
 		for (int i=0,max = _Starts.Length; i<max; i++) {
 			_Starts[i].enabled = false;
 		}
-		int count = _CurrentItem.QUALITY;
-		for (int i=0,max = count; i<max; i++) {
+		for (int i=0,max = _CurrentItem.QUALITY; i<max; i++) {
 			_Starts[i].enabled = true;
 		}
 		_lbSellPrice.text = _CurrentItem.ItemPrice.ToString("n0");

@@ -129,8 +129,6 @@ public class TradeBoardListItem : BaseListItem
 
 			if(result)
 			{
-				JSONNode responseNode = node["Response"];
-
 				BestHTTP.RequestTag tag = (BestHTTP.RequestTag)req.Tag;
 				switch(tag)
 				{
@@ -225,7 +223,6 @@ public class TradeBoardListItem : BaseListItem
 		
 		string strValue = request.Response.DataAsText;
 		JSONNode node = JSONNode.Parse( strValue);
-		JSONNode responseNode = node["Response"];
 		string strErrorMessage = node["ErrorMessage"].Value;
 		int nErrorCode = node["ErrorCode"].AsInt;
 
@@ -340,11 +337,9 @@ public class TradeBoardListItem : BaseListItem
 	
 		// The second part is wrapped in an NGUI colour tag so the title shows in a different
 		// colour from the category name.
-		string strTitleContent = string.Format("{0}[3A1111]{1}",
+		_lbTitle.text = string.Format("{0}[3A1111]{1}",
 		                                       _CurrentItem.CategoryName,
 		                                       _CurrentItem.Title);
-
-		_lbTitle.text = strTitleContent;
 		_lbUpLoader.text = _CurrentItem.CharacterName;
 
 

@@ -74,8 +74,7 @@ public class TradeItemListItem : BaseListItem
 		}
 
 		// QUALITY must not exceed the number of star sprites, or the loop indexes past the array.
-		int max = _CurrentItem.QUALITY;
-		for(int i = 0,j =max; i< j; i++)
+		for(int i = 0,j = _CurrentItem.QUALITY; i< j; i++)
 		{
 			_Starts[i].enabled = true;
 		}
