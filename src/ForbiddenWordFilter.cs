@@ -34,16 +34,16 @@ public class ForbiddenWordFilter : MonoBehaviour {
 			bool isAny = false;
 			filterMessage = string.Empty;
 
-			foreach( var fb in _forbiddens ){
-				isAny = message.Contains(fb);
+			foreach( var forbidden in _forbiddens ){
+				isAny = message.Contains(forbidden);
 				if( isAny ) {
 
-					StringBuilder target = new StringBuilder();
-					for( int i = 0, length = fb.Length; i < length; ++i ) {
-						target.Append("*");
+					StringBuilder mask = new StringBuilder();
+					for( int i = 0, length = forbidden.Length; i < length; ++i ) {
+						mask.Append("*");
 					}
 
-					filterMessage = message.Replace( fb, target.ToString() );
+					filterMessage = message.Replace( forbidden, mask.ToString() );
 					break;
 				}
 			}

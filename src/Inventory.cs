@@ -296,10 +296,10 @@ public class Inventory : MonoBehaviour
         // The first call is skipped, so the initial toggle state at startup does not start a load.
         if (toggle.value && !isFirst)
         {
-            InventoryStorage startitemData = toggle.GetComponent<InventoryStorage>();
+            InventoryStorage storage = toggle.GetComponent<InventoryStorage>();
             _Inventorys.alpha = 0.1f;
             // Skips the storage-status request when only switching bags.
-            StartCoroutine(InitInventory(startitemData.Collection, false));
+            StartCoroutine(InitInventory(storage.Collection, false));
         }
         isFirst = false;
     }
@@ -514,10 +514,10 @@ public class Inventory : MonoBehaviour
                     if (tag == RequestTag.Inventory)
                     {
                         // Slot -1 marks items not placed in a bag slot.
-                        var teatm = newItems.Where(s => s.Inventory.Slot != -1).ToList();
-                        for (int i = 0, max = teatm.Count; i < max; i++)
+                        var slottedItems = newItems.Where(s => s.Inventory.Slot != -1).ToList();
+                        for (int i = 0, max = slottedItems.Count; i < max; i++)
                         {
-                            InventoryBundle bundle = teatm[i];
+                            InventoryBundle bundle = slottedItems[i];
                             InventoryItem item = _InventoryItems.Find(s => s.Slot == bundle.Inventory.Slot);
                             // Throws if the server sends a slot beyond InventoryCount.
                             item.SetItem(bundle);
@@ -528,10 +528,10 @@ public class Inventory : MonoBehaviour
                     {
                         // Only equipped items (Part above 0) go to combat slots; a Part with no
                         // matching slot is dropped.
-                        var teatm = newItems.Where(s => s.Inventory.Part > 0).ToList();
-                        for (int i = 0, max = teatm.Count; i < max; i++)
+                        var equippedItems = newItems.Where(s => s.Inventory.Part > 0).ToList();
+                        for (int i = 0, max = equippedItems.Count; i < max; i++)
                         {
-                            InventoryBundle bundle = teatm[i];
+                            InventoryBundle bundle = equippedItems[i];
                             InventoryItem.Parts part = (InventoryItem.Parts)(bundle.Inventory.Part);
                             for (int ri = 0, riMax = _CombatInventoryItems.Count; ri < riMax; ri++)
                             {
@@ -546,17 +546,17 @@ public class Inventory : MonoBehaviour
                     }
                     break;
                 case RequestTag.STORAGE_STATUS:
-                    List<StorageStatus> stus = new List<StorageStatus>();
+                    List<StorageStatus> statuses = new List<StorageStatus>();
 
                     var statusList = node["StorageStatus"].AsArray;
                     for (int i = 0, count = statusList.Count; i < count; i++)
                     {
                         // Key here is lower-case "collection", unlike "Collection" in item
                         // entries.
-                        stus.Add(new StorageStatus(statusList[i]["IsOpen"].AsBool, statusList[i]["collection"].AsInt));
+                        statuses.Add(new StorageStatus(statusList[i]["IsOpen"].AsBool, statusList[i]["collection"].AsInt));
                     }
 
-                    _currentStorageStatus = stus;
+                    _currentStorageStatus = statuses;
                     break;
             }
         }
