@@ -253,16 +253,16 @@ public class ItemBuyStand : MonoBehaviour {
 					
 				// Only the first price in the reply is kept, since a single item class was asked
 				// for.
-				List<ItemPrice >_CurrentPrices = new List<ItemPrice>();
+				List<ItemPrice> prices = new List<ItemPrice>();
 					
-				foreach( JSONNode now in ListField.AsArray )
+				foreach( JSONNode priceNode in ListField.AsArray )
 				{
-					_CurrentPrices.Add( new ItemPrice( now["LowestPrice"].AsDouble , now["HighestPrice"].AsDouble ,now["ItemClass"].Value , now["ItemAttributeEx"].Value , now["AvgPrice"].AsDouble ) );
+					prices.Add( new ItemPrice( priceNode["LowestPrice"].AsDouble , priceNode["HighestPrice"].AsDouble ,priceNode["ItemClass"].Value , priceNode["ItemAttributeEx"].Value , priceNode["AvgPrice"].AsDouble ) );
 				}
 
-				if( _CurrentPrices.Count > 0 )
+				if( prices.Count > 0 )
 				{
-					_CurrentItemPrice = _CurrentPrices[0];
+					_CurrentItemPrice = prices[0];
 				}
 				break;
 			case RequestTag.BUY_TRADE_ITEM:
@@ -360,15 +360,15 @@ public class ItemBuyStand : MonoBehaviour {
 
             if (otp)
             {
-                GameCharacter _ch = CharacterManager.Instance.SeletedCharacter;
-                AuthAlret alret2 = AuthAlret.CreateAuthAlret(SceneManager.Instance._UIContainer, PrefabTypes.Alret_Auth);
-                alret2.SetAuthTitle(_ch.OTP);
-                alret2.SetEventListener(this.AuthAlretCallback);
+                GameCharacter character = CharacterManager.Instance.SeletedCharacter;
+                AuthAlret authAlret = AuthAlret.CreateAuthAlret(SceneManager.Instance._UIContainer, PrefabTypes.Alret_Auth);
+                authAlret.SetAuthTitle(character.OTP);
+                authAlret.SetEventListener(this.AuthAlretCallback);
                 // The auth dialog sends the character's OTP flag back as PostBool, which picks
                 // authCode or secondpassword.
-                alret2.SetPostBool(_ch.OTP); //Otp입력이면
-                alret2.SetMessage(Localization.Get("buy_register_notice"));
-				alret2.GetComponentInChildren<CWindow>().OnShowAnimateAlpha(true);
+                authAlret.SetPostBool(character.OTP); //Otp입력이면
+                authAlret.SetMessage(Localization.Get("buy_register_notice"));
+				authAlret.GetComponentInChildren<CWindow>().OnShowAnimateAlpha(true);
             }
             else
             {
@@ -484,9 +484,9 @@ public class ItemBuyStand : MonoBehaviour {
 		alret.GetComponentInChildren<CWindow>().OnShowAnimateAlpha(true);
 	}
 
-	private void OnCallBackCheckAlret(GameObject go, bool isbool)
+	private void OnCallBackCheckAlret(GameObject go, bool positive)
 	{
-		if (isbool)
+		if (positive)
 		{
 			StartCoroutine(CheckBuyTradeitem());
 		}

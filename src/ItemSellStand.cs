@@ -566,9 +566,9 @@ public class ItemSellStand: MonoBehaviour
         Toast.Show(6.0f, Localization.Get("trade_fee_infomation"));
     }
 
-    void OnCallBackCheckAlret(GameObject go, bool isbool)
+    void OnCallBackCheckAlret(GameObject go, bool positive)
     {
-        if(isbool)
+        if(positive)
         {
             CAlret al = go.GetComponent<CAlret>();
             if(al.PostBool)

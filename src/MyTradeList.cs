@@ -151,13 +151,13 @@ public class MyTradeList : MonoBehaviour
 				_CurrentItems = items;
 				break;
 			case RequestTag.MY_TRADE_ITEM_STORY :
-				JSONNode itemNodes2 = node["Items"];
-				List<TradeItem> items2 = new List<TradeItem>();
-				foreach(JSONNode itemNode in itemNodes2.Childs)
+				JSONNode soldNodes = node["Items"];
+				List<TradeItem> soldItems = new List<TradeItem>();
+				foreach(JSONNode itemNode in soldNodes.Childs)
 				{
-					items2.Add(TradeItem.ParserTradeItem(itemNode));
+					soldItems.Add(TradeItem.ParserTradeItem(itemNode));
 				}
-				_SelledItems = items2;
+				_SelledItems = soldItems;
 				break;
 			}
 		}else{

@@ -65,9 +65,9 @@ public class TradeBoard : MonoBehaviour {
         // The web page gets the access token, NPID and CyletixSN joined by commas, plus the
         // character id when one is selected.
         builder.AppendFormat("access_token={0},{1},{2}", acc.AccessToken, acc.NPID, acc.CyletixSN);
-        GameCharacter crt = CharacterManager.Instance.SeletedCharacter;
-        if (crt != null)
-            builder.AppendFormat("&cid={0}", crt.CIDSTR);
+        GameCharacter character = CharacterManager.Instance.SeletedCharacter;
+        if (character != null)
+            builder.AppendFormat("&cid={0}", character.CIDSTR);
         if (_tgSell.value)
         {
             MSDK.MSDKGateWay.Instance.OpenWeb(Localization.Get("sell_write"), 
