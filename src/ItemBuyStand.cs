@@ -565,7 +565,7 @@ public class ItemBuyStand : MonoBehaviour {
 
 	/// <summary>
 	/// Holding a button repeats faster over time: each tick adds 0.2 plus a growing weight of 0.01,
-	/// 0.02…, so the first step lands on tick 4 (0.21+0.22+0.23+0.24=0.90 falls short; 1.15 at tick
+	/// 0.02…, so the first step lands on tick 5 (0.21+0.22+0.23+0.24=0.90 falls short; 1.15 at tick
 	/// 5 passes). After that the sum resets but the weight keeps rising. Holding both buttons does
 	/// nothing.
 	/// </summary>

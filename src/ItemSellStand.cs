@@ -473,7 +473,7 @@ public class ItemSellStand: MonoBehaviour
 
     /// <summary>
     /// While a button is held, each step adds 0.2 plus a growing weight to _lastPress and fires a
-    /// step at 1.0. Both ramps are equal, so the first step comes on the 4th tick (0.2+0.01, then
+    /// step at 1.0. Both ramps are equal, so the first step comes on the 5th tick (0.2+0.01, then
     /// +0.22, then +0.23, then +0.24, which gives 0.90, then +0.25, which gives 1.15). Holding both
     /// buttons does nothing.
     /// </summary>

@@ -35,7 +35,7 @@ public class TradePlaceBuy : MonoBehaviour
     /// </summary>
     public IEnumerator Init()
     {
-        // OnLoadingToastHide runs when the toast is hidden, which also closes the pending request.
+        // OnLoadingToastHide runs when the user dismisses the toast and closes the pending request.
         LoadingToast.Show(OnLoadingToastHide);
         _TradeCategoryList = DataStructs.Get<List<TradeCategory>>(RequestTag.TRADE_CATEGORY);
         yield return StartCoroutine(DoGetAPIData());
@@ -218,7 +218,6 @@ public class TradePlaceBuy : MonoBehaviour
             CAlret.CreateAlretSystemError(errorMessage);
         }
 
-        // Hiding the toast also fires OnLoadingToastHide, which runs CloseRequest.
         LoadingToast.Hide();
     }
 
