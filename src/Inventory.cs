@@ -215,8 +215,8 @@ public class Inventory : MonoBehaviour
     /// </summary>
     IEnumerator InitCombatInventory()
     {
-        _CombatInv.gameObject.SetActive(true);
-        _MyInv.gameObject.SetActive(false);
+        _CombatInv.SetActive(true);
+        _MyInv.SetActive(false);
 
 
         _Inventorys.alpha = 0;
@@ -255,8 +255,8 @@ public class Inventory : MonoBehaviour
     {
         // Remembered so returning to the bag tab reopens the last bag.
         _nCurrentStorgeIndex = collection;
-        _CombatInv.gameObject.SetActive(false);
-        _MyInv.gameObject.SetActive(true);
+        _CombatInv.SetActive(false);
+        _MyInv.SetActive(true);
 
         _CombatInventorys.alpha = 0;
         _CombatInventorys.gameObject.SetActive(false);
