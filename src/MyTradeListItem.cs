@@ -148,7 +148,7 @@ public class MyTradeListItem : MonoBehaviour {
 			switch(tag)
 			{
 				case RequestTag.TRADE_ITEM_CANCEL :
-					Toast.Show(1.2f,Localization.Get("cancel_tradeitem_success"));;
+					Toast.Show(1.2f,Localization.Get("cancel_tradeitem_success"));
 					transform.parent.GetComponentInParent<MyTradeList>().OnDeleteItem(this);
 					break;
 			}
