@@ -225,7 +225,7 @@ public class ItemSellStand: MonoBehaviour
 
         if(ErrorCode == HTTPHelper.ERR_CODE_OK)
         {
-            switch((RequestTag)tag)
+            switch(tag)
             {
                 case RequestTag.ITEMCLASS_BY_CURRENT_PRICE:
                     JSONNode items = root["Items"];
@@ -271,7 +271,7 @@ public class ItemSellStand: MonoBehaviour
                     Inventory inventory = CWindow.Get(UIDS.MyInventory).transform.parent.GetComponent<Inventory>();
                     // Removes the listed quantity from the inventory, then shows the gold balance
                     // the server returned.
-                    TradeItem item = inventory.DeleteInventoryItem(_CurrentInventory, _nItemCount);
+                    inventory.DeleteInventoryItem(_CurrentInventory, _nItemCount);
                     inventory.SetGold(gameCharacter.Gold);
                     ItemInfomation infomation = CWindow.Get(UIDS.ItemInfo).transform.parent.GetComponent<ItemInfomation>();
                     infomation.OnClickClose();
@@ -410,7 +410,7 @@ public class ItemSellStand: MonoBehaviour
             Debug.Log(
                 "collection" + _CurrentInventory.Collection.ToString() + 
                 "itemID" + _CurrentInventory.ItemID.ToString()+ 
-                "unitPrice" + _iptAtPrice.value.ToString()+ 
+                "unitPrice" + _iptAtPrice.value+ 
                 "num" + _nItemCount.ToString()+
                 "@@durationDays" + nDay
             );
@@ -473,7 +473,7 @@ public class ItemSellStand: MonoBehaviour
 
     /// <summary>
     /// While a button is held, each step adds 0.2 plus a growing weight to _lastPress and fires a
-    /// step at 1.0. Both ramps are equal, so the first step comes on the 4th tick (0.2+0.01, then
+    /// step at 1.0. Both ramps are equal, so the first step comes on the 5th tick (0.2+0.01, then
     /// +0.22, then +0.23, then +0.24, which gives 0.90, then +0.25, which gives 1.15). Holding both
     /// buttons does nothing.
     /// </summary>
@@ -481,7 +481,7 @@ public class ItemSellStand: MonoBehaviour
     {
         if(isPressMinner && !isPressPlus)
         {
-            _pressWeighting = (_pressWeighting += 0.01f);
+            _pressWeighting += 0.01f;
             _lastPress += ( 0.2f + _pressWeighting);
             if(_lastPress >= 1.0f)
             {
@@ -491,7 +491,7 @@ public class ItemSellStand: MonoBehaviour
         }
         if(isPressPlus && !isPressMinner)
         {
-            _pressWeighting = (_pressWeighting += 0.01f);
+            _pressWeighting += 0.01f;
             _lastPress += ( 0.2f + _pressWeighting);
             if(_lastPress >= 1.0f)
             {
@@ -566,9 +566,9 @@ public class ItemSellStand: MonoBehaviour
         Toast.Show(6.0f, Localization.Get("trade_fee_infomation"));
     }
 
-    void OnCallBackCheckAlret(GameObject go, bool isbool)
+    void OnCallBackCheckAlret(GameObject go, bool positive)
     {
-        if(isbool)
+        if(positive)
         {
             CAlret al = go.GetComponent<CAlret>();
             if(al.PostBool)

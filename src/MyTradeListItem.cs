@@ -55,7 +55,7 @@ public class MyTradeListItem : MonoBehaviour {
 		_lbItemName.text = _CurrentItem.ItemContainer.ItemName;
 		_lbItemCount.text = _CurrentItem.ItemCount > 1 ? _CurrentItem.ItemCount.ToString() : string.Empty;
 		if (_CurrentItem.ItemContainer.Icon != null) {
-    		_IconTextrue.mainTexture = _CurrentItem.ItemContainer.Icon as Texture2D;
+    		_IconTextrue.mainTexture = _CurrentItem.ItemContainer.Icon;
 		} else {
 			StartCoroutine(_CurrentItem.ItemContainer.StartItemIconTextureDownload(_IconTextrue));
 		}
@@ -63,8 +63,7 @@ public class MyTradeListItem : MonoBehaviour {
 		for (int i=0,max = _Starts.Length; i<max; i++) {
 			_Starts[i].enabled = false;
 		}
-		int count = _CurrentItem.QUALITY;
-		for (int i=0,max = count; i<max; i++) {
+		for (int i=0,max = _CurrentItem.QUALITY; i<max; i++) {
 			_Starts[i].enabled = true;
 		}
 		_lbSellPrice.text = _CurrentItem.ItemPrice.ToString("n0");
@@ -149,7 +148,7 @@ public class MyTradeListItem : MonoBehaviour {
 			switch(tag)
 			{
 				case RequestTag.TRADE_ITEM_CANCEL :
-					Toast.Show(1.2f,Localization.Get("cancel_tradeitem_success"));;
+					Toast.Show(1.2f,Localization.Get("cancel_tradeitem_success"));
 					transform.parent.GetComponentInParent<MyTradeList>().OnDeleteItem(this);
 					break;
 			}
