@@ -143,7 +143,7 @@ public class SInitialization : MonoBehaviour
 		AndroidKeyboardManager.EnableLogging(false);
 		PrefabManager.Instance.LoadPrefabs();
 		_MsdkGateWay.initialize();
-		BestHTTP.Caching.HTTPCacheService.BeginMaintainence(new BestHTTP.Caching.HTTPCacheMaintananceParams(TimeSpan.FromDays((double) 14), (ulong) 52428800));
+		BestHTTP.Caching.HTTPCacheService.BeginMaintainence(new BestHTTP.Caching.HTTPCacheMaintananceParams(TimeSpan.FromDays(14), 52428800));
 		_MsdkGateWay.SetLocale(WELVIVIK.NPLocale.KO_KR);
 	}
 
@@ -286,7 +286,7 @@ public class SInitialization : MonoBehaviour
 		permissions.Add("android.permission.WRITE_EXTERNAL_STORAGE");
 		_MsdkGateWay.RequestPermissions(permissions, 12, Localization.Get("runtime_permission_tip"), new System.EventHandler(OnRequestPermissionsError));
 		SetState(States.CHECK_RESOURCE);
-		_S3DownLoader =  gameObject.AddComponent<S3DownLoader>() as S3DownLoader;
+		_S3DownLoader =  gameObject.AddComponent<S3DownLoader>();
 		_S3DownLoader.CheckUpdateMetaData(OnCheckUpdateMetaData);
 		_CheckTimeout = StartCoroutine(StartCheckTimeout());
 	}
@@ -729,7 +729,7 @@ public class SInitialization : MonoBehaviour
 				if(b)
 				{
 					JSONNode dataNode = node["Response"];
-					switch ((BestHTTP.RequestTag)(int)req.Tag)
+					switch ((BestHTTP.RequestTag)req.Tag)
 					{
 						case BestHTTP.RequestTag.NOTICE:
 							List<Notice> noticeData = new List<Notice>();
@@ -809,10 +809,10 @@ public class SInitialization : MonoBehaviour
 			string strErrorMessge = node["ErrorMessage"].Value;
 			JSONNode dataNode;
 
-			switch ((BestHTTP.RequestTag)(int)req.Tag)
+			switch ((BestHTTP.RequestTag)req.Tag)
 			{
 				case BestHTTP.RequestTag.CHECK_SERVER:
-					AnalyticsBox.NormalAnalytics((BestHTTP.RequestTag)(int)req.Tag, nErrorCode);
+					AnalyticsBox.NormalAnalytics((BestHTTP.RequestTag)req.Tag, nErrorCode);
 					if(Debug.isDebugBuild)
 						Debug.Log(string.Format("OnResponse nErrorCode : {0} req Uri : {1}", nErrorCode, req.Uri));
 
