@@ -317,14 +317,14 @@ public class SInitialization : MonoBehaviour
 				yield break;
 			}
 
-			var go = CAlret.CreateAlret(PrefabTypes.Alret_TwoButton);
-			go.SetTitle(Localization.Get("Error")).SetMessage(Localization.Get("alret_error_file_update")).SetEventListener(OnUpdateErrorCallBack).GetComponentInChildren<CWindow>().OnShowAnimateAlpha(true);
+			var alret = CAlret.CreateAlret(PrefabTypes.Alret_TwoButton);
+			alret.SetTitle(Localization.Get("Error")).SetMessage(Localization.Get("alret_error_file_update")).SetEventListener(OnUpdateErrorCallBack).GetComponentInChildren<CWindow>().OnShowAnimateAlpha(true);
 		}
 	}
 
-	public void OnUpdateErrorCallBack(GameObject go, bool isP)
+	public void OnUpdateErrorCallBack(GameObject go, bool isPositive)
 	{
-		if(isP)
+		if(isPositive)
 		{
 			PlayerPrefs.DeleteAll();
 			Toast.Show(3f, Localization.Get("init_data_toast"));
@@ -355,12 +355,12 @@ public class SInitialization : MonoBehaviour
 			// stored one. An equal or older version goes straight to the existing bundles.
 			if(nVersion > PrefsApplicationData.GetResourcesVersion())
 			{
-				string s = node["Message"].Value;
-				var go = CAlret.CreateAlret(PrefabTypes.Alret_TwoButton);
+				string message = node["Message"].Value;
+				var alret = CAlret.CreateAlret(PrefabTypes.Alret_TwoButton);
 				// The target version travels on the alert through SetPostInt. OnIsDoUpdateAlret
 				// reads it back through PostInt, so it must be set here before the listener can
 				// fire.
-				go.SetMessage(Localization.Get("contents_update")).SetSubMessage(s).
+				alret.SetMessage(Localization.Get("contents_update")).SetSubMessage(message).
 					SetTitle(Localization.Get("update")).SetPostInt(nVersion).SetEventListener(OnIsDoUpdateAlret).GetComponentInChildren<CWindow>().OnShowAnimateAlpha(true);
 			}
 			else
@@ -469,8 +469,7 @@ public class SInitialization : MonoBehaviour
 			// S3DownLoader.AssetBundleCashed holding one entry per started copy.
 			args.Objects.ForEach(o =>
 		    {
-				string s = o.Key;
-				_S3DownLoader.CopyAssetBundleToDataPath(s, OnCopyAssetBundleTodataPath);
+				_S3DownLoader.CopyAssetBundleToDataPath(o.Key, OnCopyAssetBundleTodataPath);
 		    });
 			StartCoroutine(StartDownloadAssetsCheck());
 		}
@@ -510,17 +509,16 @@ public class SInitialization : MonoBehaviour
 
 		while (true)
 		{
-			// Despite its name, nCompleteCount counts entries that are not yet COMPLETE. The loop
-			// exits when it reaches zero, and the bar shows nLen minus this value as the finished
-			// count.
-			int nCompleteCount = _S3DownLoader.AssetBundleCashed.Values.Where(s => s != S3DownLoader.State.COMPLETE).Count();
+			// Counts the entries not yet COMPLETE. The loop exits when it reaches zero, and the bar
+			// shows nLen minus this value as the finished count.
+			int nNonCompleteCount = _S3DownLoader.AssetBundleCashed.Values.Where(s => s != S3DownLoader.State.COMPLETE).Count();
 			if(Debug.isDebugBuild)
-				Debug.Log("StartDownloadAssetsCheck() NonComplateCount : " + nCompleteCount);
+				Debug.Log("StartDownloadAssetsCheck() NonComplateCount : " + nNonCompleteCount);
 			int nLen = _S3DownLoader.AssetBundleCashed.Count;
-			SetProgress(nLen, nLen -  nCompleteCount);
+			SetProgress(nLen, nLen -  nNonCompleteCount);
 
 			// A failed copy reloads the scene, which ends this loop.
-			if (nCompleteCount <= 0) break;
+			if (nNonCompleteCount <= 0) break;
 			yield return new WaitForSeconds(0.1f);
 		}
 
@@ -721,12 +719,12 @@ public class SInitialization : MonoBehaviour
 			{
 				string responseText = res.DataAsText;
 				JSONNode node = JSONNode.Parse(responseText);
-				bool b = node["result"].AsBool;
+				bool result = node["result"].AsBool;
 
 				if(Debug.isDebugBuild)
-					Debug.Log(string.Format("OnResponse result : {0} req Uri : {1} json data {2}", b, req.Uri, responseText));
+					Debug.Log(string.Format("OnResponse result : {0} req Uri : {1} json data {2}", result, req.Uri, responseText));
 
-				if(b)
+				if(result)
 				{
 					JSONNode dataNode = node["Response"];
 					switch ((BestHTTP.RequestTag)req.Tag)
@@ -828,15 +826,15 @@ public class SInitialization : MonoBehaviour
 					{
 						if(nErrorCode == BestHTTP.HTTPHelper.ERR_CODE_INSPECT)
 						{
-							string s = node["Message"].Value;
-							var go = CAlret.CreateAlret(PrefabTypes.Alret_OneButton);
-							go.SetMessage(s).SetTitle(Localization.Get("app_check")).SetEventListener(OnQuitAlret).GetComponentInChildren<CWindow>().OnShowAnimateAlpha(true);
+							string message = node["Message"].Value;
+							var alret = CAlret.CreateAlret(PrefabTypes.Alret_OneButton);
+							alret.SetMessage(message).SetTitle(Localization.Get("app_check")).SetEventListener(OnQuitAlret).GetComponentInChildren<CWindow>().OnShowAnimateAlpha(true);
 						}
 						else if(nErrorCode == BestHTTP.HTTPHelper.ERR_CODE_USER_CLIENT_VERSION_IS_LOW)
 						{
 							string url = Utils.GetPlatformToApplicationSite(Application.platform);
-							var go = CAlret.CreateAlret(PrefabTypes.Alret_TwoButton);
-							go.SetMessage(Localization.Get("app_update")).SetTitle(Localization.Get("update")).SetPostString(url).SetEventListener(OnIsDoApplicationUpdateAlret).GetComponentInChildren<CWindow>().OnShowAnimateAlpha(true);
+							var alret = CAlret.CreateAlret(PrefabTypes.Alret_TwoButton);
+							alret.SetMessage(Localization.Get("app_update")).SetTitle(Localization.Get("update")).SetPostString(url).SetEventListener(OnIsDoApplicationUpdateAlret).GetComponentInChildren<CWindow>().OnShowAnimateAlpha(true);
 						}
 						else if(nErrorCode == BestHTTP.HTTPHelper.ERR_CODE_FAIL_SESSION_CHECK || nErrorCode == BestHTTP.HTTPHelper.ERR_CODE_MAKE_NOT_SESSION)
 						{
@@ -884,12 +882,12 @@ public class SInitialization : MonoBehaviour
 
 					dataNode = node["tradeCategory"];
 
-					foreach (JSONNode category2 in dataNode.Childs)
+					foreach (JSONNode categoryNode in dataNode.Childs)
 					{
-						TradeCategory tCategory = new TradeCategory(category2["Category"].Value, category2["CategoryLocal"].Value);
+						TradeCategory tCategory = new TradeCategory(categoryNode["Category"].Value, categoryNode["CategoryLocal"].Value);
 						tCategory.AddSubTradeCategory(SearchOption.ALL_KEYWORD, Localization.Get("all"));
 
-						JSONNode subCategory = category2["CategorySub"];
+						JSONNode subCategory = categoryNode["CategorySub"];
 
 						foreach (JSONNode sub in subCategory.Childs)
 						{
