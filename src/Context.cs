@@ -99,15 +99,14 @@ public class Context : MonoBehaviour
 
 	private void PassingGroupURL()
 	{
-		string tempURLField = string.Empty;
-		tempURLField = string.Format("{0}{1}","URL_",_CurrentState.ToString());
+		string urlGroupKey = string.Format("{0}{1}","URL_",_CurrentState.ToString());
 
 		if(Debug.isDebugBuild)
 		Debug.Log("Current Server"+_CurrentState.ToString());
 
 		// If the JSON lacks this group, every GroupURL lookup below works on whatever SimpleJSON
 		// returns for a missing key.
-		GroupURL = OriginalData[ tempURLField ];
+		GroupURL = OriginalData[ urlGroupKey ];
 	}
 
 	public bool? IsLocalResource { get { return OriginalData[ "LocalResource" ].AsBool; } }
@@ -195,9 +194,7 @@ public class Context : MonoBehaviour
 	}
 	public int? GetLocalMetaVersion { get { return OriginalData[ "LocalMetaVersion" ].AsInt; } }
 	public string GetLanaguage() { 
-		string retVal = string.Empty; 
-		retVal = "Korea"; 
-		return retVal; 
+		return "Korea"; 
 	}
 	public static string ASSETBUNDLE_DIRECTORY_HEADER = "AssetBundles";
 

@@ -964,8 +964,7 @@ public class SInitialization : MonoBehaviour
 		// exactly one entry.
 		giants.Add(new GiantRaid(giantNode["Title"].Value, giantNode["Stage"].Value));
 
-		DailyCombats combat = new DailyCombats(today, equals, daily, giants);
-		return combat;
+		return new DailyCombats(today, equals, daily, giants);
 	}
 
 	/// <summary>
