@@ -71,7 +71,7 @@ public class Setting : MonoBehaviour {
             {
                 ;
             }
-            _lbLoginID.text = id.ToString();
+            _lbLoginID.text = id;
             _btnLoginNout.GetComponentInChildren<UILabel>().text = Localization.Get("logout");
         }
         else
@@ -154,7 +154,7 @@ public class Setting : MonoBehaviour {
             // in step.
             _allToggle.value = false;
         }
-        else if (_TogglePushGroup.Where(t => { bool p = true; return t.value == p; }).Count() > 0)
+        else if (_TogglePushGroup.Where(t => { return t.value; }).Count() > 0)
         {
             _allToggle.Set(true);
             _allToggle.value = true;
@@ -174,7 +174,7 @@ public class Setting : MonoBehaviour {
             _ToggleWisperALL.Set(false);
             _ToggleWisperALL.value = false;
         }
-        else if (_ToggleWhisperGroup.Where(t => { bool p = true; return t.value == p; }).Count() > 0)
+        else if (_ToggleWhisperGroup.Where(t => { return t.value; }).Count() > 0)
         {
             _ToggleWisperALL.Set(true);
             _ToggleWisperALL.value = true;
@@ -391,8 +391,8 @@ public class Setting : MonoBehaviour {
         // Assumes the SideMenu window exists and that its parent holds a SideMenu component.
         // Otherwise this line throws.
         CWindow window = CWindow.Get(UIDS.SideMenu);
-        SideMenu _SideMenu = window.gameObject.transform.parent.GetComponent<SideMenu>();
-        _SideMenu.Set1DepthGoBack(UIDS.Main, true);
+        SideMenu sideMenu = window.gameObject.transform.parent.GetComponent<SideMenu>();
+        sideMenu.Set1DepthGoBack(UIDS.Main, true);
     }
     /// <summary>
     /// 전역 게이트웨이.
