@@ -452,15 +452,15 @@ public class LoginAlret : MonoBehaviour
                         PushNotificationRecevier.Instance,
                         Context.Instance.PushSenderID);
 
-                    CWindow lobby = CWindow.Get(UIDS.Main);
-                    MainMenu menu = lobby.GetComponentInParent<MainMenu>();
+                    CWindow window = CWindow.Get(UIDS.Main);
+                    MainMenu menu = window.GetComponentInParent<MainMenu>();
                     StartCoroutine(menu.Reflash());
 
                     // The settings window may not exist, so it is only re-initialised when found.
-                    lobby = CWindow.Get(UIDS.Setting);
-                    if (lobby != null)
+                    window = CWindow.Get(UIDS.Setting);
+                    if (window != null)
                     {
-                        Setting setting = lobby.transform.parent.GetComponent<Setting>();
+                        Setting setting = window.transform.parent.GetComponent<Setting>();
                         setting.Init();
                     }
 

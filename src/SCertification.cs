@@ -64,8 +64,8 @@ public class SCertification : MonoBehaviour {
         // into one access_token field, the same format the web boards use.
         string token = (string)result.ResultJson["npToken"];
         string npsn = (string)result.ResultJson["npsn"];
-        JSONNode tmp = result.ResultJson["nkUserInfo"];
-        string cyletixSN = (string)tmp["CyletixSN"];
+        JSONNode userInfo = result.ResultJson["nkUserInfo"];
+        string cyletixSN = (string)userInfo["CyletixSN"];
 
         Debug.Log("@@@4444" + npsn);
 
