@@ -291,14 +291,14 @@ public class CharacterManager : MonoBehaviour
 
     public List<KeyValuePair<string, string>> GetSelectedCharatectHeader()
     {
-        List<KeyValuePair<string, string>> form = new List<KeyValuePair<string, string>>();
+        List<KeyValuePair<string, string>> headers = new List<KeyValuePair<string, string>>();
         var account = Account.Get;
 
-        form.Add(new KeyValuePair<string, string>("cid", SeletedCharacter.CIDSTR));
+        headers.Add(new KeyValuePair<string, string>("cid", SeletedCharacter.CIDSTR));
 
-        form.Add(new KeyValuePair<string, string>("accesstoken", string.Format("{0},{1},{2}", account.AccessToken, account.NPID, account.CyletixSN)));
-        form.Add(new KeyValuePair<string, string>("servername", SeletedCharacter.ServerName));
+        headers.Add(new KeyValuePair<string, string>("accesstoken", string.Format("{0},{1},{2}", account.AccessToken, account.NPID, account.CyletixSN)));
+        headers.Add(new KeyValuePair<string, string>("servername", SeletedCharacter.ServerName));
 
-        return form;
+        return headers;
     }
 }

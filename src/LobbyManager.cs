@@ -79,8 +79,8 @@ public class LobbyManager : MonoBehaviour {
     protected virtual void OnMomentumMove() {
         
         // Page from panel offset: x of -840 with width 420 gives page 2, clamped to the last page.
-        float f = Mathf.Clamp(Mathf.Abs(panelMenu.localPosition.x), 0f, (pageTotal - 1) * width); 
-        int idx = Mathf.RoundToInt(f / width);
+        float offset = Mathf.Clamp(Mathf.Abs(panelMenu.localPosition.x), 0f, (pageTotal - 1) * width); 
+        int idx = Mathf.RoundToInt(offset / width);
          
         if (index != idx) {
             MovePanel(idx);

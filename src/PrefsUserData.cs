@@ -29,9 +29,9 @@ public class PrefsUserData : CPrefs
 		return PrefsUserData.getNotBool("IsSaveAccountName");
 	}
 
-	public static bool IsSetSaveAccountName(bool account)
+	public static bool IsSetSaveAccountName(bool isSave)
 	{
-		return PrefsUserData.setNotBool("IsSaveAccountName", account);
+		return PrefsUserData.setNotBool("IsSaveAccountName", isSave);
 	}
 
 	public static string GetSaveAccountName()
