@@ -503,8 +503,7 @@ public class Setting : MonoBehaviour {
                 {
                     // Casting Tag back is safe only because every request sent to this handler
                     // sets a RequestTag.
-                    RequestTag tag = (RequestTag)req.Tag;
-                    DoResponse(tag, res);
+                    DoResponse((RequestTag)req.Tag, res);
                 }
                 else
                 {
