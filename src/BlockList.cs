@@ -290,8 +290,7 @@ public class BlockList : MonoBehaviour {
 		case HTTPRequestStates.Finished:
 			if( res.IsSuccess )
 			{
-				// Tag is stored as an object and is cast through int back to RequestTag.
-				DoResponse( (RequestTag) ((int) req.Tag), res );
+				DoResponse( (RequestTag) req.Tag, res );
 				return;
 			}
 			//Connection Failed

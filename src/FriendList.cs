@@ -144,7 +144,7 @@ public class FriendList : DefaultList {
 		case HTTPRequestStates.Finished:
 			if( res.IsSuccess )
 			{
-				DoResponse( (RequestTag) ((int) req.Tag), res );
+				DoResponse( (RequestTag) req.Tag, res );
 				return;
 			}
 			//Connection Failed
