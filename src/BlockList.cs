@@ -207,14 +207,13 @@ public class BlockList : MonoBehaviour {
 			{
 			case RequestTag.WHISPER_BLOCK:
 				{
-					// Despite the name, these are block rows.
-					JSONArray Friends = json["Blocks"].AsArray;
+					JSONArray blockNodes = json["Blocks"].AsArray;
 
 					Blocks blocks = new Blocks();
-					if( Friends != null && Friends.Count > 0 )
+					if( blockNodes != null && blockNodes.Count > 0 )
 					{
 						_lbNoting.text = string.Empty;
-						foreach( JSONNode node in Friends )
+						foreach( JSONNode node in blockNodes )
 						{
 							Block block = new Block(node["ServerCode"].AsInt, node["FromCID"].Value, node["rowID"].AsInt, node["Name"].Value, node["Level"].AsInt, node["Class"].AsInt);
 							blocks.Add(block);
@@ -233,13 +232,13 @@ public class BlockList : MonoBehaviour {
 								item.SetBlock(block);
 								
 								// Delegate Parameter setting.
-								EventDelegate.Parameter obj_tatget = new EventDelegate.Parameter();
-								obj_tatget.obj = item;
-								obj_tatget.field = "_CurrentItem";
+								EventDelegate.Parameter blockParameter = new EventDelegate.Parameter();
+								blockParameter.obj = item;
+								blockParameter.field = "_CurrentItem";
 								
-								EventDelegate obj_del = new EventDelegate(this, "OnClickRemoveWhisper");
-								obj_del.parameters[0] = obj_tatget;
-								item.SetEventDelegaete( obj_del );
+								EventDelegate removeDelegate = new EventDelegate(this, "OnClickRemoveWhisper");
+								removeDelegate.parameters[0] = blockParameter;
+								item.SetEventDelegaete( removeDelegate );
 							}
 						}
 						// Rows may exist in the reply yet none belong to this character, which
