@@ -77,7 +77,7 @@ public class FriendList : DefaultList {
 
 		
 		JSONNode json = JSONNode.Parse(data);
-		JSONNode f = json ["Friends"];
+		JSONNode friends = json ["Friends"];
 
 		if ( Debug.isDebugBuild ) {
 			Debug.Log("FriendList Response ->" +data);
@@ -93,8 +93,8 @@ public class FriendList : DefaultList {
 				{
 					List<object> result = new List<object>();
 
-					JSONNode online = f ["Online"];
-					JSONNode offline = f ["Offline"];// 오프라인
+					JSONNode online = friends ["Online"];
+					JSONNode offline = friends ["Offline"];// 오프라인
 					
 					// Each group starts with a title row carrying its count, so an empty group
 					// still shows its header.
