@@ -22,7 +22,7 @@ public class GuildUserAlret : MonoBehaviour
 	public void OnClickClose()
 	{
 		var target = new Vector3(0f, 350f, 0f);
-		SpringPosition.Begin(_btnClose.gameObject, target, 25f);
+		SpringPosition.Begin(_btnClose.gameObject, target, CWindow.POP_DW_STRONG);
 		CWindow.Get(UIDS.GuildUser).OnHideAnimateMove(true, 10);
 	}
 	public void OnDestroy()
@@ -42,7 +42,7 @@ public class GuildUserAlret : MonoBehaviour
 		else
 		{
 			var target = new Vector3(0f, 550f, 0f);
-			SpringPosition.Begin(_btnClose.gameObject, target, 20f);
+			SpringPosition.Begin(_btnClose.gameObject, target, CWindow.POP_UP_STRONG);
 		}
 	}
 	public void OnHideNotify(bool animationFinised)
