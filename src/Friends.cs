@@ -67,7 +67,7 @@ public class Friends : MonoBehaviour {
 				AnalyticsBox.ClickAnalytics("ON_FRIEND_BLOCK_CLICK");
 
 				_BlockList.gameObject.SetActive(true);
-				_BlockList.GetComponent<BlockList>().OnView();
+				_BlockList.OnView();
 			}
 		}
 	}
