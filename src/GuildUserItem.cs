@@ -72,7 +72,7 @@ public class GuildUserItem : BaseListItem
 				{
 					// Offline rows hide the type tag and move the name left into its place (-330
 					// rather than -270).
-					_TypeGroup.gameObject.SetActive(false);
+					_TypeGroup.SetActive(false);
 					_lbNamelv.transform.localPosition = new Vector3(-330f, _lbNamelv.transform.localPosition.y, 0f);
 				}
 				_lbNamelv.text = string.Format("{0}{1}", offStr, _CurrentItem.Name);
