@@ -124,24 +124,24 @@ public class Guild : MonoBehaviour
 		float screenheight = Utils.ScreenHeight;
 
 		// Keyboard share of the screen as a fraction, e.g. 800 / 1920 = 0.4167.
-		var perecent = Utils.KeyBoardHeight/screenheight*100;
-		perecent /= 100f;
+		var percent = Utils.KeyBoardHeight/screenheight*100;
+		percent /= 100f;
 
 		// With 0.4167: 1030 * 0.4167 = 429.2, so the height is 1030 - 429.2 + 90 = 690.8, and the
 		// center shifts by -(1030 - 690.8) / 2 = -169.6 to keep the top edge in place.
-		var fhegiht = OFF_KEYBOARD_CLIPING_HEIGHT*perecent;
-		fhegiht = OFF_KEYBOARD_CLIPING_HEIGHT -fhegiht + 90;
-		var size =  -((OFF_KEYBOARD_CLIPING_HEIGHT-fhegiht)/2);
+		var height = OFF_KEYBOARD_CLIPING_HEIGHT*percent;
+		height = OFF_KEYBOARD_CLIPING_HEIGHT -height + 90;
+		var size =  -((OFF_KEYBOARD_CLIPING_HEIGHT-height)/2);
 		if(Debug.isDebugBuild)
 		{
 				Debug.Log($"GuildKeyboard Percent Height11 ->{Utils.KeyBoardHeight}");
-				Debug.Log($"GuildKeyboard Percent Height ->{fhegiht}");
+				Debug.Log($"GuildKeyboard Percent Height ->{height}");
 				Debug.Log($"GuildKeyboard Percent Size ->{size}");
-				Debug.Log($"{fhegiht+size}@@@@@@");
+				Debug.Log($"{height+size}@@@@@@");
 		}
 	
 
-		_ScrollVeiw.GetComponent<UIPanel>().baseClipRegion = new Vector4(0f, (float)size, 755, fhegiht);	
+		_ScrollVeiw.GetComponent<UIPanel>().baseClipRegion = new Vector4(0f, size, 755, height);	
 		
 	}
 	private IEnumerator DelayGetHeight()

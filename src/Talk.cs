@@ -163,15 +163,15 @@ public class Talk : MonoBehaviour
 		yield return StartCoroutine(DelayGetHeight());
 
 		float screenheight = Utils.ScreenHeight + 100f;
-		float perecent = Utils.KeyBoardHeight / screenheight * 100;
-		perecent = perecent / 100;
-		float fhegiht = OFF_KEYBOARD_CLIPING_HEIGHT*perecent;
-		fhegiht = OFF_KEYBOARD_CLIPING_HEIGHT - fhegiht;
-		float size = -((OFF_KEYBOARD_CLIPING_HEIGHT-fhegiht) /2);
+		float percent = Utils.KeyBoardHeight / screenheight * 100;
+		percent = percent / 100;
+		float height = OFF_KEYBOARD_CLIPING_HEIGHT*percent;
+		height = OFF_KEYBOARD_CLIPING_HEIGHT - height;
+		float size = -((OFF_KEYBOARD_CLIPING_HEIGHT-height) /2);
 		// The clip height shrinks by the keyboard's share of screen height plus 100. Example:
 		// keyboard 500, screen 900 gives 0.5, so height 1125 - 562.5 = 562.5, and the center moves
 		// down by half the removed part, -281.25.
-		_ScrollVeiw.GetComponent<UIPanel>().baseClipRegion = new Vector4(0, size, 755, fhegiht);
+		_ScrollVeiw.GetComponent<UIPanel>().baseClipRegion = new Vector4(0, size, 755, height);
     }
 
     private IEnumerator DelayGetHeight()
