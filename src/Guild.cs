@@ -292,21 +292,20 @@ public class Guild : MonoBehaviour
 	}
 	private void Awake()
 	{
-		string not = Localization.Get("not_join_guild");
+		string notJoinedMessage = Localization.Get("not_join_guild");
 		// Without a guild the window shows an error and stops here, leaving _GuildChatMgr null;
 		// later handlers check for that.
 		if (!CharacterManager.Instance.SeletedCharacter.GuildInfo.hasGuildInfo)
 		{
 
 			CAlret alret = CAlret.CreateAlret(PrefabTypes.Alret_OneButton);
-			alret.SetTitle(Localization.Get("Error")).SetMessage(not).SetEventListener(OnNormalityUserArletCallback);
+			alret.SetTitle(Localization.Get("Error")).SetMessage(notJoinedMessage).SetEventListener(OnNormalityUserArletCallback);
 			alret.GetComponentInChildren<CWindow>().OnShowAnimateAlpha();
 			return;
 		}
 		AndroidKeyboard.AdditionalOptions.softInputMode = AndroidKeyboard.InputAdjustType.SOFT_INPUT_ADJUST_RESIZE;
 		_Filter = this.gameObject.AddComponent<ForbiddenWordFilter>();
-		var test = Resources.Load("Text/forbidden") as TextAsset;
-		_Filter.loadStream(test);
+		_Filter.loadStream(Resources.Load("Text/forbidden") as TextAsset);
 		
 		_GuildChatMgr = GuildChatManager.Instance;
 		_CurrentCharacter = CharacterManager.Instance.SeletedCharacter;
@@ -512,15 +511,15 @@ public class Guild : MonoBehaviour
 	}
 	public void OnClickGuildUser()
 	{
-		CWindow prefab = CWindow.Get(UIDS.GuildUser);
-		if (prefab == null)
+		CWindow window = CWindow.Get(UIDS.GuildUser);
+		if (window == null)
 		{
-			prefab = CWindow.CreateWindow(SceneManager.Instance._UIContainer, UIDS.GuildUser);
+			window = CWindow.CreateWindow(SceneManager.Instance._UIContainer, UIDS.GuildUser);
 		}
-		GuildUserAlret user = prefab.transform.parent.GetComponent<GuildUserAlret>();
+		GuildUserAlret user = window.transform.parent.GetComponent<GuildUserAlret>();
 
 		user.SetCurrentConnectedMember(_Member);
-		prefab.OnShowAnimateMove(true, new Vector3(0f, -245f, 0f), 10);
+		window.OnShowAnimateMove(true, new Vector3(0f, -245f, 0f), 10);
 	}
 
 	public void OnDestroy()
