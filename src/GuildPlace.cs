@@ -16,7 +16,7 @@ public class GuildPlace : MonoBehaviour
 	private UILabel _lbLevel;
 	private void Awake()
 	{
-		string not = Localization.Get("not_join_guild");
+		string notJoinedMessage = Localization.Get("not_join_guild");
 		var guild = CharacterManager.Instance.SeletedCharacter.GuildInfo;
 		// Opened from the guild village, so guild info should always be there; if it is missing,
 		// an error is shown and the fields stay empty.
@@ -24,7 +24,7 @@ public class GuildPlace : MonoBehaviour
 		{
 
 			CAlret alret = CAlret.CreateAlret(PrefabTypes.Alret_OneButton);
-			alret.SetTitle(Localization.Get("Error")).SetMessage(not).SetEventListener(OnNormalityUserArletCallback);
+			alret.SetTitle(Localization.Get("Error")).SetMessage(notJoinedMessage).SetEventListener(OnNormalityUserArletCallback);
 			alret.GetComponentInChildren<CWindow>().OnShowAnimateAlpha();
 			return;
 		}
