@@ -131,7 +131,7 @@ public class GuildChatManager : MonoBehaviour
 
                     int code = json["ErrorCode"].AsInt;
 
-                    string str = json["ErrorMessage"].Value;
+                    string message = json["ErrorMessage"].Value;
 
                     // Only one error alert at a time; it is cleared only when the user confirms it
                     // while the guild window is open.
@@ -143,7 +143,7 @@ public class GuildChatManager : MonoBehaviour
                         {
                             _CurrentAlret = CAlret.CreateAlret(PrefabTypes.Alret_OneButton)
                                 .SetTitle(Localization.Get("Error"))
-                                .SetMessage(Localization.Get(str))
+                                .SetMessage(Localization.Get(message))
                                 .SetEventListener(OnArletCallBack);
 
                             _CurrentAlret.GetComponentInChildren<CWindow>().OnShowAnimateAlpha(true);
@@ -350,11 +350,10 @@ public class GuildChatManager : MonoBehaviour
 
         JSONNode obj = JSONNode.Parse(message);
 
-        SChat chat;
-        chat = new SChat();
+        SChat chat = new SChat();
 
         chat.IsRead = false;
-        chat.Status = (SChat.ReceiveCode)(byte)obj["status"].AsInt;
+        chat.Status = (SChat.ReceiveCode)obj["status"].AsInt;
         chat.Message = obj["Message"].Value;
         chat.CharacterName = obj["CharacterName"].Value;
         chat.GuildName = obj["GuildName"].Value;
@@ -371,20 +370,18 @@ public class GuildChatManager : MonoBehaviour
             {
                 foreach (JSONNode member in gameMembers)
                 {
-                    string str = member["Key"].Value;
-                    game.Add(str);
+                    game.Add(member["Key"].Value);
                 }
                 chat.GameMembers = game;
             }
 
             List<string> apps = new List<string>();
-            var AppsMember = obj["WebMembers"].AsArray;
-            if (AppsMember != null && AppsMember.Count > 0)
+            var appMembers = obj["WebMembers"].AsArray;
+            if (appMembers != null && appMembers.Count > 0)
             {
-                foreach (JSONNode member in AppsMember)
+                foreach (JSONNode member in appMembers)
                 {
-                    string str = member["Key"].Value;
-                    apps.Add(str);
+                    apps.Add(member["Key"].Value);
                 }
                 chat.AppMembers = apps;
             }
