@@ -194,7 +194,6 @@ public class TalkChatManager : MonoBehaviour
             if (root_enumerator.MoveNext())
             {
                 var enumerator = _CachedTalk[root_enumerator.Current.Key].GetEnumerator();
-                var element = _CachedTalk[root_enumerator.Current.Key];
                 while (enumerator.MoveNext())
                 {
                     if (enumerator.Current.Value != null)
@@ -397,9 +396,9 @@ public class TalkChatManager : MonoBehaviour
         {
             servername = character.ServerName;
         }
-        Account _ac = Account.Get;
+        Account account = Account.Get;
         // The access token header is sent as "token,NPID,SN", joined by commas.
-        _Socket.InternalRequest.AddHeader("accesstoken", string.Format("{0},{1},{2}", _ac.AccessToken, _ac.NPID, _ac.CyletixSN));
+        _Socket.InternalRequest.AddHeader("accesstoken", string.Format("{0},{1},{2}", account.AccessToken, account.NPID, account.CyletixSN));
         _Socket.InternalRequest.AddHeader("servername", servername);
         _Socket.InternalRequest.AddHeader(HTTPHelper.HEADER_USER_AGENT, HTTPHelper.UserAgent);
         if (HTTPManager.Proxy != null)
@@ -511,8 +510,7 @@ public class TalkChatManager : MonoBehaviour
     }
     void OnMessageReceived(WebSocket ws, string message)
     {
-        STalk talk;
-        talk = new STalk();
+        STalk talk = new STalk();
         var root = JSONNode.Parse(message);
         talk.Type = (STalk.Types)root["Type"].AsInt;
 
