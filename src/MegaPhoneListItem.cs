@@ -23,7 +23,7 @@ public class MegaPhoneListItem : BaseListItem {
 	/// <summary>
 	/// Open offset of the slider; set per item because the detail button needs extra room.
 	/// </summary>
-	Vector3 SLIDER_LOCATION = Vector3.zero;
+	Vector3 _SliderOpenPosition = Vector3.zero;
 
 	public override void OnStopedList ()
 	{
@@ -63,11 +63,11 @@ public class MegaPhoneListItem : BaseListItem {
 		
 		// With tooltips the row opens 300 units to fit the item detail button; otherwise 150.
 		if( _CurrentItem.ItemToolTips != null && _CurrentItem.ItemToolTips.Count > 0 ) {
-			SLIDER_LOCATION = new Vector3(-300f, 0);
+			_SliderOpenPosition = new Vector3(-300f, 0);
 			_btnItemDetail.SetActive(true);
 			
 		} else {
-			SLIDER_LOCATION = new Vector3(-150f, 0);
+			_SliderOpenPosition = new Vector3(-150f, 0);
 			_btnItemDetail.SetActive(false);
 			
 		}
@@ -81,7 +81,7 @@ public class MegaPhoneListItem : BaseListItem {
 	public void OnClickItem() {
 		if( !IsClick ) {
 			_EventListener( gameObject );
-			SpringPosition.Begin(_Slider, SLIDER_LOCATION, 12f);			
+			SpringPosition.Begin(_Slider, _SliderOpenPosition, 12f);			
 			IsClick = true;
 		} else {
 			SpringPosition.Begin(_Slider, Vector3.zero, 12f);
@@ -90,21 +90,21 @@ public class MegaPhoneListItem : BaseListItem {
 	}
 
 	public void OnClickWhisper(MegaPhoneListItem item) {
-		CWindow cw = CWindow.CreateWindow( SceneManager.Instance._UIContainer, UIDS.Talk );
-		if( cw != null ) {
-			Talk tw = cw.transform.parent.GetComponent<Talk>();
+		CWindow window = CWindow.CreateWindow( SceneManager.Instance._UIContainer, UIDS.Talk );
+		if( window != null ) {
+			Talk talk = window.transform.parent.GetComponent<Talk>();
 			GameCharacter fromCharacter = CharacterManager.Instance.SeletedCharacter;
 			// On failure the half-built Talk window is destroyed and the title is restored to the
 			// megaphone screen.
-			if( tw.SetFromToCharacter( fromCharacter, item._CurrentItem.CharName ) ) {
+			if( talk.SetFromToCharacter( fromCharacter, item._CurrentItem.CharName ) ) {
 				// Pushed so going back from Talk returns to the megaphone window.
-				CWindow.PushWindow(new CWindows(UIDS.Talk, cw));
-				cw.OnShowAnimateMove(true);
-				cw = CWindow.Get(UIDS.MegaPhone);
-				cw.OnHideAnimateMove(true);
+				CWindow.PushWindow(new CWindows(UIDS.Talk, window));
+				window.OnShowAnimateMove(true);
+				window = CWindow.Get(UIDS.MegaPhone);
+				window.OnHideAnimateMove(true);
 			} else {
 				MainTitle.SetTitle(UIDS.MegaPhone);
-				NGUITools.Destroy(tw.gameObject);
+				NGUITools.Destroy(talk.gameObject);
 				CAlret.CreateAlretSystemError("target_is_wrong", null);
 			}
 		}
