@@ -106,7 +106,7 @@ public class MegaphoneList : DefaultList {
 			switch (tag) {
 				case RequestTag.MEGAPHONE_LIST:
 				{
-					List<object> _objContainer = new List<object>();
+					List<object> megaphones = new List<object>();
 					foreach (JSONNode elem in jsonResult.Childs) 						
 					{																		
 						string CharName = elem["CharName"].Value;
@@ -114,14 +114,14 @@ public class MegaphoneList : DefaultList {
 						string Content = elem["Content"].Value;
 						double RegDate = elem["RegDate"].AsDouble;
 						string RID = elem["RID"].Value;
-						_objContainer.Add(new MegaPhone (CharName, CID, Content, RegDate, RID));
+						megaphones.Add(new MegaPhone (CharName, CID, Content, RegDate, RID));
 					}
 					
 					// An empty page leaves existing rows in place; the empty message shows only
 					// when nothing is listed.
-					if(_objContainer.Count > 0) {
+					if(megaphones.Count > 0) {
 						_lbError.gameObject.SetActive(false);						
-						SetListData(_objContainer);
+						SetListData(megaphones);
 					} else {
 						if (_container.Count <= 0) {
 							_lbError.gameObject.SetActive(true);
