@@ -41,11 +41,11 @@ public class Talk : MonoBehaviour
         _CurrentCharacter = fromCharacter;
         _CurrentToName = toname;
 
-        Blocks b = Blocks.Get();
+        Blocks blocks = Blocks.Get();
 
 		// Chatting with yourself or with a blocked name fails. The fields above are still assigned
 		// even when this returns false.
-		if (0 == fromCharacter.Name.CompareTo(_CurrentToName) || (b != null && b.IsBlock( fromCharacter.CID, _CurrentToName)))
+		if (0 == fromCharacter.Name.CompareTo(_CurrentToName) || (blocks != null && blocks.IsBlock( fromCharacter.CID, _CurrentToName)))
 		{
 			return false;
 		}
@@ -130,9 +130,9 @@ public class Talk : MonoBehaviour
         // The receipt reuses the same message with its names swapped, so it travels back to the
         // original sender.
         talk.Type = STalk.Types.Read;
-        string f = talk.ToName;
+        string toName = talk.ToName;
         talk.ToName = talk.FromName;
-        talk.FromName = f;
+        talk.FromName = toName;
         _TalkChatMgr.SendMessage(talk, false);
     }
 
