@@ -72,8 +72,8 @@ public class TalkHistory : MonoBehaviour {
 					GameCharacter character = CharacterManager.Instance.GetCharacter (talk.CID);
 					try {
 						if (talk.Talks.Count() > 0) {
-							TalkHistoryItem titem = NGUITools.AddChild (_Offset.gameObject, _pfTalkTitle).GetComponent<TalkHistoryItem> ();
-							titem.SetTalkGroupRepresent (character, true);
+							TalkHistoryItem titleItem = NGUITools.AddChild (_Offset.gameObject, _pfTalkTitle).GetComponent<TalkHistoryItem> ();
+							titleItem.SetTalkGroupRepresent (character, true);
 						}
 
 						// A failure while adding items posts one error log per talk in the group,
