@@ -53,13 +53,13 @@ public class TalkHistoryItem : MonoBehaviour
         RemoveEventListener = action;
     }
 
-    public void SetTalkGroupRepresent(GameCharacter c, bool writeLable = true)
+    public void SetTalkGroupRepresent(GameCharacter character, bool writeLable = true)
     {
-        _CurrentCharacter = c;
+        _CurrentCharacter = character;
         //Add NewCount
         if (writeLable)
         {
-            _lbName.text = c.Name;
+            _lbName.text = character.Name;
         }
         else
         {
@@ -68,14 +68,14 @@ public class TalkHistoryItem : MonoBehaviour
             float textWidth = GetTextWidth();
             // The count is keyed by the name label, so a name must already have been written to
             // it.
-            int n = TalkChatManager.Instance.GetNewReceviedCount(c.CID, _lbName.text);
-            if (n > 0)
+            int newCount = TalkChatManager.Instance.GetNewReceviedCount(character.CID, _lbName.text);
+            if (newCount > 0)
             {
                 _spCnt.gameObject.SetActive(true);
                 // This adds to the current x, so calling it again on the same item pushes the
                 // badge further right each time.
                 _spCnt.transform.localPosition = new Vector3(_spCnt.transform.localPosition.x + textWidth + 10f, 18f, 0f);
-                _spCnt.GetComponentInChildren<UILabel>().text = n.ToString();
+                _spCnt.GetComponentInChildren<UILabel>().text = newCount.ToString();
 			}
         }
     }
