@@ -389,10 +389,9 @@ public class GuildChatManager : MonoBehaviour
 
         chat.Tick = tick;
 
-        var cnt = _CachedMessage.Count();
         // Keeps roughly the last 101 messages: one is dropped once the count passes 100, before
         // adding.
-        if (cnt > 100)
+        if (_CachedMessage.Count() > 100)
         {
             _CachedMessage.RemoveAt(0);
         }

@@ -198,8 +198,7 @@ public class TalkChatManager : MonoBehaviour
                 {
                     if (enumerator.Current.Value != null)
                     {
-                        int cnt = enumerator.Current.Value.Count(t => t.Type == STalk.Types.GameSend || t.Type == STalk.Types.AppSend);
-                        if (cnt > 0)
+                        if (enumerator.Current.Value.Count(t => t.Type == STalk.Types.GameSend || t.Type == STalk.Types.AppSend) > 0)
                         {
                             result = true;
                         }
