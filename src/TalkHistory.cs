@@ -40,10 +40,10 @@ public class TalkHistory : MonoBehaviour {
 
 			foreach (KeyValuePair<long, Dictionary<string, List<STalk>>> kt in cachedTalk) {
 				// Talk 첫화면에서 표시되는 대화목록. <Character ID, Talk>
-				foreach (List<STalk> value in cachedTalk[kt.Key].Values) {
+				foreach (List<STalk> conversation in cachedTalk[kt.Key].Values) {
 					// Only GameSend and AppSend entries count, so a conversation with no sent
 					// message is left out of the list.
-					STalk talk = value.FindLast (s => {
+					STalk talk = conversation.FindLast (s => {
 						return s.Type == STalk.Types.GameSend || s.Type == STalk.Types.AppSend;
 					});
 
@@ -58,20 +58,20 @@ public class TalkHistory : MonoBehaviour {
 
 			// Sorting by Ticks before GroupBy keeps both groups and the talks inside them newest
 			// first, since GroupBy keeps first-seen order.
-			var orderedTalk = from talk in talks.OrderByDescending( t => t.Ticks ).GroupBy( talk => talk.SortGroupCID, talk => talk )
-				select new { CID = talk.Key, Talks = talk };
+			var orderedTalk = from talkGroup in talks.OrderByDescending( t => t.Ticks ).GroupBy( talk => talk.SortGroupCID, talk => talk )
+				select new { CID = talkGroup.Key, Talks = talkGroup };
 
 			// Covers a non-empty cache whose conversations all lack a sent message with text.
 			if (talks != null && talks.Count <= 0) {
 				_lbNoting.text = Localization.Get ("noting_talk");
 			}
 
-			foreach (var talk in orderedTalk) {
+			foreach (var talkGroup in orderedTalk) {
 				// Groups keyed by zero or below are skipped with no title or items.
-				if (talk.CID > 0) {
-					GameCharacter character = CharacterManager.Instance.GetCharacter (talk.CID);
+				if (talkGroup.CID > 0) {
+					GameCharacter character = CharacterManager.Instance.GetCharacter (talkGroup.CID);
 					try {
-						if (talk.Talks.Count() > 0) {
+						if (talkGroup.Talks.Count() > 0) {
 							TalkHistoryItem titleItem = NGUITools.AddChild (_Offset.gameObject, _pfTalkTitle).GetComponent<TalkHistoryItem> ();
 							titleItem.SetTalkGroupRepresent (character, true);
 						}
@@ -79,20 +79,20 @@ public class TalkHistory : MonoBehaviour {
 						// A failure while adding items posts one error log per talk in the group,
 						// then carries on with the next character.
 						try {
-							foreach (STalk t in talk.Talks) {
+							foreach (STalk t in talkGroup.Talks) {
 								TalkHistoryItem item = NGUITools.AddChild (_Offset.gameObject, _pfTalkitem).GetComponent<TalkHistoryItem> ();
 								item.SetTalk (t, OnRepostionOffset);
 								item.SetTalkGroupRepresent(character, false);
 							}
 						} catch(Exception) {
-							foreach(STalk t in talk.Talks) {
-								string tlog = string.Format("{0}@@to{1}@@from{2}@@cid{3}@@{4}@@{5}", talk.CID, t.ToName, t.FromName, t.CID, t.Message, t.MessageID);
+							foreach(STalk t in talkGroup.Talks) {
+								string tlog = string.Format("{0}@@to{1}@@from{2}@@cid{3}@@{4}@@{5}", talkGroup.CID, t.ToName, t.FromName, t.CID, t.Message, t.MessageID);
 								OnChatBugLog("Chat Error2", tlog);
 							}
 						}
 
 					} catch(Exception) {
-						OnChatBugLog("Chat Error", talk.CID + string.Empty + CharacterManager.Instance.SeletedCharacter.CIDSTR);
+						OnChatBugLog("Chat Error", talkGroup.CID + string.Empty + CharacterManager.Instance.SeletedCharacter.CIDSTR);
 					}
 				}
 			}
