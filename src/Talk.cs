@@ -41,11 +41,11 @@ public class Talk : MonoBehaviour
         _CurrentCharacter = fromCharacter;
         _CurrentToName = toname;
 
-        Blocks b = Blocks.Get();
+        Blocks blocks = Blocks.Get();
 
 		// Chatting with yourself or with a blocked name fails. The fields above are still assigned
 		// even when this returns false.
-		if (0 == fromCharacter.Name.CompareTo(_CurrentToName) || (b != null && b.IsBlock( fromCharacter.CID, _CurrentToName)))
+		if (0 == fromCharacter.Name.CompareTo(_CurrentToName) || (blocks != null && blocks.IsBlock( fromCharacter.CID, _CurrentToName)))
 		{
 			return false;
 		}
@@ -130,9 +130,9 @@ public class Talk : MonoBehaviour
         // The receipt reuses the same message with its names swapped, so it travels back to the
         // original sender.
         talk.Type = STalk.Types.Read;
-        string f = talk.ToName;
+        string toName = talk.ToName;
         talk.ToName = talk.FromName;
-        talk.FromName = f;
+        talk.FromName = toName;
         _TalkChatMgr.SendMessage(talk, false);
     }
 
@@ -163,15 +163,15 @@ public class Talk : MonoBehaviour
 		yield return StartCoroutine(DelayGetHeight());
 
 		float screenheight = Utils.ScreenHeight + 100f;
-		float perecent = Utils.KeyBoardHeight / screenheight * 100;
-		perecent = perecent / 100;
-		float fhegiht = OFF_KEYBOARD_CLIPING_HEIGHT*perecent;
-		fhegiht = OFF_KEYBOARD_CLIPING_HEIGHT - fhegiht;
-		float size = -((OFF_KEYBOARD_CLIPING_HEIGHT-fhegiht) /2);
+		float percent = Utils.KeyBoardHeight / screenheight * 100;
+		percent = percent / 100;
+		float height = OFF_KEYBOARD_CLIPING_HEIGHT*percent;
+		height = OFF_KEYBOARD_CLIPING_HEIGHT - height;
+		float size = -((OFF_KEYBOARD_CLIPING_HEIGHT-height) /2);
 		// The clip height shrinks by the keyboard's share of screen height plus 100. Example:
 		// keyboard 500, screen 900 gives 0.5, so height 1125 - 562.5 = 562.5, and the center moves
 		// down by half the removed part, -281.25.
-		_ScrollVeiw.GetComponent<UIPanel>().baseClipRegion = new Vector4(0, size, 755, fhegiht);
+		_ScrollVeiw.GetComponent<UIPanel>().baseClipRegion = new Vector4(0, size, 755, height);
     }
 
     private IEnumerator DelayGetHeight()
