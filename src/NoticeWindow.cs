@@ -47,7 +47,7 @@ public class NoticeWindow : MonoBehaviour {
 			Transform trans = go.transform;
 			// Centres items around zero; for example, with 3 items at 20 wide the x values are
 			// -20, 0 and 20.
-			trans.localPosition = new Vector3(((float)i - (float)_count / 2f + 0.5f) * pwidth, 0f, 0f);			
+			trans.localPosition = new Vector3((i - _count / 2f + 0.5f) * pwidth, 0f, 0f);			
 			_NoticeItem[i] = go;
 		}
 

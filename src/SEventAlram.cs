@@ -38,7 +38,7 @@ public struct SEventAlram {
 	/// Empty until an item has been added.
 	/// </summary>
 	public IEnumerator GetItems() {
-		return (IEnumerator)(_Items ?? new List<SEventAlramItem>()).GetEnumerator();
+		return (_Items ?? new List<SEventAlramItem>()).GetEnumerator();
 	}
 
 	public enum Types

@@ -237,9 +237,7 @@ public class SendGold : MonoBehaviour
 			case HTTPRequestStates.Finished:
 				if (res.IsSuccess)
 				{
-					// The tag is stored as an object and goes through int to map back onto
-					// RequestTag.
-					DoResponse((RequestTag)(int)req.Tag, res);
+					DoResponse((RequestTag)req.Tag, res);
 				}
 				else
 				{

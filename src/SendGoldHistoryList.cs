@@ -119,7 +119,7 @@ public class SendGoldHistoryList : DefaultList
 			case HTTPRequestStates.Finished:
 				if (res.IsSuccess)
 				{
-					DoResponse((RequestTag)(int)req.Tag, res);
+					DoResponse((RequestTag)req.Tag, res);
 				}
 				else
 				{
