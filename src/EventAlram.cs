@@ -175,7 +175,7 @@ public class EventAlram : MonoBehaviour
 		}
 	}
 	
-	public List<HotSpring> PassingHotSpring( SimpleJSON.JSONNode nodes )
+	public List<HotSpring> ParseHotSpring( SimpleJSON.JSONNode nodes )
 	{
 		List<HotSpring> list = new List<HotSpring>();
 		
@@ -351,14 +351,14 @@ public class EventAlram : MonoBehaviour
 		yield return new WaitForSeconds(0.1f);
 	
 	
-	List<GiantRaid> equalQues = null;
+	List<GiantRaid> raids = null;
 	
 	if( DataStructs.IsContainsKey( BestHTTP.RequestTag.DAILY_COMBATS ) )
 	{
-		equalQues = DataStructs.Get<DailyCombats>( BestHTTP.RequestTag.DAILY_COMBATS ).GiantRaid;
+		raids = DataStructs.Get<DailyCombats>( BestHTTP.RequestTag.DAILY_COMBATS ).GiantRaid;
 	}
 	
-	if( equalQues == null || equalQues.Count <= 0 )
+	if( raids == null || raids.Count <= 0 )
 	{
 		_lberror.text = "기사단 레이드가 없습니다.";
 	}
@@ -368,11 +368,11 @@ public class EventAlram : MonoBehaviour
 		_lberror.text = string.Empty;
 	}
 		
-		if( equalQues != null )
-		foreach( var equalQue in equalQues )
+		if( raids != null )
+		foreach( var raid in raids )
 	{
 			var item = NGUITools.AddChild( _NewsOffset.gameObject, _pfEqualListItem );
-		item.GetComponentInChildren<UILabel>().text = equalQue.Title;
+		item.GetComponentInChildren<UILabel>().text = raid.Title;
 		// Giant raid rows always hide the raid sprite.
 		item.GetComponentInChildren<UISprite>().alpha = 0;
 		}		
@@ -429,7 +429,7 @@ public class EventAlram : MonoBehaviour
 	
 	IEnumerator DoSetHotSpringList( SimpleJSON.JSONNode node , bool isReflash )
 	{
-	List<HotSpring> hotSprings = PassingHotSpring(node);
+	List<HotSpring> hotSprings = ParseHotSpring(node);
 		var groups =
 			from hotspring in hotSprings
 			group hotspring by new
@@ -466,23 +466,23 @@ public class EventAlram : MonoBehaviour
 		
 		foreach ( var s in g.Item )
 		{
-			var item2 = NGUITools.AddChild( _NewsOffset.gameObject , _pfHotSpringTitle );
+			var titleItem = NGUITools.AddChild( _NewsOffset.gameObject , _pfHotSpringTitle );
 			
-			var realItem2 = item2.GetComponent<HotSpringTitle>();
+			var realTitle = titleItem.GetComponent<HotSpringTitle>();
 			
-			realItem2.ItemClass = s.ItemClass;
-			realItem2.ItemName = s.ItemName;
-			realItem2.Time = s.RemainingTime;
+			realTitle.ItemClass = s.ItemClass;
+			realTitle.ItemName = s.ItemName;
+			realTitle.Time = s.RemainingTime;
 			// 샘이 없어졌다.
 		
 			s.IsRemoved = true;
 			
-			realItem2.New = true;
+			realTitle.New = true;
 			
 			
 			{
 			count++;
-			var str = null as string;
+			string str = null;
 			// Every fifth item name ends with a line break and all others with a comma. For seven
 			// names the result is "a,b,c,d,e\nf,g,", so the last name also keeps its separator.
 			if( count >= 5 )
@@ -656,8 +656,8 @@ public class EventAlram : MonoBehaviour
 		// lists unchanged.
 		if( errNo == HTTPHelper.ERR_CODE_OK )
 		{
-			SimpleJSON.JSONNode t = null;
-			SimpleJSON.JSONNode p = null;
+			SimpleJSON.JSONNode result = null;
+			SimpleJSON.JSONNode cached = null;
 			
 			switch( tag )
 			{
@@ -665,18 +665,18 @@ public class EventAlram : MonoBehaviour
 				StartCoroutine( DoSetList(node) );
 				break;
 			case RequestTag.HOT_SPRING :
-				t = node["Result"];
+				result = node["Result"];
 				
-				p = DataStructs.Get<SimpleJSON.JSONNode>( RequestTag.HOT_SPRING );
+				cached = DataStructs.Get<SimpleJSON.JSONNode>( RequestTag.HOT_SPRING );
 				
-				if( p != null && t.ToString().CompareTo(p.ToString()) != 0 )
+				if( cached != null && result.ToString().CompareTo(cached.ToString()) != 0 )
 				{
 				}
 				
 				// The server result is always stored in the cache, whether or not it matches the
 				// previous cached value.
-				DataStructs.Add<SimpleJSON.JSONNode>( t , RequestTag.HOT_SPRING );
-				StartCoroutine( DoSetHotSpringList(t,true) );
+				DataStructs.Add<SimpleJSON.JSONNode>( result , RequestTag.HOT_SPRING );
+				StartCoroutine( DoSetHotSpringList(result,true) );
 				
 				break;
 			case RequestTag.DAILY_COMBATS :
