@@ -46,8 +46,8 @@ public class LetterListItem : BaseListItem
 			_lbName.text = string.Format( "From : {0} / To : {1}" , _CurrentItem.FromName , _CurrentItem.ToName );
 		}
 		
-		// Mail type 1 hides the attachment marker; every other type shows it.
-		if( _CurrentItem.MailType == 1 )
+		// Text mail hides the attachment marker; every other type shows it.
+		if( _CurrentItem.MailType == (byte)Letter.MailTypes.TextMail )
 		{
 			_spIsItemBack.gameObject.SetActive( false );
 			_spIsItem.gameObject.SetActive( false );
