@@ -41,8 +41,8 @@ public class LetterDetail
 	/// </summary>
 	public void AddItems( string name ,  int count , string iconFileName,  string contentsKey = null )
 	{
-		LetterItem _item = new LetterItem( name , count , iconFileName , contentsKey );
+		LetterItem item = new LetterItem( name , count , iconFileName , contentsKey );
 
-		Items.Add( _item );
+		Items.Add( item );
 	}
 }

@@ -79,20 +79,20 @@ public class LetterListItem : BaseListItem
 				}
 			}
 			
-			CWindow _reader = CWindow.Get( UIDS.LetterReader );
+			CWindow reader = CWindow.Get( UIDS.LetterReader );
 			
 			// The reader window is created on first use under the Letter window and reused
 			// afterwards.
-			if( _reader == null )
+			if( reader == null )
 			{
-				_reader = CWindow.CreateWindow ( CWindow.Get( UIDS.Letter ).gameObject , UIDS.LetterReader );
+				reader = CWindow.CreateWindow ( CWindow.Get( UIDS.Letter ).gameObject , UIDS.LetterReader );
 			}
 			
-			LetterReader _letterReader = _reader.GetComponentInParent< LetterReader >();
+			LetterReader letterReader = reader.GetComponentInParent< LetterReader >();
 				
-			_reader.OnShowAnimateMove( true ,  new Vector3( 0.0f , - 197.0f , 0.0f) , 10.0f );
+			reader.OnShowAnimateMove( true ,  new Vector3( 0.0f , - 197.0f , 0.0f) , 10.0f );
 			
-			StartCoroutine( _letterReader.InitLetterDetail( _CurrentItem  ) );
+			StartCoroutine( letterReader.InitLetterDetail( _CurrentItem  ) );
 		}
 		else
 		{
