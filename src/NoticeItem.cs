@@ -18,16 +18,16 @@ public class NoticeItem : MonoBehaviour {
 		_notice = notice;
 		_lbTitle.text = _notice.Category;
 
-		int catagory = 0;
+		int indent = 0;
 		if(!string.IsNullOrEmpty(notice.Category) && notice.Category.LastIndexOf('[') >= 2)
 		{
 			// Searching starts at index 2; a category with no '[' from there keeps no indent.
-			int f = _notice.Category.IndexOf('[', 2);
-			int b = _notice.Category.IndexOf(']', _notice.Category.IndexOf('[', 2));
+			int open = _notice.Category.IndexOf('[', 2);
+			int close = _notice.Category.IndexOf(']', _notice.Category.IndexOf('[', 2));
 			
-			// The substring length works out to f - b + Length... it simplifies to Length - b - 1,
-			// the number of characters after ']'; for "ab[x]yz" that is 2, giving an offset of 50.
-			catagory = _notice.Category.Substring(f+1, _notice.Category.Length - b - 1).Length;
+			// The length taken is the number of characters after ']'; for "ab[x]yz" that is 2,
+			// giving an offset of 50.
+			indent = _notice.Category.Substring(open+1, _notice.Category.Length - close - 1).Length;
 		}
 
 
@@ -39,7 +39,7 @@ public class NoticeItem : MonoBehaviour {
 		}
 		lbNotice.text = title;
 
-		int offset = 25*catagory;
+		int offset = 25*indent;
 		lbNotice.transform.localPosition = new Vector3(offset, 0, 0);
 	}
 	

@@ -20,7 +20,7 @@ public class NoticeSubMenuItem : MonoBehaviour {
 		
 		if(_CurrentCateogry != null)
 		{
-			_lbTitle.text = category.Name;;
+			_lbTitle.text = category.Name;
 		}
 
 		if(isFirst)
