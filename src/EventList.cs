@@ -82,7 +82,7 @@ public class EventList : DefaultList {
 			{
 			case RequestTag.EVENTLIST:
 			{
-				List<object> sEvent = new List<object>();
+				List<object> events = new List<object>();
 				foreach (JSONNode item in resp.Childs) 
 				{
 					SEvent e = new SEvent(item["Title"].Value, 
@@ -98,14 +98,14 @@ public class EventList : DefaultList {
 					// Banners download in the background; EventListItem polls SEvent.Banner until
 					// one arrives.
 					StartCoroutine(e.StartTextureDownload());
-					sEvent.Add(e);
+					events.Add(e);
 				}
 				
 				
 				// An empty page leaves the current list data unchanged.
-				if(sEvent.Count > 0)
+				if(events.Count > 0)
 				{
-					SetListData(sEvent);
+					SetListData(events);
 				}
 				
 			}

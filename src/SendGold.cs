@@ -279,7 +279,7 @@ public class SendGold : MonoBehaviour
 		if (Debug.isDebugBuild) Debug.Log(data);
 		int errorcode = jsonNode["ErrorCode"].AsInt;
 		string errmsg = jsonNode["ErrorMessage"].Value;
-		var seletectedcharacter = CharacterManager.Instance.SeletedCharacter;
+		var selectedCharacter = CharacterManager.Instance.SeletedCharacter;
 		if (errorcode == HTTPHelper.ERR_CODE_OK)
 		{
 			switch (tag)
@@ -287,11 +287,11 @@ public class SendGold : MonoBehaviour
 				case RequestTag.GOLD_CHECK:
 					{ //Check Response Ok. 2차비밀번호입력창 또는 , OTP입력 화면. 
 						var authwindow = AuthAlret.CreateAuthAlret(this.gameObject, PrefabTypes.Alret_Auth);
-						authwindow.SetAuthTitle(seletectedcharacter.OTP);
+						authwindow.SetAuthTitle(selectedCharacter.OTP);
 						authwindow.SetEventListener(this.AuthAlretCallback);
 						// The character's OTP flag picks the prompt type and comes back as
 						// PostBool, which decides which form field gets the code.
-						authwindow.SetPostBool(seletectedcharacter.OTP);
+						authwindow.SetPostBool(selectedCharacter.OTP);
 						authwindow.SetPostJson(jsonNode);
 						authwindow.SetMessage(Localization.Get("send_gold_notice"));
 						authwindow.GetComponentInChildren<CWindow>().OnShowAnimateAlpha(true);
@@ -304,7 +304,7 @@ public class SendGold : MonoBehaviour
 						// value; otherwise the success toast is not shown either.
 						if (long.TryParse(jsonNode["Gold"].Value, out result))
 						{
-							seletectedcharacter.Gold = result;
+							selectedCharacter.Gold = result;
 							_lbHaveGold.text = result.ToString("n0");
 							Toast.Show(1.2f, Localization.Get("send_gold_done"));
 						}
