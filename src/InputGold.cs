@@ -93,10 +93,10 @@ public class InputGold : MonoBehaviour
     /// Resets the running total and its label to the amount already entered, so repeated opens
     /// continue from it.
     /// </summary>
-    public void SetSeletedCharacter(GameCharacter character, long currentipted, UIEventListener.FloatDelegate listener)
+    public void SetSeletedCharacter(GameCharacter character, long enteredGold, UIEventListener.FloatDelegate listener)
     {
         _nHaveGold = character.Gold;
-        _nTotGold = currentipted;
+        _nTotGold = enteredGold;
         _lbDisplayGold.text = _nTotGold.ToString("n0");
         _OnRecevierListener = listener;
     }

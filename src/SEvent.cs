@@ -7,11 +7,11 @@ using UnityEngine;
 
 public class SEvent {
 
-	public SEvent(string title, string link, string image, string optendate, string closedate, int idx, string link2, bool ismobile){
+	public SEvent(string title, string link, string image, string opendate, string closedate, int idx, string link2, bool ismobile){
 		Title = title;
 		Link = link;
 		Image = image;
-		OpenDate = optendate;
+		OpenDate = opendate;
 		CloseDate = closedate;
 		Index = idx;
 		Link2 = link2;
@@ -21,8 +21,8 @@ public class SEvent {
 	/// <summary>
 	/// Chains to the shorter constructor, then adds Content, which stays null otherwise.
 	/// </summary>
-	public SEvent(string title, string link, string image, string optendate, string closedate, string content, int idx, string link2, bool ismobile) 
-		:this(title, link, image, optendate, closedate, idx, link2, ismobile) {
+	public SEvent(string title, string link, string image, string opendate, string closedate, string content, int idx, string link2, bool ismobile) 
+		:this(title, link, image, opendate, closedate, idx, link2, ismobile) {
 		Content = content;
 	}
 	

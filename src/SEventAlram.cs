@@ -24,12 +24,12 @@ public struct SEventAlram {
 	/// Being a struct, items added to a copy are not seen by the original value, unless the list
 	/// already exists and is shared.
 	/// </summary>
-	public SEventAlramItem AddItem(string title, string content, string link, bool finshed = false) {
+	public SEventAlramItem AddItem(string title, string content, string link, bool finished = false) {
 		if (_Items == null) {
 			_Items = new List<SEventAlramItem>();
 		}
 		// Each item takes the alarm's own Type.
-		SEventAlramItem sitem = new SEventAlramItem (title, content, link, Type, finshed);
+		SEventAlramItem sitem = new SEventAlramItem (title, content, link, Type, finished);
 		_Items.Add (sitem);
 		return sitem;
 	}

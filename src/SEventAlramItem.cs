@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 public struct SEventAlramItem {
 
-	public SEventAlramItem(string title, string content, string link, SEventAlram.Types type, bool finshed = false) {
+	public SEventAlramItem(string title, string content, string link, SEventAlram.Types type, bool finished = false) {
 		Title = title;
 		// Removes the first space only; content with no space is kept as it is.
 		int idx = content.IndexOf(' ');
@@ -13,7 +13,7 @@ public struct SEventAlramItem {
 		}
 		Content = sdesc ;
 		Link = link;
-		IsFinished = finshed;
+		IsFinished = finished;
 		ItemType = type;
 	}
 
