@@ -13,8 +13,7 @@ using System;
 public class EventList : DefaultList {
 
 	/// <summary>
-	/// Only read here, by EventNNotice when saving the last event index; a value of 0 skips the
-	/// save.
+	/// Read by EventNNotice when saving the last event index; a value of 0 skips the save.
 	/// </summary>
 	public static int _CurrentLastIndex = 0;
 

@@ -13,7 +13,7 @@ using System;
 public class PatchList : DefaultList {
 	
 	/// <summary>
-	/// Not read or written anywhere else in these files.
+	/// Never read or written.
 	/// </summary>
 	public static int _CurrentLastIndex = 0;
 	public HTTPRequest _CurrentRequest { get; private set; }
