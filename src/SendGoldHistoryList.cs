@@ -39,8 +39,7 @@ public class SendGoldHistoryList : DefaultList
 		// first page.
 		if (page > 1)
 		{
-			var lastItem = this._container[this._container.Count - 1];
-			var history = lastItem as SentGoldHistory;
+			var history = this._container[this._container.Count - 1] as SentGoldHistory;
 			form.AddField("lastJournalID", history.JournalID.ToString());
 		}
 		else
