@@ -13,8 +13,7 @@ using System;
 public class EventList : DefaultList {
 
 	/// <summary>
-	/// Only read here, by EventNNotice when saving the last event index; a value of 0 skips the
-	/// save.
+	/// Read by EventNNotice when saving the last event index; a value of 0 skips the save.
 	/// </summary>
 	public static int _CurrentLastIndex = 0;
 
@@ -82,7 +81,7 @@ public class EventList : DefaultList {
 			{
 			case RequestTag.EVENTLIST:
 			{
-				List<object> sEvent = new List<object>();
+				List<object> events = new List<object>();
 				foreach (JSONNode item in resp.Childs) 
 				{
 					SEvent e = new SEvent(item["Title"].Value, 
@@ -98,14 +97,14 @@ public class EventList : DefaultList {
 					// Banners download in the background; EventListItem polls SEvent.Banner until
 					// one arrives.
 					StartCoroutine(e.StartTextureDownload());
-					sEvent.Add(e);
+					events.Add(e);
 				}
 				
 				
 				// An empty page leaves the current list data unchanged.
-				if(sEvent.Count > 0)
+				if(events.Count > 0)
 				{
-					SetListData(sEvent);
+					SetListData(events);
 				}
 				
 			}

@@ -24,12 +24,12 @@ public struct SEventAlram {
 	/// Being a struct, items added to a copy are not seen by the original value, unless the list
 	/// already exists and is shared.
 	/// </summary>
-	public SEventAlramItem AddItem(string title, string content, string link, bool finshed = false) {
+	public SEventAlramItem AddItem(string title, string content, string link, bool finished = false) {
 		if (_Items == null) {
 			_Items = new List<SEventAlramItem>();
 		}
 		// Each item takes the alarm's own Type.
-		SEventAlramItem sitem = new SEventAlramItem (title, content, link, Type, finshed);
+		SEventAlramItem sitem = new SEventAlramItem (title, content, link, Type, finished);
 		_Items.Add (sitem);
 		return sitem;
 	}
@@ -38,7 +38,7 @@ public struct SEventAlram {
 	/// Empty until an item has been added.
 	/// </summary>
 	public IEnumerator GetItems() {
-		return (IEnumerator)(_Items ?? new List<SEventAlramItem>()).GetEnumerator();
+		return (_Items ?? new List<SEventAlramItem>()).GetEnumerator();
 	}
 
 	public enum Types
