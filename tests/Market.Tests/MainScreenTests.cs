@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Market.Tests
 {
-	/// <summary>Issue 11: the main screen, its character pages, ticker, banner, side menu, back key and server-notice cache.</summary>
+	/// <summary>The main screen, its character pages, ticker, banner, side menu, back key and server-notice cache.</summary>
 	public class MainScreenTests
 	{
 		const string MainPanel = "StaticUI/Main(Clone)/MainPanel";

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Market.Tests
 {
-	/// <summary>Issue 12: the Notice &amp; Event window, the news panel and the event alarms.</summary>
+	/// <summary>The Notice &amp; Event window, the news panel and the event alarms.</summary>
 	public class NoticeTests
 	{
 		const string Window = "StaticUI/NoticeNEvent(Clone)";
