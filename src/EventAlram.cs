@@ -166,8 +166,8 @@ public class EventAlram : MonoBehaviour
 			if( hotspringNodes != null && hotspringNodes.Count > 0 )
 			{
 				// Any cached hot spring list is drawn first. DoGetHotSpring then asks the server,
-				// and its response replaces the cache and redraws the list with isReflash set.
-				yield return StartCoroutine ( DoSetHotSpringList ( hotspringNodes , false ) );
+				// and its response replaces the cache and redraws the list.
+				yield return StartCoroutine ( DoSetHotSpringList ( hotspringNodes ) );
 			}			
 			
 			yield return StartCoroutine( DoGetHotSpring() );
@@ -427,7 +427,7 @@ public class EventAlram : MonoBehaviour
 		TweenAlpha.Begin( _scrollNewsSubMenu,0.3f,1 );
 	}
 	
-	IEnumerator DoSetHotSpringList( SimpleJSON.JSONNode node , bool isReflash )
+	IEnumerator DoSetHotSpringList( SimpleJSON.JSONNode node )
 	{
 	List<HotSpring> hotSprings = ParseHotSpring(node);
 		var groups =
@@ -676,7 +676,7 @@ public class EventAlram : MonoBehaviour
 				// The server result is always stored in the cache, whether or not it matches the
 				// previous cached value.
 				DataStructs.Add<SimpleJSON.JSONNode>( result , RequestTag.HOT_SPRING );
-				StartCoroutine( DoSetHotSpringList(result,true) );
+				StartCoroutine( DoSetHotSpringList(result) );
 				
 				break;
 			case RequestTag.DAILY_COMBATS :
